@@ -1,0 +1,49 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class InstrumentNoteSequence : ScriptableObject
+{
+	public SAEffect[] noteSequences;
+	public NoteSequenceBehaviour noteSequenceBehaviour;
+
+	private int _currentNote;
+	private bool _pingPongBack;
+
+	/// <summary>
+	/// Plays the current note and then advances the index.
+	/// </summary>
+	public void Play()
+	{
+		var sequence = noteSequences[_currentNote];
+
+		AudioManager.PlayEffect(sequence);
+
+		switch(noteSequenceBehaviour)
+		{
+		case NoteSequenceBehaviour.Forward:
+			// Forward wraps to the first note after the last.
+			_currentNote = (_currentNote + 1) % noteSequences.Length;
+			break;
+		case NoteSequenceBehaviour.PingPong:
+			// PingPong turns at both ends without playing an end twice; with a single note it
+			// steps out of range on the next call.
+			if(!_pingPongBack)
+			{
+				_currentNote ++;
+				if(_currentNote == noteSequences.Length - 1)
+				{
+					_pingPongBack = true;
+				}
+			}
+			else
+			{
+				_currentNote --;
+				if(_currentNote == 0)
+				{
+					_pingPongBack = false;
+				}
+			}
+			break;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class KitchenStartingNodeStructures : ScriptableObject {
+	public SerializedKitchenNodeStructure[] nodeStructures;
+}

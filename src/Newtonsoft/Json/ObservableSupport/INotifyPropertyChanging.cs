@@ -1,0 +1,7 @@
+namespace Newtonsoft.Json.ObservableSupport
+{
+	public interface INotifyPropertyChanging
+	{
+		event PropertyChangingEventHandler PropertyChanging;
+	}
+}

@@ -1,0 +1,4 @@
+namespace Newtonsoft.Json.ObservableSupport
+{
+	public delegate void PropertyChangingEventHandler(object sender, PropertyChangingEventArgs e);
+}

@@ -1,0 +1,17 @@
+/// <summary>
+/// Base retain-count holder; zero means the object can be reclaimed.
+/// </summary>
+public abstract class Reusable
+{
+    protected Reusable() {}
+
+    protected int _retainCount;
+
+    public void Unretain() { _retainCount--; }
+    public void Retain() { _retainCount++; }
+
+    public int GetRetainCount()
+    {
+        return _retainCount;
+    }
+}
