@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 // all neccessary information for a transform modification
 public class AffectedTransform

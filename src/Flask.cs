@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Serialization;
 using Random = System.Random;
 

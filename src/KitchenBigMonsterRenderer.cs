@@ -1,5 +1,4 @@
 using UnityEngine;
-using simply;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 [System.Serializable]
 public class LabFlaskParticleController : SubComponent

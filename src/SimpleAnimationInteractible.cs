@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlroRex.Pooling;
 using UnityEngine;
 
 /// <summary>

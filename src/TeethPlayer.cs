@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Audio;
 using System;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// Owns the playable teeth: sets up each tooth's collider and audio, routes touches to them and

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MelreDor.UI;
 
 /*================================================================================================*/
 public class TitleScene : Room

@@ -1,6 +1,5 @@
 using UnityEngine;
 using PlaygroundSplines;
-using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// Room controller that drives plank movement, colour fades and hide groups from the player's

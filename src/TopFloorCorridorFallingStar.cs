@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using PlaygroundSplines;
-using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// Repeatedly flies a star across a random span, then re-aims the whole rig behind the character.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using PlaygroundSplines;
-using UnityStandardAssets.ImageEffects;
 using System.Collections.Generic;
 
 public class TopFloorCorridorMoonCase : MonoBehaviour {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SYNOZA.Audio;
 using UnityEngine;
-using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
 
 

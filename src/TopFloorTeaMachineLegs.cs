@@ -1,5 +1,4 @@
 using System;
-using TopFloor;
 using UnityEngine;
 
 /// <summary>
