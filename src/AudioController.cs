@@ -80,9 +80,9 @@ public class AudioController : MasterBehaviour
       // A dead zone of ±0.1 keeps the slide loop quiet for tiny movements; the sign picks which
       // pitch range is used.
       if(windowSpeed > 0.1f)
-        _baseDragSource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(AudioHub.generalHub.windowSlideValsavel, _baseDragSource, 1f,  Mathf.Clamp(Mathf.Abs(window.GetSpeed() * 0.15f), 0.2f, 0.3f));
+        _baseDragSource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(AudioHub.generalHub.windowSlideJussi, _baseDragSource, 1f,  Mathf.Clamp(Mathf.Abs(window.GetSpeed() * 0.15f), 0.2f, 0.3f));
       if(windowSpeed < -0.1f)
-        _baseDragSource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(AudioHub.generalHub.windowSlideValsavel, _baseDragSource, 1f,  Mathf.Clamp(window.GetSpeed() * 0.15f, -0.25f, -0.35f));
+        _baseDragSource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(AudioHub.generalHub.windowSlideJussi, _baseDragSource, 1f,  Mathf.Clamp(window.GetSpeed() * 0.15f, -0.25f, -0.35f));
     }
     return slamState;
   }

@@ -78,7 +78,7 @@ public class BasementElevatorEyes : MonoBehaviour
 		for (int i = 0; i < touches.Count; i++)
 		{
 			STTouch sTTouch = touches[i];
-			if (sTTouch.State == STTouchState.Start && !sTTouch.Used && col.bounds.IntersectRay(sTTouch.ToRay()))
+			if (sTTouch.State == STTouchState.Press && !sTTouch.Used && col.bounds.IntersectRay(sTTouch.ToRay()))
 			{
 				AudioManager.PlayEffect(AudioHub.generalHub.wallEyes, sTTouch);
 				// Stops the idle blink loop and any hide or reveal motion so only the touch

@@ -192,7 +192,7 @@ public class BasementMonsterInteraction : MonsterSubComponent<BasementMonster>
 		{
 			monster.monsterAnimation.Poke();
 
-			AudioHub audioHub = AudioHub.basementAudioHub;
+			BasementAudioHub audioHub = AudioHub.basementAudioHub;
 			AudioManager.PlayEffect(audioHub.wakeupGrunt);
 		}
 		else
@@ -202,7 +202,7 @@ public class BasementMonsterInteraction : MonsterSubComponent<BasementMonster>
 			monster.monsterRendering.SetSkinTintTarget(0.0f, 1.0f);
 			monster.monsterAnimation.SetBaseAnimationState(BasementMonsterAnimation.BaseAnimationState.IdleBounceSmall);
 
-			AudioHub audioHub = AudioHub.basementAudioHub;
+			BasementAudioHub audioHub = AudioHub.basementAudioHub;
 			AudioManager.PlayEffect(audioHub.wakeupScream);
 
 			instrumentsAreActive = true;

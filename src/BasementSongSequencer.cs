@@ -31,7 +31,7 @@ public class BasementSongSequencer : MasterBehaviour
                 _audioMixer = trackObject.mixerGroup.audioMixer;
             }
 
-            if(trackObject.instrumentType == InstrumentTrackObject.InstrumentType.MusicPlayerAudioSource)
+            if(trackObject.instrumentType == InstrumentTrackObject.InstrumentType.Instrument)
             {
                 // Every track adds its source to the same GameObject, so one object can carry
                 // several AudioSources.
@@ -55,7 +55,7 @@ public class BasementSongSequencer : MasterBehaviour
         {
             //Pasa el audio time del audio source a la variable de tiempo del script
 
-            if (trackObject.instrumentType == InstrumentTrackObject.InstrumentType.MusicPlayerAudioSource && _source.isPlaying)
+            if (trackObject.instrumentType == InstrumentTrackObject.InstrumentType.Instrument && _source.isPlaying)
             {
                 _audioTime = _source.time;
 

@@ -118,7 +118,7 @@ public class CameraTargetController : CameraController
             STTouch touch = touches[i];
             if (!iAmBeingDragged)
             {
-                if (touch.State == STTouchState.Initialisation)
+                if (touch.State == STTouchState.Press)
                 {
                     // Each new unused touch in the batch is claimed and replaces _touch, so the
                     // last one wins.

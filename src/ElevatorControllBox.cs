@@ -104,7 +104,7 @@ public class ElevatorControllBox : MasterBehaviour
 		for (int i = 0; i < touches.Count; i++)
 		{
 			STTouch sTTouch = touches[i];
-			if (sTTouch.State == STTouchState.Start && IsIntrestedinTouch(sTTouch))
+			if (sTTouch.State == STTouchState.Press && IsIntrestedinTouch(sTTouch))
 			{
 				_touches.Add(sTTouch);
 				// Marks the touch as taken so lower-priority handlers such as the wall eyes ignore

@@ -224,12 +224,12 @@ public class ElevatorShaft : MasterBehaviour, IElevatorIndicatorSource {
             float volume = normalEngineVolumeFromSpeed.Evaluate(absoluteControlAmount);
             float pitch = normalEnginePitchFromSpeed.Evaluate(absoluteControlAmount);
 
-            _normalMoveLoop = AudioManager.PlayLoop(AudioHub.basementElevator.elevatorMoving, _normalMoveLoop, volume: volume, pitch: pitch);
+            _normalMoveLoop = AudioManager.PlayLoop(AudioHub.basementElevator.elevatorMoving, _normalMoveLoop, 0, volume, pitch: pitch);
 
             volume = boostEngineVolumeFromSpeed.Evaluate(absoluteControlAmount);
             pitch = boostEnginePitchFromSpeed.Evaluate(absoluteControlAmount);
 
-            _boostMoveLoop = AudioManager.PlayLoop(AudioHub.basementElevator.elevatorBoosting, _boostMoveLoop, volume: volume, pitch: pitch);
+            _boostMoveLoop = AudioManager.PlayLoop(AudioHub.basementElevator.elevatorBoosting, _boostMoveLoop, 0, volume, pitch: pitch);
         }
 
         // Push time grows only while resting at an end with the lever past 90%. Anything else
@@ -254,7 +254,7 @@ public class ElevatorShaft : MasterBehaviour, IElevatorIndicatorSource {
             float pitch = limitPitchCurve.Evaluate(peakAmount);
             float volume = limitVolumeCurve.Evaluate(peakAmount);
 
-            _limitsLoop = AudioManager.PlayLoop(AudioHub.basementElevator.elevatorPushingLimits, _limitsLoop, volume: volume, pitch: pitch);
+            _limitsLoop = AudioManager.PlayLoop(AudioHub.basementElevator.elevatorPushingLimits, _limitsLoop, 0, volume, pitch: pitch);
 
 
             pushParticleTime += Time.deltaTime;

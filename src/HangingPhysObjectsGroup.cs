@@ -64,7 +64,7 @@ public class HangingPhysObjectsGroup : MasterBehaviour
                 STTouch touch = touches[i];
                 if (!touch.Used)
                 {
-                    if (touch.State == STTouchState.Began)
+                    if (touch.State == STTouchState.Press)
                     {
                         if (IsInterestedInTouch(touch))
                         {

@@ -20,8 +20,8 @@ public class InstrumentNoteSequence : ScriptableObject
 
 		switch(noteSequenceBehaviour)
 		{
-		case NoteSequenceBehaviour.Forward:
-			// Forward wraps to the first note after the last.
+		case NoteSequenceBehaviour.Linear:
+			// Linear wraps to the first note after the last.
 			_currentNote = (_currentNote + 1) % noteSequences.Length;
 			break;
 		case NoteSequenceBehaviour.PingPong:

@@ -340,7 +340,7 @@ public class InteractionInstrument : MasterBehaviour
 	{
 		Tracking.CatchTouches(bodyPart);
 		// The achievement is set at most once per instance.
-		if (bodyPart == Tracking.FeatureTouches.Eye && !isAchivEye)
+		if (bodyPart == Tracking.FeatureTouches.Eyes && !isAchivEye)
 		{
 			Achievements.SetAchievementCompleted(Achievements.AchievementsList.eyballSound);
 			isAchivEye = true;

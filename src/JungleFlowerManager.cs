@@ -37,7 +37,7 @@ public class JungleFlowerManager : MasterBehaviour
         {
             STTouch touch = touches[i];
 
-            if (!touch.Used && touch.State == STTouchState.Start)
+            if (!touch.Used && touch.State == STTouchState.Press)
             {
                 JungleFlowerTouchIndex jungleFlowerTouchIndex = GetJungleFlowerFromTouch(touch);
 

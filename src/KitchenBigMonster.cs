@@ -101,7 +101,7 @@ public class KitchenBigMonster : Monster {
             node.ResetAtPosition(trans.position + randomDir, true);
 
             for (int i = 0; i < _monsterSubComponents.Count; i++) {
-                if (selectedShapeEnum != NodeShapeEnum.NONE) {
+                if (selectedShapeEnum != NodeShapeEnum.None) {
                     _nodesManager.ChangeShapeTo(node, selectedShapeEnum);
                 }
 

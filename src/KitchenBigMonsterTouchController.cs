@@ -46,7 +46,7 @@ public class KitchenBigMonsterTouchController : KitchenBigMonsterSubComponent
 
                 // Only new touches not already used elsewhere are taken, and only while the
                 // monster is visible.
-                if (touch.State == STTouchState.Begin && !touch.Used)
+                if (touch.State == STTouchState.Press && !touch.Used)
                 {
                     this.touches.Add(touch);
                 }
@@ -58,7 +58,7 @@ public class KitchenBigMonsterTouchController : KitchenBigMonsterSubComponent
         {
             STTouch touch = this.touches[i];
 
-            if (touch.State == STTouchState.Begin)
+            if (touch.State == STTouchState.Press)
             {
                 monster.OnTouchStart(touch);
                 // Remembers whether a subcomponent consumed the last starting touch. It is a

@@ -67,7 +67,7 @@ public class KitchenDrawer : MasterBehaviour
             for (int i = 0; i < touches.Count; i++)
             {
                 var touch = touches[i];
-                if (touch.Used == false && touch.State == STTouchState.Start)
+                if (touch.Used == false && touch.State == STTouchState.Press)
                 {
                     Ray ray = touch.ToRay();
                     if (this.IsInterestedInTouchRay(ray))

@@ -95,7 +95,7 @@ public class KitchenNodeMonsterShapeChanger : MonsterSubComponent<KitchenNodeMon
 				if(monsterCollider == null) {
 					// DestroyImmediate is used so the old collider is gone before the new one of
 					// another type is added on the same object.
-					DestroyImmediate(monster._collider);
+					UnityEngine.Object.DestroyImmediate(monster._collider);
 					monsterCollider = monster.gameObject.AddComponent<PolygonCollider2D>();
 					monster._collider = monsterCollider;
 				}
@@ -105,7 +105,7 @@ public class KitchenNodeMonsterShapeChanger : MonsterSubComponent<KitchenNodeMon
 				CircleCollider2D circleCollider = nodeMonsterPrefab.GetComponent<CircleCollider2D>();
 				CircleCollider2D monsterCollider = monster._collider as CircleCollider2D;
 				if(monsterCollider == null) {
-					DestroyImmediate(monster._collider);
+					UnityEngine.Object.DestroyImmediate(monster._collider);
 					monsterCollider = monster.gameObject.AddComponent<CircleCollider2D>();
 					monster._collider = monsterCollider;
 				}

@@ -386,13 +386,13 @@ public class KitchenToyDispenser : MasterBehaviour {
         STTouch touch = touches[i];
 
         // Calling touch.ToRay is not performant (creates a new object every time instead of using referecne)
-        if (touch.State == STTouchState.Begin && !touch.Used && _lidCollider.Raycast (touch.ToRay (), out RaycastHit hit, 100f)) {
+        if (touch.State == STTouchState.Press && !touch.Used && _lidCollider.Raycast (touch.ToRay (), out RaycastHit hit, 100f)) {
           touch.Used = true;
 
           _lidTouch = touch;
           lid.RegisterTouch (touch);
 
-          if (_lidTouch.State == STTouchState.Begin) {
+          if (_lidTouch.State == STTouchState.Press) {
             AudioManager.PlayEffect (AudioHub.kitchen.toyDispenserGrab, _lidTouch);
           }
 

@@ -111,7 +111,7 @@ public class KitchenToySodaBottle : KitchenToy {
       float sodaVolume = sodaBuildUpVolume.Evaluate (_fuseTime / FUSE_TIME);
       // Reusing the returned source keeps one loop running instead of starting a new one each
       // frame.
-      _sodaLoop = AudioManager.PlayLoop (AudioHub.kitchen.toySodaSprayLoop, _sodaLoop, transform.position, sodaVolume);
+      _sodaLoop = AudioManager.PlayLoop (AudioHub.kitchen.toySodaSprayLoop, _sodaLoop, transform.position, sodaVolume, float.MinValue);
     }
 
     if (_shoot) {

@@ -116,7 +116,7 @@ public class LabIngredientContainer<T> : LabBaseIngredientContainer where T : La
         {
             var touch = touches[i];
             // Only new down touches not already claimed are handled. Each one claims a puller.
-            if (!touch.Used && touch.State == STTouch.StateEnum.DOWN)
+            if (!touch.Used && touch.State == STTouchState.Press)
             {
                 var index = InterestedInTouchIndex(touch);
                 if (index != -1)

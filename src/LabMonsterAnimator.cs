@@ -360,7 +360,7 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 			if (reaction.value.valueType == MutableValueType.RandomBetweenNumbers
 			    && reactionInt >= reaction.value.randomMinMax.x
 			    && reactionInt <= reaction.value.randomMinMax.y
-			    || (reaction.value.valueType == MutableValueType.Constant && reaction.value.intValue == reactionInt))
+			    || (reaction.value.valueType == MutableValueType.Int && reaction.value.intValue == reactionInt))
 			{
 				_currentState = ReactionTypeToReactionState(reaction.reactionType);
 				var layer = (int) _currentState;

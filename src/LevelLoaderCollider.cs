@@ -39,7 +39,7 @@ public class LevelLoaderCollider : MasterBehaviour
 			for (int i = 0; i < touches.Count; i++)
 			{
 				STTouch sTTouch = touches[i];
-				if (!sTTouch.Used && sTTouch.State == STTouchState.Start && IsInterestedInTouch(sTTouch))
+				if (!sTTouch.Used && sTTouch.State == STTouchState.Press && IsInterestedInTouch(sTTouch))
 				{
 					OnTouchStart(sTTouch);
 				}

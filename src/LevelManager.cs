@@ -317,7 +317,7 @@ public class LevelManager : SingleBehaviour<LevelManager>
 			{
                 LoadLevelWithTransition(_currentLevel.connectedPreviousLevel, Vector3.zero, false);
 			}
-            else if (!Facade.IsParentalLockVisible() && !Facade.IsModalOpen())
+            else if (!MelreDor.Facade.IsParentalLockVisible() && !MelreDor.Facade.IsModalOpen())
 			{
 				Application.Quit();
 			}

@@ -63,7 +63,7 @@ public class Lobby : Corridor
 						// With no previous level the player is neither placed nor given an intro.
 						if (_previousLevel != null)
 						{
-								if (_previousLevel.levelType == LevelType.Title)
+								if (_previousLevel.levelType == LevelType.StartScreen)
 								{
 										// First arrival from the title plays the long camera
 										// intro, later arrivals the short one.
@@ -90,7 +90,7 @@ public class Lobby : Corridor
 				base.Setup();
 				// Set after Init has read it, so the first visit still counts as new.
 				hasVisitedLobby = true;
-				if (_previousLevel != null && _previousLevel.levelType == LevelType.Title)
+				if (_previousLevel != null && _previousLevel.levelType == LevelType.StartScreen)
 				{
 						SingleBehaviour<LevelManager>.Instance.SetSpecialTransitionTime(fromTitleScreenTransitionTime);
 				}

@@ -48,7 +48,7 @@ public class LobbyAudioController : AudioController
     {
       float ambienceLobbyVolume = 0.5f;
       // The lobby loop is refreshed at 0.5 only outside transitions.
-      _ambienceLobbySource      = AudioManager.PlayLoop(_audioHub.lobbyAmbience, source: _ambienceLobbySource, volume: 0f, targetVolume: ambienceLobbyVolume);
+      _ambienceLobbySource      = AudioManager.PlayLoop(_audioHub.lobbyAmbience, source: _ambienceLobbySource, pan: 0f, volumeMultiplier: ambienceLobbyVolume);
 
       // clock tick-tock sound level
       _clockVolumeSmooth = Mathf.Lerp(_clockVolumeSmooth, clockVolumeCurve.Evaluate(playerMovementTime), 8f * Time.deltaTime);

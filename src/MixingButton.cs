@@ -417,7 +417,7 @@ public class MixingButton : MasterBehaviour
             for (int i = 0; i < touches.Count; i++)
             {
                 STTouch touch = touches[i];
-                if (!touch.Used && touch.State == STTouchState.Begin && IsInterestedInTouch(touch))
+                if (!touch.Used && touch.State == STTouchState.Press && IsInterestedInTouch(touch))
                 {
                     touch.Used = true;
                     // A touch on a closed lid only opens it; a second touch is needed to press.

@@ -104,7 +104,7 @@ public class OpenCloseInteractible : MasterBehaviour {
 		if(_touch == null) {
 			for(int i = 0; i < touches.Count; i++) {
 				STTouch touch = touches[i];
-				if(!touch.Used && touch.State == STTouchState.Down && IsInterestedInTouch(touch)) {
+				if(!touch.Used && touch.State == STTouchState.Press && IsInterestedInTouch(touch)) {
 					OnTouchStart(touch);
 				}
 			}

@@ -1,7 +1,7 @@
 /// <summary>
 /// Base retain-count holder; zero means the object can be reclaimed.
 /// </summary>
-public abstract class Reusable
+public abstract class Reusable : IReusable
 {
     protected Reusable() {}
 
@@ -14,4 +14,6 @@ public abstract class Reusable
     {
         return _retainCount;
     }
+
+    public abstract void PrepareForRecycle();
 }

@@ -93,7 +93,7 @@ public class SimpleRotateInteractible : SimpleAnimationInteractible
 			} else {
 				// At maxAngularVelocity the loop volume is 0.6, and at rest it is 0.
 				float volumeMod = (_angularVelocity / maxAngularVelocity) * 0.6f;
-				_soundEffectSource = AudioManager.PlayLoop(soundEffectLoop, _soundEffectSource, rotationTransform.position, volumeMod);
+				_soundEffectSource = AudioManager.PlayLoop(soundEffectLoop, _soundEffectSource, rotationTransform.position, volumeMod, float.MinValue);
 			}
 		}
 

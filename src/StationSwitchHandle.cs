@@ -31,7 +31,7 @@ public class StationSwitchHandle : MasterBehaviour
         {
             STTouch touch = touches[i];
 
-            if (touch.State == STTouchState.Start && !touch.Used)
+            if (touch.State == STTouchState.Press && !touch.Used)
             {
                 // A new Start replaces any touch held before, so Hold and Release events only
                 // count for the newest one.

@@ -21,7 +21,7 @@ public class TitleAudioController : AudioController
     {
         // Reverb starts at 0 on the title screen; the curves below raise it only while the next
         // level is being prepared.
-        SingleBehaviour<MusicPlayer>.Instance.SetReverb(0);
+        SingleBehaviour<MusicPlayer>.Instance.SetReverb(0, true);
         _levelData = SingleBehaviour<LevelManager>.Instance.GetCurrentLevel();
     }
 
@@ -40,7 +40,7 @@ public class TitleAudioController : AudioController
             SingleBehaviour<MusicPlayer>.Instance.SetMasterVolume(targetVolume);
 
             float reverbValue = audioReverbCurve.Evaluate(timeLerp);
-            SingleBehaviour<MusicPlayer>.Instance.SetReverb(reverbValue);
+            SingleBehaviour<MusicPlayer>.Instance.SetReverb(reverbValue, false);
 
             float cutoffValue = lowpassCutoffCurve.Evaluate(timeLerp);
             SingleBehaviour<MusicPlayer>.Instance.SetLowpassCutoff(cutoffValue);

@@ -69,13 +69,13 @@ public class TopFloorCorridorAudioController : AudioController
     float windAmbienceEvaluated = _windAmbienceValueCurve.Evaluate(playerMovementTime) * (1f - transitionAmount);
     if(windAmbienceEvaluated > 0f)
     {
-      _windAmbienceSource = AudioManager.PlayLoop(_audioHub.windAmbience, source: _windAmbienceSource, volume: 0f, targetVolume: windAmbienceEvaluated);
+      _windAmbienceSource = AudioManager.PlayLoop(_audioHub.windAmbience, source: _windAmbienceSource, pan: 0f, volumeMultiplier: windAmbienceEvaluated);
     }
 
     float downstairsAmbienceEvaluated = _downstairsAmbienceValueCurve.Evaluate(playerMovementTime) * (1f - transitionAmount);
     if(downstairsAmbienceEvaluated > 0f)
     {
-      _downstairsAmbienceSource = AudioManager.PlayLoop(_audioHub.downstairsAmbience, source: _downstairsAmbienceSource, volume: 0f, targetVolume: downstairsAmbienceEvaluated);
+      _downstairsAmbienceSource = AudioManager.PlayLoop(_audioHub.downstairsAmbience, source: _downstairsAmbienceSource, pan: 0f, volumeMultiplier: downstairsAmbienceEvaluated);
     }
     MusicDoorLowPassFilter(_topFloorDoor, playerMovementTime, _musicVolumeValueCurve, _musicPanValueCurve, _musicLowpassFreqValueCurve);
 
@@ -87,7 +87,7 @@ public class TopFloorCorridorAudioController : AudioController
     float creakingWallEvaluate = _creakingWallValueCurve.Evaluate(playerMovementTime) * (1f - transitionAmount);
     if(didMove && creakingWallEvaluate > 0f)
     {
-      _creakingWallSource = AudioManager.PlayLoop(AudioHub.topFloorCorridorAudioHub.creakingWallLoop, source: _creakingWallSource, volume: 0.2f, targetVolume: creakingWallEvaluate);
+      _creakingWallSource = AudioManager.PlayLoop(AudioHub.topFloorCorridorAudioHub.creakingWallLoop, source: _creakingWallSource, pan: 0f, volumeMultiplier: creakingWallEvaluate);
     }
     // Stored last so the next frame compares against this frame's position.
     _previousPlayerSplineTime = playerMovementTime;

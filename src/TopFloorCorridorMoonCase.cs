@@ -39,7 +39,7 @@ public class TopFloorCorridorMoonCase : MonoBehaviour {
         for (int i = 0; i < touches.Count; i++)
         {
             STTouch touch = touches[i];
-            if(touch.State == STTouchState.BEGAN && !touch.Used)
+            if(touch.State == STTouchState.Press && !touch.Used)
             {
                 for (int j = 0; j < moons.Length; j++)
                 {

@@ -129,7 +129,7 @@ public class TopFloorCorridorStarConstellation : MonoBehaviour
         for (int i = 0; i < touches.Count; i++)
         {
             STTouch touch = touches[i];
-            if (touch.State == STTouchState.BEGAN && !touch.Used)
+            if (touch.State == STTouchState.Press && !touch.Used)
             {   
                 if (AnyColliderHit(touch))
                 {

@@ -25,7 +25,7 @@ public class TopFloorCorridorStarScope : MonoBehaviour {
         for (int i = 0; i < touches.Count; i++)
         {
             STTouch touch = touches[i];
-            if (touch.State == STTouchState.BEGAN && !touch.Used)
+            if (touch.State == STTouchState.Press && !touch.Used)
             {
                 if (col.bounds.IntersectRay(touch.ToRay()))
                 {

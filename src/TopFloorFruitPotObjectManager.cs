@@ -244,7 +244,7 @@ public class TopFloorFruitPotObjectManager : MasterBehaviour
         for (int i = 0; i < touches.Count; i++)
         {
             STTouch touch = touches[i];
-            if (touch.State== STTouchState.Start && !touch.Used)
+            if (touch.State== STTouchState.Press && !touch.Used)
             {
                 // Among objects the touch reaches, the one with the highest z wins the touch;
                 // closeness only filters which candidates are considered.

@@ -113,7 +113,7 @@ public class TopFloorFruitPotOpening : TopFloorFruitPotSequenciableSubComponent 
                 // use multiplier range 0.5, 1
                 float pitch = Mathf.Lerp(0.5f, 1f, ((pullFactor - 0.5f) / 0.5f) * 0.5f + 0.5f * (_maxPullTime / 0.2f));
                 float fadeOutTime = -1;
-                _pulledReachLimitLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.fruitPot.opening_touchPullReachedLimitLoop, _pulledReachLimitLoopSource, pitch: pitch, fadeOutTime: fadeOutTime);
+                _pulledReachLimitLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.fruitPot.opening_touchPullReachedLimitLoop, _pulledReachLimitLoopSource, 0, 1, pitch);
 
                 // force pop lid after 0.2s, if trying to pull to much
                 if (_maxPullTime > 0.2f) {

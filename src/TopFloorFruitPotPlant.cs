@@ -734,7 +734,7 @@ public class TopFloorFruitPotPlant : TopFloorMagicObjectSubComponent<TopFloorFru
                         break;
                 }
 
-                AudioManager.PlayEffect(effect, pitchFactor: pitch);
+                AudioManager.PlayEffect(effect, pitch: pitch);
             }
 
             if (_state != State.Sprout)
@@ -911,7 +911,7 @@ public class TopFloorFruitPotPlant : TopFloorMagicObjectSubComponent<TopFloorFru
                     magicObject.cloudSpawner.AnimateRotation(cloudDirection, 0, 1);
 
                     float pitch = Mathf.Lerp(Utils.ComputeNotePitch(-2), Utils.ComputeNotePitch(3), cloudDirection.y / 5f);
-                    AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.fruitPot.generic_pokeEffect, pitchFactor: pitch);
+                    AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.fruitPot.generic_pokeEffect, pitch: pitch);
                 }
 
                 return true;

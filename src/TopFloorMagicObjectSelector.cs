@@ -609,7 +609,7 @@ public class TopFloorMagicObjectSelector : MasterBehaviour
             float t = Mathf.Abs(v3.y) / 200;
             float volume = Mathf.Lerp(0.5f, 1.1f, t);
             float pitch = Mathf.Lerp(1.0f, 1.3f, t);
-            _spinLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.selectorSpinLoop, _spinLoopSource, volume: volume, pitch: pitch);
+            _spinLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.selectorSpinLoop, _spinLoopSource, 0, volume, pitch: pitch);
         }
 
         _idleGraphicsPivot.localRotation = _originalIdleRotation * Quaternion.Euler(idleRotationCurve.Evaluate(Time.time) * _idleOffsetWeight);

@@ -38,7 +38,7 @@ public class TopFloorMagicObjectTouchController : TopFloorMagicObjectSubComponen
             {
                 STTouch touch = touches[i];
                 
-                if (touch.State == STTouchState.Down && !touch.Used)
+                if (touch.State == STTouchState.Press && !touch.Used)
                 {
                     this.touches.Add(touch);
                 }
@@ -50,7 +50,7 @@ public class TopFloorMagicObjectTouchController : TopFloorMagicObjectSubComponen
         {
             STTouch touch = this.touches[i];
 
-            if (touch.State == STTouchState.Down)
+            if (touch.State == STTouchState.Press)
             {
                 magicObject.OnTouchStart(touch);
             }

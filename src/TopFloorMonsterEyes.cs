@@ -140,8 +140,8 @@ public class TopFloorMonsterEyes : MonsterSubComponent<TopFloorMonster>
                     SceneAudioHub.topFloorAudioHub.traveler_eatingLoop,
                     _eatingAudioLoop,
                     audioPan,
-                    targetVolume:1.0f,
-                    targetPitch:_smoothAudioEatingPitch
+                    volumeMultiplier:1.0f,
+                    pitch:_smoothAudioEatingPitch
                     );
             }
 

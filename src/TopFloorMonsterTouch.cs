@@ -23,7 +23,7 @@ public class TopFloorMonsterTouch : MonsterSubComponent<TopFloorMonster>
         for (int i = 0; i < touches.Count; i++)
         {
             STTouch touch = touches[i];
-            if (touch.State == STTouchState.BEGAN)
+            if (touch.State == STTouchState.Press)
             {
                 // Taps already consumed by another handler are ignored.
                 if (touch.Tapped && !touch.Used)

@@ -582,7 +582,7 @@ public class TopFloorPlate : MasterBehaviour
         {
             STTouch touch = touches[i];
 
-            if (touch.State == STTouchState.Begin && !touch.Used && IsHittingPlate(touch))
+            if (touch.State == STTouchState.Press && !touch.Used && IsHittingPlate(touch))
             {
                 if (_plateObject == null)
                 {

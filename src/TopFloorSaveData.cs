@@ -12,8 +12,8 @@ public class TopFloorSaveData : RoomSaveData {
 	public MagicObjectInfo[] magicObjects;
 
 	/// <summary>
-	/// One entry per enum value except NONE, all unfinished; the length of the enum minus one
-	/// assumes NONE appears exactly once.
+	/// One entry per enum value except None, all unfinished; the length of the enum minus one
+	/// assumes None appears exactly once.
 	/// </summary>
 	public TopFloorSaveData() {
 		Array array = Enum.GetValues( typeof( TopFloorMagicObject.TopFloorMagicObjectType ) ) as TopFloorMagicObject.TopFloorMagicObjectType[];
@@ -22,7 +22,7 @@ public class TopFloorSaveData : RoomSaveData {
 		for ( int i = 0; i < array.Length; ++i ) {
 			TopFloorMagicObject.TopFloorMagicObjectType type = ( TopFloorMagicObject.TopFloorMagicObjectType )array.GetValue( i );
 
-			if ( type == TopFloorMagicObject.TopFloorMagicObjectType.NONE )
+			if ( type == TopFloorMagicObject.TopFloorMagicObjectType.None )
 				continue;
 
 			magicObjects[count] = new MagicObjectInfo();

@@ -169,7 +169,7 @@ public class TopFloorTeaMachinePumping : TopFloorTeaMachineSequenciableSubCompon
         if (weight > 0.1f)
         {
             float volume = Mathf.Lerp(0, 1, weight);
-            _teaTopSpillingOutLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.teaMachine.pumping_teaSpillingLoop, _teaTopSpillingOutLoopSource, volume: volume);
+            _teaTopSpillingOutLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.teaMachine.pumping_teaSpillingLoop, _teaTopSpillingOutLoopSource, 0, volume);
         }
     }
 

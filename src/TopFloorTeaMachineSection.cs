@@ -257,7 +257,7 @@ public class TopFloorTeaMachineSection : TopFloorMagicObjectSubComponent<TopFloo
 
     public override void Tick()
     {
-        if (magicObject.open.state != TopFloorTeaMachineOpen.TopFloorTeaMachineOpenState.Folded)
+        if (magicObject.open.state != TopFloorSequenceState.None)
         {
             // Once the drag puzzle is completed, movement is damped to a tenth. The factor is
             // applied here and again when passing to ApplyRotation.
@@ -335,7 +335,7 @@ public class TopFloorTeaMachineSection : TopFloorMagicObjectSubComponent<TopFloo
 
     public override void LateTick()
     {
-        if (magicObject.open.state != TopFloorTeaMachineOpen.TopFloorTeaMachineOpenState.Folded)
+        if (magicObject.open.state != TopFloorSequenceState.None)
         {
             // DeltaAngle keeps the step within ±180°, so wrapping past 360 doesn't register as a
             // huge jump.
@@ -976,7 +976,7 @@ public class TopFloorTeaMachineSection : TopFloorMagicObjectSubComponent<TopFloo
     {
         if (_touch == null &&
             !touch.Used &&
-            touch.State == STTouchState.Pressed
+            touch.State == STTouchState.Press
             && _state != TopFloorTeaMachineSectionState.InHiding)
         {
             var pos = TouchToPosition(touch);

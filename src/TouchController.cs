@@ -110,7 +110,7 @@ public class TouchController : MasterBehaviour
 			lastTouchTime = Time.time;
 			// Only fresh touches that are not yet claimed can start a drag. Marking a touch as
 			// used keeps it from being claimed again.
-			if(touch.State == TouchState.BEGAN && !touch.Used) {
+			if(touch.State == STTouchState.Press && !touch.Used) {
 				GameObject colliderGo = GetTouchableCollider(touch);
 
 				if(colliderGo != null) {

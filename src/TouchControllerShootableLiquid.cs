@@ -52,7 +52,7 @@ public class TouchControllerShootableLiquid : MasterBehaviour
             var touch = touches[ i ];
 
             //se la tocca la aggiunge alla lista ed è quella draggata e setta anims
-            if( touch.State == STTouchState.Begin && !touch.Used ) // Begin = the balloon is touched the first time,  
+            if( touch.State == STTouchState.Press && !touch.Used ) // Begin = the balloon is touched the first time,  
             {
                 var touchedCollider = GetTouchableCollider( touch );
 

@@ -1,0 +1,5 @@
+public enum BackButtonType
+{
+	BackToPreviousLevel,
+	Hidden
+}

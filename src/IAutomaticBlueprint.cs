@@ -1,0 +1,7 @@
+/// <summary>
+/// A blueprint that can be looked up in its hub by id.
+/// </summary>
+public interface IAutomaticBlueprint
+{
+	int GetBlueprintID();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives the floor an elevator indicator arm points at.
+/// </summary>
+public interface IElevatorIndicatorSource
+{
+	float GetFloorIndicatorValue();
+}

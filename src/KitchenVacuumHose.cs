@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The vacuum's hose as a chain of points from the dragged end (hosePivot, _index 0) to the anchor it
+/// hangs from (jointAnchour, last _index); the points between sag under gravity and keep their
+/// spacing. Bulges (HosePoint) travel along the chain to show what passes through the hose.
+/// </summary>
+[Serializable]
+public class KitchenVacuumHose : SubComponent
+{
+	/// <summary>
+	/// A bulge in the hose. Its index is its place along the chain in point indices; it travels toward
+	/// targetIndex at velocity points per second, and its scale eases toward scaleTarget (or follows
+	/// a curve). It is dropped once it arrives while moving, or once it has shrunk away.
+	/// </summary>
+	public class HosePoint
+	{
+		public float scaleTarget;
+		public float velocity;
+		public int targetIndex;
+
+		private KitchenVacuumHose _hose;
+		private float _index;
+		private float _scale;
+		private AnimationCurve _curve;
+		private float _curveTime;
+
+		public HosePoint(KitchenVacuumHose hose, float scaleTarget, int targetIndex, bool startAtTarget)
+		{
+			_hose = hose;
+			this.scaleTarget = scaleTarget;
+			this.targetIndex = targetIndex;
+			_index = startAtTarget ? targetIndex : GetOriginIndex();
+		}
+
+		/// <summary>
+		/// Aims the bulge at the other end of the hose; it keeps its place.
+		/// </summary>
+		public void InvertDirection()
+		{
+			targetIndex = GetOriginIndex();
+		}
+
+		/// <summary>
+		/// From now on the scale is scaleTarget times the curve, read from the bulge's time since
+		/// this call.
+		/// </summary>
+		public void FollowCurve(AnimationCurve curve)
+		{
+			_curve = curve;
+			_curveTime = 0f;
+		}
+
+		/// <summary>
+		/// Places the bulge by progress from the far end (0) to its target (1).
+		/// </summary>
+		public void SetTime(float time)
+		{
+			_index = Mathf.LerpUnclamped(GetOriginIndex(), targetIndex, time);
+		}
+
+		private int GetOriginIndex()
+		{
+			return targetIndex == 0 ? _hose.pointCount - 1 : 0;
+		}
+
+		/// <summary>
+		/// Returns false once the bulge is gone.
+		/// </summary>
+		public bool Tick(float deltaTime)
+		{
+			bool arrived = false;
+			if (velocity > 0f)
+			{
+				_index = Mathf.MoveTowards(_index, targetIndex, velocity * deltaTime);
+				arrived = _index == targetIndex;
+			}
+
+			if (_curve != null)
+			{
+				_curveTime += deltaTime;
+				_scale = scaleTarget * _curve.Evaluate(_curveTime);
+			}
+			else
+			{
+				_scale = Mathf.MoveTowards(_scale, scaleTarget, _hose.bulgeScaleSpeed * deltaTime);
+			}
+
+			bool shrunkAway = scaleTarget <= 0f && _scale <= 0f;
+			return !arrived && !shrunkAway;
+		}
+	}
+
+	public int pointCount = 12;
+	/// <summary>
+	/// Hose length as a multiple of the distance between its ends at setup.
+	/// </summary>
+	public float slack = 1.2f;
+	public float bulgeScaleSpeed = 4f;
+
+	private const float DAMPING = 0.98f;
+	private const int CONSTRAINT_ITERATIONS = 8;
+
+	private KitchenVacuum _vacuum;
+	private Vector3[] _positions;
+	private Vector3[] _previousPositions;
+	private float _segmentLength;
+	private List<HosePoint> _points = new List<HosePoint>();
+
+	public override void Init()
+	{
+		_vacuum = master as KitchenVacuum;
+	}
+
+	public override void Setup()
+	{
+		Vector3 start = _vacuum.hosePivot.position;
+		Vector3 end = _vacuum.jointAnchour.position;
+
+		_positions = new Vector3[pointCount];
+		_previousPositions = new Vector3[pointCount];
+		for (int i = 0; i < pointCount; i++)
+		{
+			_positions[i] = Vector3.Lerp(start, end, i / (pointCount - 1f));
+			_previousPositions[i] = _positions[i];
+		}
+
+		_segmentLength = Vector3.Distance(start, end) * slack / (pointCount - 1);
+	}
+
+	public override void Tick()
+	{
+		float deltaTime = Time.deltaTime;
+		SimulateChain(deltaTime);
+
+		for (int i = _points.Count - 1; i >= 0; i--)
+		{
+			if (!_points[i].Tick(deltaTime))
+			{
+				_points.RemoveAt(i);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Adds a bulge aimed at targetIndex, starting at that end when startAtTarget is set, otherwise at
+	/// the other end. It grows from nothing toward scaleTarget and stays put until given a velocity
+	/// or a time.
+	/// </summary>
+	public HosePoint AddPoint(float scaleTarget, int targetIndex, bool startAtTarget)
+	{
+		HosePoint point = new HosePoint(this, scaleTarget, targetIndex, startAtTarget);
+		_points.Add(point);
+		return point;
+	}
+
+	/// <summary>
+	/// Verlet step with both ends pinned, then spacing constraints pulling neighbours back to the
+	/// segment length.
+	/// </summary>
+	private void SimulateChain(float deltaTime)
+	{
+		int last = pointCount - 1;
+		Vector3 gravity = Physics2D.gravity;
+		gravity *= deltaTime * deltaTime;
+
+		for (int i = 1; i < last; i++)
+		{
+			Vector3 position = _positions[i];
+			_positions[i] += (position - _previousPositions[i]) * DAMPING + gravity;
+			_previousPositions[i] = position;
+		}
+
+		_positions[0] = _vacuum.hosePivot.position;
+		_positions[last] = _vacuum.jointAnchour.position;
+
+		for (int iteration = 0; iteration < CONSTRAINT_ITERATIONS; iteration++)
+		{
+			for (int i = 0; i < last; i++)
+			{
+				Vector3 delta = _positions[i + 1] - _positions[i];
+				float distance = delta.magnitude;
+				if (distance <= 0f)
+				{
+					continue;
+				}
+
+				Vector3 correction = delta * ((distance - _segmentLength) / distance);
+				// A pinned end does not move, so its neighbour takes the whole correction.
+				if (i == 0)
+				{
+					_positions[i + 1] -= correction;
+				}
+				else if (i + 1 == last)
+				{
+					_positions[i] += correction;
+				}
+				else
+				{
+					_positions[i] += correction * 0.5f;
+					_positions[i + 1] -= correction * 0.5f;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,52 @@
+// Stand-in for the publisher SDK's native facade (MelreDor.Facade): no native GUI, movie or analytics service behind it.
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+namespace MelreDor
+{
+	public static class Facade
+	{
+		// No parental lock and no modal is ever shown.
+		public static bool IsParentalLockVisible()
+		{
+			return false;
+		}
+
+		public static bool IsModalOpen()
+		{
+			return false;
+		}
+
+		// No movie player: returns at once.
+		public static void PlayIntroMovie(string clipName)
+		{
+		}
+
+		public static void OnApplicationStart()
+		{
+		}
+
+		public static void ShowGUI(bool showCrossPromo, bool showParentArea)
+		{
+		}
+
+		public static void HideGUI(bool hideCrossPromo)
+		{
+		}
+
+		// Writes the event and its parameters to the log instead of sending them.
+		public static void TrackEvent(string eventName, Dictionary<string, object> parameters, bool flush)
+		{
+			var text = new StringBuilder("[Analytics] ").Append(eventName);
+			if (parameters != null)
+			{
+				foreach (var pair in parameters)
+				{
+					text.Append(' ').Append(pair.Key).Append('=').Append(pair.Value);
+				}
+			}
+			Debug.Log(text.ToString());
+		}
+	}
+}
