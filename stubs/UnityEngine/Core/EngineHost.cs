@@ -40,6 +40,10 @@ namespace UnityEngine
 			Application.Reset();
 			SceneManagement.SceneManager.Reset();
 			Random.Seed(12345);
+			Physics.gravity = new Vector3(0f, -9.81f, 0f);
+			Physics2D.gravity = new Vector2(0f, -9.81f);
+			Physics2D.maxRotationSpeed = 360f;
+			Physics2D.velocityThreshold = 1f;
 			QuitRequested = false;
 			LogWriter = Console.Out;
 			_persistentDataPath = null;
