@@ -61,8 +61,8 @@ public class IntroController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Resuming after the native movie continues to the next scene; the coroutine path may also
-	/// load it.
+	/// Resuming after the native movie continues to the next scene; whichever of this and the
+	/// coroutine path comes first loads it.
 	/// </summary>
 	private void OnApplicationPause(bool pause)
 	{
@@ -74,6 +74,11 @@ public class IntroController : MonoBehaviour
 
 	private void LoadNextScene()
 	{
+		if (!_waitingForVideo)
+		{
+			return;
+		}
+		_waitingForVideo = false;
 		if (variantsCollection != null)
 		{
 			variantsCollection.WarmUp();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -35,23 +36,47 @@ public abstract class GameTest : IDisposable
 		}
 	}
 
+	static List<(FieldInfo field, object value)> _initialStatics;
+
 	/// <summary>
-	/// Clears every static field of the game's non-generic types and runs their static
-	/// initializers again.
+	/// Puts every static field of the game's non-generic types back to the value it had before the
+	/// first test, with fresh copies of arrays and collections.
 	/// </summary>
 	static void ResetGameStatics()
 	{
-		foreach (Type type in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+		if (_initialStatics == null)
 		{
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			_initialStatics = new List<(FieldInfo, object)>();
+			foreach (Type type in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
 			{
-				if (!field.IsLiteral && !field.IsInitOnly)
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+					if (!field.IsLiteral && !field.IsInitOnly)
+					{
+						_initialStatics.Add((field, Copy(field.GetValue(null))));
+					}
 				}
 			}
-			type.TypeInitializer?.Invoke(null, null);
 		}
+		foreach (var (field, value) in _initialStatics)
+		{
+			field.SetValue(null, Copy(value));
+		}
+	}
+
+	static object Copy(object value)
+	{
+		if (value is Array array)
+		{
+			return array.Clone();
+		}
+		Type type = value?.GetType();
+		if (type == null || type.Namespace != "System.Collections.Generic")
+		{
+			return value;
+		}
+		Type items = type.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+		return type.GetConstructor(new[] { items }).Invoke(new[] { value });
 	}
 
 	/// <summary>A live GameObject with one component of T.</summary>

@@ -18,21 +18,25 @@ namespace MelreDor
 			return false;
 		}
 
-		// No movie player: returns at once.
+		// No movie player and no native GUI: each request is written to the log and returns at once.
 		public static void PlayIntroMovie(string clipName)
 		{
+			Debug.Log("[SDK] PlayIntroMovie " + clipName);
 		}
 
 		public static void OnApplicationStart()
 		{
+			Debug.Log("[SDK] OnApplicationStart");
 		}
 
 		public static void ShowGUI(bool showCrossPromo, bool showParentArea)
 		{
+			Debug.Log("[SDK] ShowGUI crossPromo=" + showCrossPromo + " parentArea=" + showParentArea);
 		}
 
 		public static void HideGUI(bool hideCrossPromo)
 		{
+			Debug.Log("[SDK] HideGUI crossPromo=" + hideCrossPromo);
 		}
 
 		// Writes the event and its parameters to the log instead of sending them.
