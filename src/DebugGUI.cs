@@ -27,7 +27,7 @@ public partial class DebugGUI : MonoBehaviour
 
     public static bool update = false;
     /// <summary>
-    /// -1 while update is true (set in Update, cleared in LateUdpate), otherwise 0.
+    /// -1 while update is true (set in Update, cleared in LateUpdate), otherwise 0.
     /// </summary>
     public static int frameOffset { get { return DebugGUI.update ? -1 : 0; } }
     public static int frameCount = 0;
@@ -149,7 +149,7 @@ public partial class DebugGUI : MonoBehaviour
         lateUpdate = false;
     }
 
-    public void LateUdpate()
+    public void LateUpdate()
     {
         update = false;
         lateUpdate = true;

@@ -288,19 +288,19 @@ public class KitchenBigMonsterBrain : KitchenBigMonsterSubComponent {
         if(monster.eyes.IsLeftEyePoked())
         {
             Tracking.CatchTouches(Tracking.FeatureTouches.BlobLeftEye);
-            Achievements.CheckBlobUsage(Achievements.BlobType.L);
+            Achievements.CheckBlobUsage(Achievements.BlobType.L, true);
         }
 
         if (monster.eyes.IsRightEyePoked())
         {
             Tracking.CatchTouches(Tracking.FeatureTouches.BlobRightEye);
-            Achievements.CheckBlobUsage(Achievements.BlobType.R);
+            Achievements.CheckBlobUsage(Achievements.BlobType.R, true);
         }
 
         if (monster.eyes.IsMiddleEyePoked())
         {
             Tracking.CatchTouches(Tracking.FeatureTouches.BlobMiddleEye);
-            Achievements.CheckBlobUsage(Achievements.BlobType.M);
+            Achievements.CheckBlobUsage(Achievements.BlobType.M, true);
         }
     }
 

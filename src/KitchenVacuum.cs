@@ -723,21 +723,21 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 			if (component.nodeShape == NodeShapeEnum.Light)
 			{
                 number = 0;
-                Achievements.CheckBlobUsage(Achievements.BlobType.R);
+                Achievements.CheckBlobUsage(Achievements.BlobType.R, false, true);
 			}
 			else
 			{
 				if (component.nodeShape == NodeShapeEnum.Sphere)
 				{
                     number = 1;
-                    Achievements.CheckBlobUsage(Achievements.BlobType.M);
+                    Achievements.CheckBlobUsage(Achievements.BlobType.M, false, true);
 				}
 				else
 				{
 					if (component.nodeShape == NodeShapeEnum.Heavy)
 					{
                         number = 2;
-                        Achievements.CheckBlobUsage(Achievements.BlobType.L);
+                        Achievements.CheckBlobUsage(Achievements.BlobType.L, false, true);
 					}
 				}
 			}

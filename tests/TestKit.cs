@@ -1,8 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -36,47 +36,31 @@ public abstract class GameTest : IDisposable
 		}
 	}
 
-	static List<(FieldInfo field, object value)> _initialStatics;
-
 	/// <summary>
-	/// Puts every static field of the game's non-generic types back to the value it had before the
-	/// first test, with fresh copies of arrays and collections.
+	/// Clears every static field of the game's non-generic types and runs their static
+	/// initializers again, as a new process would. (TypeInitializer.Invoke does not run an
+	/// initializer a second time, so each is called from a small dynamic method.)
 	/// </summary>
 	static void ResetGameStatics()
 	{
-		if (_initialStatics == null)
+		foreach (Type type in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
 		{
-			_initialStatics = new List<(FieldInfo, object)>();
-			foreach (Type type in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!field.IsLiteral && !field.IsInitOnly)
 				{
-					if (!field.IsLiteral && !field.IsInitOnly)
-					{
-						_initialStatics.Add((field, Copy(field.GetValue(null))));
-					}
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
 				}
 			}
+			if (type.TypeInitializer != null)
+			{
+				var rerun = new DynamicMethod("rerun", null, Type.EmptyTypes, type.Module, true);
+				ILGenerator il = rerun.GetILGenerator();
+				il.Emit(OpCodes.Call, type.TypeInitializer);
+				il.Emit(OpCodes.Ret);
+				rerun.Invoke(null, null);
+			}
 		}
-		foreach (var (field, value) in _initialStatics)
-		{
-			field.SetValue(null, Copy(value));
-		}
-	}
-
-	static object Copy(object value)
-	{
-		if (value is Array array)
-		{
-			return array.Clone();
-		}
-		Type type = value?.GetType();
-		if (type == null || type.Namespace != "System.Collections.Generic")
-		{
-			return value;
-		}
-		Type items = type.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
-		return type.GetConstructor(new[] { items }).Invoke(new[] { value });
 	}
 
 	/// <summary>A live GameObject with one component of T.</summary>
