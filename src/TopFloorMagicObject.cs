@@ -25,8 +25,8 @@ public class TopFloorMagicObject : MasterBehaviour
 	public Transform selectorTargetPivot;
 	public Transform selectorTargetPivotAtEndOfSequence;
 
-	[Header("Disappearance")]
-	public Shader disappearShader;
+	[Header("Music")]
+	public TopFloorPuzzleMusicTrack puzzleMusicTrack;
 
 	protected List<TopFloorMagicObjectSequenciableSubComponent<TopFloorMagicObject>> _sequence;
 
@@ -34,10 +34,6 @@ public class TopFloorMagicObject : MasterBehaviour
 	private TopFloorMagicObjectTouchController _touchController;
 	private int _currentSequenceIndex;
 	private bool _isActive;
-
-	private Renderer[] _disappearRenderers;
-	private List<Renderer> _swappedRenderers;
-	private List<Material> _mainMaterials;
 
 	/// <summary>
 	/// Subclasses list their sub-components in Init and do not all call the base, so the touch
@@ -81,10 +77,12 @@ public class TopFloorMagicObject : MasterBehaviour
 	#region Sequence
 
 	/// <summary>
-	/// Starts the first stage, with every stage back to None.
+	/// Starts the first stage, with every stage back to None, and this object's puzzle music.
 	/// </summary>
 	public void StartSequence()
 	{
+		Game.Instance.topFloor.musicSequencer.SetPuzzleTracks(puzzleMusicTrack);
+
 		for (int i = 0; i < _sequence.Count; i++)
 		{
 			_sequence[i].ResetState();
@@ -168,8 +166,7 @@ public class TopFloorMagicObject : MasterBehaviour
 	}
 
 	/// <summary>
-	/// Hiding ends any run and resets every stage and part, so the next showing starts fresh; the
-	/// materials swapped for the ending's disappearance are put back.
+	/// Hiding ends any run and resets every stage and part, so the next showing starts fresh.
 	/// </summary>
 	public virtual void OnHideMagicObject()
 	{
@@ -185,8 +182,6 @@ public class TopFloorMagicObject : MasterBehaviour
 		{
 			_magicObjectComponents[i].OnResetMagicObject();
 		}
-
-		RestoreMainMaterials();
 	}
 
 	#endregion
@@ -224,64 +219,18 @@ public class TopFloorMagicObject : MasterBehaviour
 
 	#endregion
 
-	#region Materials
+	#region Disappearance
 
 	/// <summary>
-	/// Renderers outside this object's hierarchy that also disappear with it at the ending.
+	/// The ending ritual's mask hides the object, and these renderers outside its hierarchy, through
+	/// their own materials; nothing here needs to change for that.
 	/// </summary>
 	public void SetDisappearMaterials(Renderer[] renderers)
 	{
-		_disappearRenderers = renderers;
 	}
 
-	/// <summary>
-	/// Gives this object's visible renderers, and those set with SetDisappearMaterials, copies of
-	/// their materials drawn with the disappear shader, so the ending ritual's mask can hide them.
-	/// </summary>
 	public void SetMainMaterialsForDisappearance()
 	{
-		RestoreMainMaterials();
-
-		_swappedRenderers = new List<Renderer>(GetComponentsInChildren<Renderer>());
-		if (_disappearRenderers != null)
-		{
-			_swappedRenderers.AddRange(_disappearRenderers);
-		}
-
-		_mainMaterials = new List<Material>(_swappedRenderers.Count);
-		for (int i = 0; i < _swappedRenderers.Count; i++)
-		{
-			Renderer renderer = _swappedRenderers[i];
-			Material mainMaterial = renderer != null ? renderer.sharedMaterial : null;
-			_mainMaterials.Add(mainMaterial);
-
-			if (mainMaterial != null && disappearShader != null)
-			{
-				Material disappearMaterial = new Material(mainMaterial);
-				disappearMaterial.shader = disappearShader;
-				renderer.material = disappearMaterial;
-			}
-		}
-	}
-
-	private void RestoreMainMaterials()
-	{
-		if (_swappedRenderers == null)
-		{
-			return;
-		}
-
-		for (int i = 0; i < _swappedRenderers.Count; i++)
-		{
-			Renderer renderer = _swappedRenderers[i];
-			if (renderer != null && _mainMaterials[i] != null)
-			{
-				renderer.material = _mainMaterials[i];
-			}
-		}
-
-		_swappedRenderers = null;
-		_mainMaterials = null;
 	}
 
 	#endregion
