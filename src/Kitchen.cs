@@ -46,7 +46,8 @@ public class Kitchen : Room {
 
             // With no configured structures, Get returns null and nothing is loaded.
             if (_randomStartingNodesIndices.Length > 0) {
-                return structures.nodeStructures[_randomStartingNodesIndices[_randomStructureIndex]].nodeStructure;
+                // Each fresh start takes the next layout of the shuffled order.
+                return structures.nodeStructures[_randomStartingNodesIndices[_randomStructureIndex++ % _randomStartingNodesIndices.Length]].nodeStructure;
             }
 
             return null;

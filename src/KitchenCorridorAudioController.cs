@@ -21,6 +21,7 @@ public class KitchenCorridorAudioController : AudioController
   private SASource _upperKitchenCorridorAmbienceSource;
   private SASource _lowerKitchenCorridorAmbienceSource;
   private SASource _lavaLampsSource;
+  private SASource _lavaLampsFloatySource;
 
   private bool _hasSlammed = true;
 
@@ -69,9 +70,7 @@ public class KitchenCorridorAudioController : AudioController
       float lavaLampsEvaluated = _lavaLampsCurve.Evaluate(playerMovementTime);
       if(lavaLampsEvaluated > 0f)
       {
-        // The floaty lamp loop reuses the upper ambience source, so when both curves are positive
-        // the later call drives that source.
-        _upperKitchenCorridorAmbienceSource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(_audioHub.lavaLampFloaty, _upperKitchenCorridorAmbienceSource, lavaLampsEvaluated, 1f);
+        _lavaLampsFloatySource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(_audioHub.lavaLampFloaty, _lavaLampsFloatySource, lavaLampsEvaluated, 1f);
         _lavaLampsSource = SingleBehaviour<SimplyAudio>.Instance.PlayLoop(_audioHub.lavalampRegular, _lavaLampsSource, lavaLampsEvaluated, 1f);
       }
     }

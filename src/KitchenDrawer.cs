@@ -34,6 +34,7 @@ public class KitchenDrawer : MasterBehaviour
 
     public override void Setup()
     {
+        SimplyTouch.Instance.AddTouchDelegate(OnTouch, STTouchPriority.CORRIDOR_OBJECT);
         _interactionPlane = new Plane(Vector3.forward, this.trans.position);
         this._closeRotation = this.animationPivot.localRotation;
     }

@@ -55,10 +55,8 @@ using UnityEngine;
 				RootBehaviour<Game>.Instance.kitchenRoom.toyDispenser.Register(this);
 			}
 			this._tapCount = 0;
-			// float.MaxValue makes Time.time minus it negative, so the first drag end always
-			// counts as a double tap window hit; _tapCount then becomes 1, not 2, so no disconnect
-			// happens.
-			this._lastTapTime = float.MaxValue;
+			// No earlier tap: Time.time minus float.MinValue lies outside any double tap window.
+			this._lastTapTime = float.MinValue;
 		}
 
 		public void OnDisable()

@@ -99,9 +99,9 @@ public class KitchenToyDispenser : MasterBehaviour {
     }
     _maxNumberOfToys = CalculatingMaxNumberOfToys ();
 
-    // Priority just under PLAYER, so the lid is tested before player touches and can mark a touch
-    // as used.
-    SingleBehaviour<SimplyTouch>.Instance.AddTouchDelegate (OnTouch, STTouchPriority.PLAYER - 1);
+    // Player priority, above the room side-scroll (PLAYER - 1 ties with it and comes after the
+    // swipe, which claims every press), so the lid can mark a touch as used.
+    SingleBehaviour<SimplyTouch>.Instance.AddTouchDelegate (OnTouch, STTouchPriority.PLAYER);
   }
 
   public override void LateSetup () {
@@ -285,7 +285,9 @@ public class KitchenToyDispenser : MasterBehaviour {
       KitchenToy toy = _activeToys[i];
 
       if (toy.IsAvailableForRecycling ()) {
+        // AddToQueue takes the toy out of _activeToys, so the next one moves into this index.
         AddToQueue (toy);
+        i--;
       }
 
       if (NumbAvalableToysInQueue () >= KitchenToyDispenser.AVAILABLE_POOL_SIZE) {

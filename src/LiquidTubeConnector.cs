@@ -114,8 +114,10 @@ public class LiquidTubeConnector : LiquidFillable
 
                     LiquidBalloon liquidBalloon = _containerToFill.GetComponent<LiquidBalloon>();
                     // The pooled balloon is drained to empty and tinted with the empty colour
-                    // before it is attached, so a reused balloon carries no old liquid.
+                    // before it is attached, so a reused balloon carries no old liquid. It gets a new
+                    // mix, as the monster may still hold the old one from its throw.
                     liquidBalloon.Empty(liquidBalloon.liquidCapacity, LiquidContainer.DisappearDirectionEnum.None);
+                    liquidBalloon.labMix = new LabMix();
                     liquidBalloon.connectedJoint = endJoint;
                     liquidBalloon.SetColor(_emptyLiquid.color);
 
@@ -181,8 +183,8 @@ public class LiquidTubeConnector : LiquidFillable
             _containerToFill.Fill(Time.deltaTime, _fillingLiquid, _hasMixed ? null : _fillingMix);
 
             // _hasRecipe is reset when a mixed balloon is released, so the potion event is sent
-            // once per balloon.
-            if(_hasRecipe && _fillingMix.ToString() != null)
+            // once per balloon that gets a mix.
+            if(_hasRecipe && _fillingMix.ToString() != "")
             {
                 Tracking.SendEvent(Tracking.UserCreatedPotionBall, "Location Name",
                     SingleBehaviour<LevelManager>.Instance.GetCurrentLevel().levelName, "Potion Ingredient",

@@ -23,7 +23,7 @@ public class STTouch
 
 	public STTouchState State { get; private set; }
 	/// <summary>
-	/// Set by the handler that claims the touch; cleared at the start of every frame.
+	/// Set by the handler that claims the touch; it stays set until a handler clears it.
 	/// </summary>
 	public bool Used { get; set; }
 	public Vector2 Position { get; private set; }

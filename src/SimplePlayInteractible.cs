@@ -92,11 +92,11 @@ public class SimplePlayInteractible : SimpleAnimationInteractible
 
 	void TryPlayAll (STTouch touch)
 	{
-		PlayTouchAnimation (touch);
 		PlayParticles ();
 
 		if (!playSoundInSyncWithAnimation)
 			PlaySound (touch);
+		PlayTouchAnimation (touch);
 	}
 
 	/// <summary>

@@ -144,12 +144,8 @@ public class SimplyTouch : SingleBehaviour<SimplyTouch>
 	{
 		IsReleasingTouches = false;
 
-		// Touches released last frame are dropped; the others start the frame unclaimed.
+		// Touches released last frame are dropped; the others stay claimed once Used was set.
 		_touches.RemoveAll(touch => touch.State == STTouchState.Release);
-		for (int i = 0; i < _touches.Count; i++)
-		{
-			_touches[i].Used = false;
-		}
 
 		if (_releaseAllRequested)
 		{

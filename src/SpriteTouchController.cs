@@ -72,6 +72,17 @@ public class SpriteTouchController : CreatureSpriteSubComponent<BasementSpriteMa
                 // it is held.
                 PushAwaySpritesFromTouch(touch);
             }
+            else
+            {
+                // A held touch updates the sprites bound to it, e.g. a cave singer's voice.
+                for(int s = 0; s < spriteManager.touchSprites.Length; ++s)
+                {
+                    if(spriteManager.touchSprites[s].touchRef == touch)
+                    {
+                        spriteManager.touchSprites[s].OnTouchUpdate();
+                    }
+                }
+            }
         }
     }
 

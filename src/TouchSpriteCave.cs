@@ -184,9 +184,9 @@ public class TouchSpriteCave : TouchSprite
                 targetRot = Quaternion.AngleAxis(_appearRotationCurve.Evaluate(_appearT) * 360f, Vector3.forward);
                 targetScale = spriteBodyInitLocalScale * _appearScaleCurve.Evaluate(_appearT);
 
-                // A state switches only once t passes 1. The last frame has already evaluated the
-                // curves slightly beyond 1.
-                if (_appearT > 1f)
+                // A state switches once t reaches 1. The last frame may have evaluated the curves
+                // slightly beyond 1.
+                if (_appearT >= 1f)
                 {
                     _appearT = 1f;
                     _spriteState = CaveSpriteState.Idling;
@@ -204,7 +204,7 @@ public class TouchSpriteCave : TouchSprite
                 targetRot = Quaternion.AngleAxis(_appearRotationCurve.Evaluate(1f - _disappearT) * 360f, Vector3.forward);
                 targetScale = spriteBodyInitLocalScale * _appearScaleCurve.Evaluate(1f - _disappearT);
 
-                if (_disappearT > 1f)
+                if (_disappearT >= 1f)
                 {
                     _disappearT = 1f;
                     // Finishing a disappear goes straight back to None through Renew, so the

@@ -108,9 +108,39 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(AnyInstance))
 				{
-					f.SetValue(copy, f.GetValue(source));
+					if (IsCopied(f))
+					{
+						f.SetValue(copy, f.GetValue(source));
+					}
 				}
 			}
+		}
+
+		// A copy is rebuilt from what the engine serializes: the game's fields that are not
+		// serialized keep the new instance's initial values. The engine's own state is all copied.
+		private static bool IsCopied(FieldInfo f)
+		{
+			if (f.DeclaringType.Assembly == typeof(Object).Assembly)
+			{
+				return true;
+			}
+			if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+			{
+				return false;
+			}
+			Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				t = t.GetGenericArguments()[0];
+			}
+			return t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(Object).Assembly || IsSerializableClass(t);
+		}
+
+		// Instances of the game's serializable classes are values to the engine: each copy gets its own.
+		private static bool IsSerializableClass(Type t)
+		{
+			return t.IsClass && t.Assembly != typeof(Object).Assembly && t.Assembly != typeof(object).Assembly
+				&& !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		// References into the copied hierarchy point at the copies; arrays and lists get their own instance.
@@ -145,9 +175,9 @@ namespace UnityEngine
 				Array newArray = (Array)array.Clone();
 				for (int i = 0; i < newArray.Length; i++)
 				{
-					if (newArray.GetValue(i) is Object element && map.TryGetValue(element, out Object mappedElement))
+					if (newArray.GetValue(i) is object element)
 					{
-						newArray.SetValue(mappedElement, i);
+						newArray.SetValue(Remap(element, map), i);
 					}
 				}
 				return newArray;
@@ -158,12 +188,28 @@ namespace UnityEngine
 				IList newList = (IList)Activator.CreateInstance(type, value);
 				for (int i = 0; i < newList.Count; i++)
 				{
-					if (newList[i] is Object element && map.TryGetValue(element, out Object mappedElement))
+					if (newList[i] is object element)
 					{
-						newList[i] = mappedElement;
+						newList[i] = Remap(element, map);
 					}
 				}
 				return newList;
+			}
+			if (IsSerializableClass(type))
+			{
+				object copy = Activator.CreateInstance(type, true);
+				for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+				{
+					foreach (FieldInfo f in t.GetFields(AnyInstance))
+					{
+						if (IsCopied(f))
+						{
+							object fieldValue = f.GetValue(value);
+							f.SetValue(copy, fieldValue == null ? null : Remap(fieldValue, map));
+						}
+					}
+				}
+				return copy;
 			}
 			return value;
 		}

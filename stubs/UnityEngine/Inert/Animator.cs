@@ -29,6 +29,7 @@ namespace UnityEngine
 			internal readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
 			internal readonly Dictionary<int, int> integers = new Dictionary<int, int>();
 			internal readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
+			internal readonly Dictionary<int, int> states = new Dictionary<int, int>();
 		}
 
 		private Owned<Parameters> _parameters;
@@ -118,9 +119,17 @@ namespace UnityEngine
 			return Params().layerWeights.TryGetValue(layerIndex, out value) ? value : (layerIndex == 0 ? 1f : 0f);
 		}
 
+		// No controller runs, so a layer stays in the state last played on it (none at first; its tag is unknown).
+		public void Play(string stateName, int layer = -1)
+		{
+			Params().states[Mathf.Max(layer, 0)] = StringToHash(stateName);
+		}
+
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return default(AnimatorStateInfo);
+			int state;
+			Params().states.TryGetValue(layerIndex, out state);
+			return new AnimatorStateInfo { shortNameHash = state };
 		}
 
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)

@@ -14,35 +14,15 @@ namespace UnityEngine
 			_extents = size * 0.5f;
 		}
 
-		public Vector3 center
-		{
-			get { return _center; }
-			set { _center = value; }
-		}
+		public Vector3 center => _center;
 
-		public Vector3 extents
-		{
-			get { return _extents; }
-			set { _extents = value; }
-		}
+		public Vector3 extents => _extents;
 
-		public Vector3 size
-		{
-			get { return _extents * 2f; }
-			set { _extents = value * 0.5f; }
-		}
+		public Vector3 size => _extents * 2f;
 
-		public Vector3 min
-		{
-			get { return _center - _extents; }
-			set { SetMinMax(value, max); }
-		}
+		public Vector3 min => _center - _extents;
 
-		public Vector3 max
-		{
-			get { return _center + _extents; }
-			set { SetMinMax(min, value); }
-		}
+		public Vector3 max => _center + _extents;
 
 		private void SetMinMax(Vector3 min, Vector3 max)
 		{

@@ -25,16 +25,8 @@ namespace UnityEngine
 			_outTangent = outTangent;
 		}
 
-		public float time
-		{
-			get { return _time; }
-			set { _time = value; }
-		}
+		public float time => _time;
 
-		public float value
-		{
-			get { return _value; }
-			set { _value = value; }
-		}
+		public float value => _value;
 	}
 }

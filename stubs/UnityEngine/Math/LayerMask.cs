@@ -18,11 +18,7 @@ namespace UnityEngine
 
 		private int _mask;
 
-		public int value
-		{
-			get { return _mask; }
-			set { _mask = value; }
-		}
+		public int value => _mask;
 
 		// Names not built in get the next free layer from 8 up, kept for the rest of the process.
 		public static int NameToLayer(string layerName)

@@ -12,11 +12,7 @@ namespace UnityEngine
 			_distance = -Vector3.Dot(_normal, inPoint);
 		}
 
-		public Vector3 normal
-		{
-			get { return _normal; }
-			set { _normal = value; }
-		}
+		public Vector3 normal => _normal;
 
 		// Signed: positive on the side the normal points to.
 		public float GetDistanceToPoint(Vector3 point)

@@ -12,16 +12,8 @@ namespace UnityEngine
 			_direction = direction.normalized;
 		}
 
-		public Vector2 origin
-		{
-			get { return _origin; }
-			set { _origin = value; }
-		}
+		public Vector2 origin => _origin;
 
-		public Vector2 direction
-		{
-			get { return _direction; }
-			set { _direction = value.normalized; }
-		}
+		public Vector2 direction => _direction;
 	}
 }

@@ -16,28 +16,12 @@ namespace UnityEngine
 			_height = height;
 		}
 
-		public float x
-		{
-			get { return _x; }
-			set { _x = value; }
-		}
+		public float x => _x;
 
-		public float y
-		{
-			get { return _y; }
-			set { _y = value; }
-		}
+		public float y => _y;
 
-		public float width
-		{
-			get { return _width; }
-			set { _width = value; }
-		}
+		public float width => _width;
 
-		public float height
-		{
-			get { return _height; }
-			set { _height = value; }
-		}
+		public float height => _height;
 	}
 }

@@ -24,6 +24,15 @@ namespace UnityEngine
 		public Vector3 connectedAnchor { get; set; }
 
 		public float breakForce { get; set; } = float.PositiveInfinity;
+
+		// A joint requires a Rigidbody on its object, which the engine adds with it.
+		internal override void OnAttached()
+		{
+			if (GetComponent<Rigidbody>() == null)
+			{
+				gameObject.AddComponent<Rigidbody>();
+			}
+		}
 	}
 
 	public class HingeJoint : Joint
@@ -42,6 +51,15 @@ namespace UnityEngine
 		public Rigidbody2D connectedBody { get; set; }
 
 		public bool enableCollision { get; set; }
+
+		// A 2D joint requires a Rigidbody2D on its object, which the engine adds with it.
+		internal override void OnAttached()
+		{
+			if (GetComponent<Rigidbody2D>() == null)
+			{
+				gameObject.AddComponent<Rigidbody2D>();
+			}
+		}
 	}
 
 	public class AnchoredJoint2D : Joint2D

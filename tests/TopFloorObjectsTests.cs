@@ -1,0 +1,544 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The top floor as its scene would hold it, shared by the top-floor test classes: the room, its
+/// services, table, plates, travellers, selector, rituals and the three magic objects.
+/// </summary>
+internal sealed class TopFloorScene
+{
+	TopFloor _room;
+
+	public TopFloor Room => _room;
+	public Camera Camera => _camera;
+
+	/// <summary>Builds the whole room afresh, wakes it and runs its first frame.</summary>
+	public void Build()
+	{
+		_parts.Clear();
+		BuildTopFloor();
+		StartRoom();
+	}
+
+	public static TopFloorEndingSequenciableSubComponent EndingOf(TopFloorMagicObject magicObject)
+	{
+		return magicObject is TopFloorCube cube ? cube.endingSequence : magicObject is TopFloorFruitPot pot ? pot.endingSequence : ((TopFloorTeaMachine)magicObject).endingSequence;
+	}
+	// ---- scene: serialized fields the inspector would hold ----
+
+	/// <summary>
+	/// Fills the serialized fields left empty, as a scene would: engine parts on child objects,
+	/// assets, curves (linear 0→1 over 1 s), one-element arrays and nested serializable classes.
+	/// References to the game's own behaviours are wired by the tests.
+	/// </summary>
+	static void Fill(object target, Transform owner, HashSet<object> seen = null, int depth = 0)
+	{
+		seen = seen ?? new HashSet<object>(ReferenceEqualityComparer.Instance);
+		if (target == null || !seen.Add(target) || depth > 6)
+		{
+			return;
+		}
+		for (Type t = target.GetType(); t != null && t.Assembly == typeof(Game).Assembly && t != typeof(SubComponent) && t != typeof(MasterBehaviour); t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+				{
+					continue;
+				}
+				object value = f.GetValue(target);
+				if (value == null || (value is UnityEngine.Object o && o == null))
+				{
+					value = NewValue(f.FieldType, owner, f.Name);
+				}
+				if (value == null)
+				{
+					continue;
+				}
+				if (IsGameData(value.GetType()) || value is ScriptableObject)
+				{
+					Fill(value, owner, seen, depth + 1);
+				}
+				else if (value is Array array && (IsGameData(array.GetType().GetElementType()) || typeof(ScriptableObject).IsAssignableFrom(array.GetType().GetElementType())))
+				{
+					for (int i = 0; i < array.Length; i++)
+					{
+						object element = array.GetValue(i) ?? NewValue(array.GetType().GetElementType(), owner, f.Name);
+						Fill(element, owner, seen, depth + 1);
+						array.SetValue(element, i);
+					}
+				}
+				f.SetValue(target, value);
+			}
+		}
+	}
+
+	static bool IsGameData(Type type)
+	{
+		return type.Assembly == typeof(Game).Assembly && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsArray && (type.IsDefined(typeof(SerializableAttribute), false) || type.IsValueType) && !type.IsEnum;
+	}
+
+	static object NewValue(Type type, Transform owner, string name)
+	{
+		if (type == typeof(string))
+		{
+			return "";
+		}
+		if (type == typeof(AnimationCurve))
+		{
+			return new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+		}
+		if (type == typeof(Gradient))
+		{
+			return new Gradient();
+		}
+		if (type.IsArray)
+		{
+			// One element of each fillable kind; arrays of the game's behaviours are wired by the tests.
+			object element = type.GetElementType().IsValueType ? null : NewValue(type.GetElementType(), owner, name);
+			Array array = Array.CreateInstance(type.GetElementType(), element == null ? 0 : 1);
+			if (element != null)
+			{
+				array.SetValue(element, 0);
+			}
+			return array;
+		}
+		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+		{
+			return Activator.CreateInstance(type);
+		}
+		if (type == typeof(GameObject) || type == typeof(Transform))
+		{
+			// A drawn child with one drawn part below it, as scene pivots mostly hold their graphics.
+			GameObject child = Child(owner, name);
+			child.AddComponent<MeshRenderer>();
+			Child(child.transform, name + "End").transform.localPosition = Vector3.down;
+			child.transform.GetChild(0).gameObject.AddComponent<MeshRenderer>();
+			return type == typeof(GameObject) ? child : child.transform;
+		}
+		if (type == typeof(Collider))
+		{
+			return Child(owner, name).AddComponent<BoxCollider>();
+		}
+		if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(Transform).Assembly && !type.IsAbstract)
+		{
+			return Child(owner, name).AddComponent(type);
+		}
+		if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+		{
+			ScriptableObject asset = ScriptableObject.CreateInstance(type);
+			if (asset is SABase sound)
+			{
+				sound.Clips = new[] { new AudioClip { length = 1 } };
+			}
+			return asset;
+		}
+		if (type == typeof(Material))
+		{
+			return new Material((Shader)null);
+		}
+		if (type == typeof(AudioClip))
+		{
+			return new AudioClip { length = 1 };
+		}
+		if (typeof(UnityEngine.Object).IsAssignableFrom(type) && type.Assembly == typeof(Transform).Assembly && type.GetConstructor(Type.EmptyTypes) != null)
+		{
+			return Activator.CreateInstance(type);
+		}
+		if (IsGameData(type) && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
+		{
+			return Activator.CreateInstance(type);
+		}
+		return null;
+	}
+
+	static GameObject Child(Transform parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	readonly List<MonoBehaviour> _parts = new List<MonoBehaviour>();
+	GameObject _scene;
+
+	/// <summary>A game behaviour on its own object under parent (the inactive scene root by default).</summary>
+	T Part<T>(Transform parent = null, string name = null) where T : MonoBehaviour
+	{
+		T part = Child(parent ?? _scene.transform, name ?? typeof(T).Name).AddComponent<T>();
+		_parts.Add(part);
+		return part;
+	}
+
+	/// <summary>
+	/// The top-floor room and the services of its scene, under an inactive root; the room's parts
+	/// are added by the caller, then StartRoom wakes it all.
+	/// </summary>
+	void BuildRoom()
+	{
+		_scene = new GameObject("Scene");
+		_scene.SetActive(false);
+		Camera camera = _camera = Child(_scene.transform, "Main Camera").AddComponent<Camera>();
+		camera.transform.position = new Vector3(0, 0, -10);
+		Part<SimplyTouch>();
+		Part<SimplyAudio>();
+		ShadowManager shadows = Part<ShadowManager>();
+		shadows.shadowPrefab = EngineHost.NewPrefab("Shadow");
+		shadows.shadowPrefab.AddComponent<MeshRenderer>();
+		shadows.shadowPrefab.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		shadows.shadowShapes = Enum.GetValues(typeof(ShadowShapeEnum)).Cast<ShadowShapeEnum>().Select(shape => new ShadowShapeInfo { shadowShape = shape, mesh = new Mesh() }).ToArray();
+		EngineHost.RegisterResource("MysteryLockFilterManager", EngineHost.NewPrefab("MysteryLockFilterManager"));
+
+		LevelData level = ScriptableObject.CreateInstance<LevelData>();
+		level.levelName = "TopFloor";
+		level.levelIndex = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex;
+		Part<LevelManager>().levels = new[] { level };
+		_sceneGui = Part<SceneGUI>();
+		_sceneGui.guiCamera = camera;
+		_sceneGui.overlayGui = Part<OverlayGUI>(_sceneGui.transform);
+		_sceneGui.overlayGui.gameObject.AddComponent<MeshRenderer>();
+		_sceneGui.backButton = Part<UiAnimationCurveButton>(_sceneGui.transform, "BackButton");
+		_sceneGui.backButton.transform.position = new Vector3(100, 100, 0);
+		_sceneGui.backButton.gameObject.AddComponent<BoxCollider>();
+
+		_room = Part<TopFloor>(null, "TopFloor");
+		_room.audioHub = _room.gameObject.AddComponent<TopFloorAudioHub>();
+		_parts.Add(_room.audioHub);
+		_room.playMusicAutomatically = false;
+		_room.guiCamera = camera;
+		_room.uiButton = Part<UiAnimationCurveButton>(null, "DebugButton");
+		_room.uiButton.transform.position = new Vector3(-6, 3, 0);
+		_room.uiButton.gameObject.AddComponent<BoxCollider>();
+		_room.tableTransform = Child(_room.transform, "Table").transform;
+		_room.saveDataController = Part<TopFloorSaveDataController>(_room.transform);
+		Part<MusicPlayer>();
+	}
+
+	/// <summary>The whole room: table, plates, travellers, selector, rituals and the three magic objects.</summary>
+	void BuildTopFloor()
+	{
+		BuildRoom();
+		Transform room = _room.transform;
+		_room.sceneTransform = Child(room, "SceneRoot").transform;
+		_room.tableTransform.position = new Vector3(0, -1, 0);
+
+		_room.cube = Part<TopFloorCube>(room);
+		_room.cube.magicObjectType = TopFloorMagicObject.TopFloorMagicObjectType.Cube;
+		_room.fruitPot = Part<TopFloorFruitPot>(room);
+		_room.fruitPot.magicObjectType = TopFloorMagicObject.TopFloorMagicObjectType.FruitPot;
+		_room.teaMachine = Part<TopFloorTeaMachine>(room);
+		_room.teaMachine.magicObjectType = TopFloorMagicObject.TopFloorMagicObjectType.TeaMachine;
+		_room.teaMachine.gameObject.AddComponent<BoxCollider>();
+
+		TopFloorPlateManager plates = _room.plateManager = Part<TopFloorPlateManager>(room);
+		plates.playerPlate = Plate(TopFloorPlateTarget.Player, new Vector3(0, -1, -2));
+		plates.leftTraverlerPlate = Plate(TopFloorPlateTarget.LeftTraveller, new Vector3(-3, -1, 0));
+		plates.rightTravelerPlate = Plate(TopFloorPlateTarget.RightTraveller, new Vector3(3, -1, 0));
+
+		_room.travellers = new[] { Traveller(TopFloorPlateTarget.LeftTraveller, -4), Traveller(TopFloorPlateTarget.RightTraveller, 4) };
+		_room.travellersManager = Part<TopFloorMonsterManager>(room);
+		_room.travellersManager.leftTraveler = _room.travellers[0];
+		_room.travellersManager.rightTraveler = _room.travellers[1];
+
+		_room.glassManager = Part<TopFloorGlassManager>(room);
+		_room.glassManager.glasses = Enumerable.Range(0, 3).Select(i =>
+		{
+			TopFloorGlass glass = Part<TopFloorGlass>(room, "Glass" + i);
+			glass.gameObject.AddComponent<BoxCollider>();
+			return new TopFloorGlassManager.GlassInfo { glass = glass, fillsNeeded = 1 };
+		}).ToList();
+		_room.fruitManager = Part<TopFloorFruitManager>(room);
+		_room.fruitManager.foodInfos = Foods<TopFloorFruit>();
+		foreach (TopFloorFoodManager.FoodInfo info in _room.fruitManager.foodInfos)
+		{
+			((TopFloorFruit)info.food).jiggleBone = Part<JiggleBone>(info.food.transform);
+		}
+		_room.cubeFoodManager = Part<TopFloorCubeFoodManager>(room);
+		_room.cubeFoodManager.foodInfos = Foods<TopFloorCubeFood>();
+		_room.orbitManager = Part<TopFloorOrbitManager>(room);
+		TopFloorFruitPotObjectManager potObjects = _room.fruitPotObjectManager = Part<TopFloorFruitPotObjectManager>(room);
+		potObjects.orbitManager = _room.orbitManager;
+		potObjects.planet = PotObject<TopFloorFruitPotAstronomicalBody>("Planet");
+		potObjects.planet.isPlantable = true;
+		potObjects.sun = PotObject<TopFloorFruitPotAstronomicalBody>("Sun");
+		potObjects.moon = PotObject<TopFloorFruitPotAstronomicalBody>("Moon");
+		potObjects.cloud = PotObject<TopFloorFruitPotCloud>("Cloud");
+		Fill(_room, room);
+		Child(_room.particlesHub.fruitPotParticles.rainParticles, "Rain").AddComponent<ParticleSystem>();
+		_room.particlesHub.teaMachineParticles.waterStreamParticles = Part<TopFloorWaterStreamParticles>(room);
+		_room.particlesHub.teaMachineParticles.waterStreamParticles.gameObject.AddComponent<ParticleSystemRenderer>().trailMaterial = new Material((Shader)null);
+		Fill(_room.fruitPot, _room.fruitPot.transform);
+		TopFloorFruitPotPlant plant = _room.fruitPot.plant;
+		Child(plant.stem.parentTransform, "Segment0").transform.localPosition = Vector3.up;
+		Child(plant.stem.parentTransform, "Segment1");
+		plant.growLevels = Enumerable.Range(1, 5).Select(level => new TopFloorFruitPotPlant.PlantGrowLevel
+		{
+			growLevel = (TopFloorFruitPotPlant.State)level,
+			animationClip = Clip(plant.bulbAnimation, "grow" + level),
+			idleClip = Clip(plant.bulbAnimation, "idle" + level),
+			pokeClip = Clip(plant.bulbAnimation, "poke" + level),
+			sunReactionClip = Clip(plant.bulbAnimation, "sun" + level),
+		}).ToArray();
+		potObjects.objects = new[] { potObjects.planet, potObjects.sun, potObjects.moon }
+			.Select(body => new TopFloorFruitPotObjectManager.PotObject { potObject = body }).ToList();
+		_room.backgroundColor = Part<topFloorBackgroundColor>(room);
+		_room.backgroundColor.colorSets = new[] { new topFloorBackgroundColor.colorSet(new Gradient(), new Gradient(), new Gradient(), new Gradient()) };
+		_room.window = Part<TopFloorWindow>(room);
+		_room.musicSequencer = Part<TopFloorMusicSequencer>(room);
+		Fill(_room.musicSequencer, room);
+		_room.musicSequencer.corridorInstrument = _room.musicSequencer.topFloorInstruments[0];
+
+		TopFloorEndOfSequenceManager ending = _room.endOfSequenceManager = Part<TopFloorEndOfSequenceManager>(room);
+		ending.fadingQuadBack = Part<TopFloorEndOfSequenceFadingQuad>(ending.transform, "Back");
+		ending.fadingQuadFront = Part<TopFloorEndOfSequenceFadingQuad>(ending.transform, "Front");
+		ending.overlayLightingQuad = Part<TopFloorEndOfSequenceFadingQuad>(ending.transform, "Overlay");
+		foreach (TopFloorEndOfSequenceFadingQuad quad in new[] { ending.fadingQuadBack, ending.fadingQuadFront, ending.overlayLightingQuad })
+		{
+			quad.gameObject.AddComponent<MeshRenderer>();
+		}
+		ending.sequences = new[] { Part<TopFloorEndOfSequence>(ending.transform) };
+		ending.stateInfos = Enum.GetValues(typeof(TopFloorEndOfSequenceManager.State)).Cast<TopFloorEndOfSequenceManager.State>()
+			.Select(state => new TopFloorEndOfSequenceManager.StateInfo { state = state, startDelay = 0.5f }).ToArray();
+
+
+		Transform selectorPivot = Child(room, "SelectorPivot").transform;
+		TopFloorMagicObjectSelector selector = _room.magicObjectSelector = Part<TopFloorMagicObjectSelector>(selectorPivot);
+		selector.touchCollider = selector.gameObject.AddComponent<BoxCollider>();
+		selector.graphicsPivot = Child(selector.transform, "Graphics").transform;
+		Child(selector.graphicsPivot, "Idle");
+		selector.options = new TopFloorMagicObject[] { _room.cube, _room.fruitPot, _room.teaMachine }
+			.Select((magicObject, i) => new TopFloorMagicObjectSelector.MagicObjectOption { targetMagicObject = magicObject, blendShapeIndex = i, scaleFactor = 1, shaderShapeString = "_Shape" + i }).ToArray();
+
+		TopFloorEnterRoomRitual ritual = _room.enterRoomRitual = Part<TopFloorEnterRoomRitual>(room);
+		ritual.openingSequenceIntroAnimation = Child(ritual.transform, "Ritual").AddComponent<Animation>();
+		ritual.openingSequenceIntroAnimation.AddClip(new AnimationClip { length = 3 }, "opening_sequence");
+		ritual.openingSequenceIntroAnimation.AddClip(new AnimationClip { length = 3 }, "ending_sequence");
+		ritual.objectInfos = new[]
+		{
+			RitualObject(TopFloorMagicObject.TopFloorMagicObjectType.TeaMachine, TopFloorPlateTarget.None),
+			RitualObject(TopFloorMagicObject.TopFloorMagicObjectType.None, TopFloorPlateTarget.Player),
+			RitualObject(TopFloorMagicObject.TopFloorMagicObjectType.None, TopFloorPlateTarget.LeftTraveller),
+			RitualObject(TopFloorMagicObject.TopFloorMagicObjectType.None, TopFloorPlateTarget.RightTraveller),
+		};
+		ritual.maskInfos = new[] { new TopFloorEnterRoomRitual.MaskInfo { maskConfiguration = Child(ritual.transform, "Mask").transform } };
+		ritual.endRitualMagicObjectMaskTransform = Child(ritual.transform, "MaskPivot").transform;
+		Child(ritual.endRitualMagicObjectMaskTransform, "Mask");
+		ritual.mainObjectRenderer = Child(Child(ritual.transform, "MainPivot").transform, "Main").AddComponent<SkinnedMeshRenderer>();
+
+		Fill(_room.teaMachine, _room.teaMachine.transform);
+		_room.teaMachine.bouncyBall.shapes = Enum.GetValues(typeof(TopFloorTeaMachineBouncryBall.ShapeType)).Cast<TopFloorTeaMachineBouncryBall.ShapeType>()
+			.Select((shape, i) => new TopFloorTeaMachineBouncryBall.ShapeInfo { shapeType = shape, blendShapeIndex = i }).ToArray();
+		_room.teaMachine.insides.insideSections = new TopFloorTeaMachineSection[3];
+		Fill(_room.teaMachine, _room.teaMachine.transform);
+
+		Fill(_room.cube, _room.cube.transform);
+		Fill(_room.fruitPot, _room.fruitPot.transform);
+		foreach (TopFloorMagicObject magicObject in new TopFloorMagicObject[] { _room.cube, _room.fruitPot, _room.teaMachine })
+		{
+			EndingOf(magicObject).duration = 3;
+			magicObject.puzzleMusicTrack.puzzleMusic = new[] { new TopFloorPuzzleMusic { trackType = TopFloorInstrumentType.Drums } };
+		}
+		_room.musicSequencer.initialInstrumentsPlaying = TopFloorInstrumentType.Synth01;
+
+		// The cube's puzzles are scene objects of their own, started after the plates they read.
+		TopFloorCube cube = _room.cube;
+		cube.inflateCube = new TopFloorCubePuzzle { puzzleBase = Part<TopFloorInflateCube>(room) };
+		cube.jumpCube = new TopFloorCubePuzzle { puzzleBase = Part<TopFloorJumpCube>(room) };
+		cube.unfoldCube = new TopFloorCubePuzzle { puzzleBase = Part<TopFloorUnfoldCube>(room) };
+		TopFloorRythmCube rythm = Part<TopFloorRythmCube>(Child(room, "RythmCubePivot").transform);
+		cube.rythmCube = new TopFloorCubePuzzle { puzzleBase = rythm };
+		Transform beats = Child(rythm.transform.parent, "Sequence").transform;
+		rythm.cubeBeats = new[] { Part<TopFloorRythmCubeBeat>(beats, "Beat0"), Part<TopFloorRythmCubeBeat>(beats, "Beat1") };
+		rythm.cubeBeats[1].transform.position = new Vector3(2, 0, 0);
+		rythm.sequences = new[] { new TopFloorRythmCube.CubeBeatSequence { sequencePivot = beats } };
+		cube.knockCube = new TopFloorCubePuzzle { puzzleBase = Part<TopFloorKnockCube>(room) };
+		_room.cameraController = Part<CameraController>(room);
+		((TopFloorInflateCube)cube.inflateCube.puzzleBase).totalInflationLevels = 3;
+		TopFloorUnfoldCube unfold = (TopFloorUnfoldCube)cube.unfoldCube.puzzleBase;
+		Fill(unfold, unfold.transform);
+		unfold.plateOffsetInfos[0].plateTarget = TopFloorPlateTarget.Player;
+		TopFloorKnockCube knock = (TopFloorKnockCube)cube.knockCube.puzzleBase;
+		knock.cubeFoodSpitSpline = Spline(knock.transform, Vector3.up);
+		Fill(knock, knock.transform);
+		knock.topBall.configurations = Enum.GetValues(typeof(TopFloorKnockCube.State)).Cast<TopFloorKnockCube.State>()
+			.Select(state => new TopFloorKnockCube.TopReceiverBall.BallConfiguration { state = state }).ToArray();
+		knock.cubeFoodPathInfos = _room.cubeFoodManager.foodInfos.Select(info => new TopFloorKnockCube.CubeFoodPathInfo
+		{
+			foodTarget = info.target,
+			spline = Spline(knock.transform, PlateFor(info.target).transform.position),
+		}).ToArray();
+		// A unit cube standing on the table, one face per side, each with its graphics and shadow pivot.
+		unfold.transform.position = new Vector3(0, -0.5f, 0);
+		unfold.graphicsPivot.localPosition = Vector3.zero;
+		// Turned a quarter of a right angle, as the cube rolls along the table's diagonals.
+		unfold.graphicsPivot.localRotation = Quaternion.Euler(0, 45, 0);
+		unfold.facesTransform = new[] { Vector3.up, Vector3.down, Vector3.left, Vector3.right, Vector3.forward, Vector3.back }.Select(side =>
+		{
+			GameObject face = Child(unfold.graphicsPivot, "Face" + side);
+			face.transform.localPosition = side * 0.5f;
+			face.AddComponent<BoxCollider>();
+			Child(face.transform, "Graphics").AddComponent<MeshRenderer>();
+			Child(face.transform, "Shadow").AddComponent<MeshRenderer>();
+			return face.transform;
+		}).ToArray();
+	}
+
+	TopFloorEnterRoomRitual.EnterRoomObjectInfo RitualObject(TopFloorMagicObject.TopFloorMagicObjectType type, TopFloorPlateTarget plate)
+	{
+		GameObject animated = Child(_room.transform, "Animated" + type + plate);
+		animated.AddComponent<MeshRenderer>();
+		return new TopFloorEnterRoomRitual.EnterRoomObjectInfo { animatedTransform = animated.transform, magicObjectType = type, plateType = plate };
+	}
+
+	PlaygroundSplines.PlaygroundSpline Spline(Transform parent, Vector3 end)
+	{
+		PlaygroundSplines.PlaygroundSpline spline = Part<PlaygroundSplines.PlaygroundSpline>(parent);
+		spline.points = new List<Vector3> { Vector3.zero, Vector3.up, end + Vector3.up, end };
+		spline.modes = new List<PlaygroundSplines.BezierControlPointMode> { default, default };
+		return spline;
+	}
+
+	static AnimationClip Clip(Animation animation, string name, float length = 1)
+	{
+		AnimationClip clip = new AnimationClip { name = name, length = length };
+		animation.AddClip(clip, name);
+		return clip;
+	}
+
+	TopFloorPlate PlateFor(TopFloorFoodBase.FoodTarget target)
+	{
+		TopFloorPlateManager plates = _room.plateManager;
+		return target == TopFloorFoodBase.FoodTarget.Player ? plates.playerPlate : target == TopFloorFoodBase.FoodTarget.LeftTraveller ? plates.leftTraverlerPlate : plates.rightTravelerPlate;
+	}
+
+	T PotObject<T>(string name) where T : TopFloorFruitPotObject
+	{
+		T potObject = Part<T>(_room.transform, name);
+		potObject.touchCollider = potObject.gameObject.AddComponent<SphereCollider>();
+		return potObject;
+	}
+
+	/// <summary>One food per plate, in the plate manager's order: left, right, player.</summary>
+	TopFloorFoodManager.FoodInfo[] Foods<T>() where T : TopFloorFoodBase
+	{
+		TopFloorFoodBase.FoodTarget[] targets = { TopFloorFoodBase.FoodTarget.LeftTraveller, TopFloorFoodBase.FoodTarget.RightTraveller, TopFloorFoodBase.FoodTarget.Player };
+		return targets.Select(target =>
+		{
+			// Each food rests on its plate, on a layer the plates look for.
+			T food = Part<T>(_room.transform, typeof(T).Name + target);
+			food.transform.position = PlateFor(target).transform.position + Vector3.up * 0.2f;
+			food.gameObject.AddComponent<SphereCollider>();
+			food.gameObject.layer = 12;
+			return new TopFloorFoodManager.FoodInfo { food = food, target = target };
+		}).ToArray();
+	}
+
+	TopFloorPlate Plate(TopFloorPlateTarget target, Vector3 position)
+	{
+		TopFloorPlate plate = Part<TopFloorPlate>(_room.transform, "Plate" + target);
+		plate.transform.position = position;
+		plate.gameObject.AddComponent<BoxCollider>();
+		plate.plateTarget = target;
+		plate.plateObjectInfos = Enum.GetValues(typeof(TopFloorPlateObjectType)).Cast<TopFloorPlateObjectType>()
+			.Select(type => new TopFloorPlate.PlateObjectInfo { objectType = type, eatingPivot = Child(plate.transform, "Eat" + type).transform }).ToArray();
+		return plate;
+	}
+
+	TopFloorMonster Traveller(TopFloorPlateTarget plate, float x)
+	{
+		TopFloorMonster traveller = Part<TopFloorMonster>(_room.transform, "Traveller" + plate);
+		traveller.transform.position = new Vector3(x, 0, 0);
+		traveller.gameObject.AddComponent<BoxCollider>();
+		traveller.plateTarget = plate;
+		Fill(traveller, traveller.transform);
+		traveller.monsterPatterns.patterns = new[] { TopFloorMagicObject.TopFloorMagicObjectType.Cube, TopFloorMagicObject.TopFloorMagicObjectType.FruitPot, TopFloorMagicObject.TopFloorMagicObjectType.TeaMachine }
+			.Select(type => new TopFloorMonsterPatterns.Pattern { magicObjectType = type, patternName = "_Pattern" + type }).ToArray();
+		return traveller;
+	}
+
+	SceneGUI _sceneGui;
+	Camera _camera;
+
+	/// <summary>Fills the scene, wakes it and the game root (which needs the room), runs Start.</summary>
+	void StartRoom()
+	{
+		HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
+		foreach (MonoBehaviour part in _parts)
+		{
+			Fill(part, part.transform, seen);
+		}
+		_scene.SetActive(true);
+		GameObject root = new GameObject("Game");
+		root.SetActive(false);
+		Game game = root.AddComponent<Game>();
+		game.currentRoom = _room;
+		game.sceneGui = _sceneGui;
+		game.mainCamera = _camera;
+		root.SetActive(true);
+		EngineHost.Frame();
+	}
+}
+
+public class TopFloorObjectsTests : GameTest
+{
+	readonly TopFloorScene _topFloor = new TopFloorScene();
+	TopFloor _room => _topFloor.Room;
+	TopFloorMagicObjectSelector Selector => _room.magicObjectSelector;
+
+	static readonly System.IO.StreamWriter Log = new System.IO.StreamWriter("/tmp/topfloor2-log.txt") { AutoFlush = true };
+
+	/// <summary>A first visit, past the intro ritual: the selector waits for a choice.</summary>
+	void StartTopFloor()
+	{
+		_topFloor.Build();
+		EngineHost.RunSeconds(4, 0.1f);
+	}
+
+	Vector2 ScreenOf(Vector3 world)
+	{
+		Vector3 screen = _topFloor.Camera.WorldToScreenPoint(world);
+		return new Vector2(screen.x, screen.y);
+	}
+
+	/// <summary>Waits for the drifting wheel to show the object, taps it and lets it come out.</summary>
+	T Select<T>(T wanted) where T : TopFloorMagicObject
+	{
+		for (int i = 0; i < 600 && Selector.options[Selector.GetSelectedIndex()].targetMagicObject != wanted; i++)
+		{
+			EngineHost.Frame(0.1f);
+		}
+		Tap(ScreenOf(Selector.transform.position));
+		EngineHost.RunSeconds(1.5f, 0.1f);
+		return wanted;
+	}
+
+	/// <summary>Holds a finger at the world point for the given frames.</summary>
+	static void Hold(Vector2 at, int frames, TouchPhase phase = TouchPhase.Moved)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			EngineHost.SetTouches(Finger(at, phase));
+			EngineHost.Frame();
+		}
+	}
+
+	static void Lift(Vector2 at)
+	{
+		EngineHost.SetTouches(Finger(at, TouchPhase.Ended));
+		EngineHost.Frame();
+		EngineHost.SetTouches();
+		EngineHost.Frame();
+	}
+
+	[Fact]
+	public void Scratch48()
+	{
+		StartTopFloor();
+		TopFloorFruitPot pot = Select(_room.fruitPot);
+		Log.WriteLine($"active {pot.IsActive()} idx {pot.GetCurrentSequenceIndex()} opening {pot.openingSequence.state} pos {pot.transform.position} coll {pot.GetComponent<Collider>()}");
+	}
+}
