@@ -275,6 +275,11 @@ internal sealed class TopFloorScene
 		TopFloorFruitPotPlant plant = _room.fruitPot.plant;
 		Child(plant.stem.parentTransform, "Segment0").transform.localPosition = Vector3.up;
 		Child(plant.stem.parentTransform, "Segment1");
+		// A unit pot with its hole on top; objects orbit it 2 units out.
+		_room.fruitPot.gameObject.AddComponent<BoxCollider>();
+		TopFloorPot.Hole hole = _room.fruitPot.pot.hole;
+		hole.spawnPivot.localPosition = hole.holeTransform.localPosition = Vector3.up * 0.5f;
+		_room.fruitPot.orbitable.radius = 2;
 		plant.growLevels = Enumerable.Range(1, 5).Select(level => new TopFloorFruitPotPlant.PlantGrowLevel
 		{
 			growLevel = (TopFloorFruitPotPlant.State)level,
@@ -539,6 +544,12 @@ public class TopFloorObjectsTests : GameTest
 	{
 		StartTopFloor();
 		TopFloorFruitPot pot = Select(_room.fruitPot);
+		Vector2 lid = ScreenOf(pot.transform.position);
+		Vector2 up = ScreenOf(pot.transform.position + Vector3.up * 1.5f);
+		EngineHost.SetTouches(Finger(lid, TouchPhase.Began));
+		EngineHost.Frame();
+		for (int i = 0; i < 30; i++) { Hold(Vector2.Lerp(lid, up, i / 10f > 1 ? 1 : i / 10f), 1); Log.WriteLine($"{i} opening {pot.openingSequence.state} planting {pot.plantingSequence.state}"); }
+		Lift(up);
 		Log.WriteLine($"active {pot.IsActive()} idx {pot.GetCurrentSequenceIndex()} opening {pot.openingSequence.state} pos {pot.transform.position} coll {pot.GetComponent<Collider>()}");
 	}
 }
