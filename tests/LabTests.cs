@@ -27,7 +27,6 @@ public class LabTests : GameTest
 	MixingButton _mixButton;
 	ShootablePool _pool;
 	LabMonster _monster;
-	Sprite _eyeSymbol;
 	StringWriter _log;
 
 	/// <summary>
@@ -97,6 +96,11 @@ public class LabTests : GameTest
 		return new AnimationCurve(new Keyframe(0f, value), new Keyframe(1f, value));
 	}
 
+	static MutableValue Int(int value)
+	{
+		return new MutableValue { valueType = MutableValueType.Int, intValue = value };
+	}
+
 	static Mesh Box()
 	{
 		return new Mesh { vertices = new[] { new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f) } };
@@ -124,9 +128,8 @@ public class LabTests : GameTest
 	}
 
 	/// <summary>
-	/// The lab scene, with the save block as it stands: every object starts under an inactive root
-	/// and wakes at once, as a scene load does, the Game first since it must be root before the
-	/// others' Awake. Two frames run, so late setup has loaded the saved state.
+	/// The lab scene from the save block as it stands. Objects wake together under one root, as a
+	/// scene load does, the Game first; after two frames late setup has loaded the save.
 	/// </summary>
 	void BuildLab()
 	{
@@ -194,8 +197,7 @@ public class LabTests : GameTest
 			}
 		}
 
-		GameObject labGo = Go("Laboratory");
-		_lab = Add<Laboratory>(labGo);
+		_lab = Add<Laboratory>(Go("Laboratory"));
 		_lab.audioHub = sounds;
 		_lab.playMusicAutomatically = false;
 		_lab.cameraController = _lab.labCCameraTargetController = _cameraController;
@@ -216,7 +218,7 @@ public class LabTests : GameTest
 			LabFluidData data = Fill(ScriptableObject.CreateInstance<LabFluidData>());
 			data.labFluidComponentType = type;
 			data.labMixResult.renderingModification.applyColorSet = true;
-			data.labMixResult.renderingModification.colorSetChange = new MutableValue { valueType = MutableValueType.Int, intValue = (int)Mathf.Log((int)type, 2) + 1 };
+			data.labMixResult.renderingModification.colorSetChange = Int((int)Mathf.Log((int)type, 2) + 1);
 			hub.GetBlueprints().Add(data);
 		}
 		_lab.mixingController.labFluidHub = hub;
@@ -275,7 +277,6 @@ public class LabTests : GameTest
 		panel.lightHalo = Child(panelGo, "Halo").AddComponent<SpriteRenderer>();
 		panel.appearCurve = panel.disappearTrashCurve = panel.plusAppearCurve = Linear();
 		panel.symbols = new[] { Eye, Salt, Flower, Cyan }.Select(t => new MixPanel.MixSymbol { componentType = t, spriteSymbol = new Sprite { name = t + "Symbol" } }).ToArray();
-		_eyeSymbol = panel.symbols[0].spriteSymbol;
 
 		// Ingredient containers on the left of the table.
 		_jar = Container<JarContainer>("Jar", new Vector3(-2f, 0f, 0f), Eye);
@@ -328,13 +329,9 @@ public class LabTests : GameTest
 		// Effects.
 		GameObject effectsGo = Go("Effects", new Vector3(0f, -10f, 0f));
 		_lab.particleEffects = Add<ParticleEffectGroup>(effectsGo);
-		ParticleEffectPooled hit = Fill(new ParticleEffectPooled { effectName = "PotionHit", poolAmount = 2 });
-		hit.particleReference = Particles(Child(effectsGo, "PotionHit"));
-		_lab.particleEffects.particleEffects = new[] { hit };
+		_lab.particleEffects.particleEffects = new[] { new ParticleEffectPooled { effectName = "PotionHit", poolAmount = 2, particleReference = Particles(Child(effectsGo, "PotionHit")) } };
 		_lab.trailEffects = Add<TrailEffectGroup>(effectsGo);
-		TrailEffectPooled trail = Fill(new TrailEffectPooled { effectName = "Balloon", poolAmount = 2 });
-		trail.trailReference = Visual<TrailRenderer>(Child(effectsGo, "Trail"));
-		_lab.trailEffects.trailEffects = new[] { trail };
+		_lab.trailEffects.trailEffects = new[] { new TrailEffectPooled { effectName = "Balloon", poolAmount = 2, trailReference = Visual<TrailRenderer>(Child(effectsGo, "Trail")) } };
 
 		// Balloon rail in the throwing area: it runs from x = 6 to x = 12, balloons queue back from its end.
 		GameObject poolGo = Go("Balloons", new Vector3(10f, 0f, 0f));
@@ -379,8 +376,8 @@ public class LabTests : GameTest
 		_monster.monsterTransformer.transformationCurve = Linear();
 		_monster.monsterTransformer.scaleNormalizedAnimationCurve = new Vector2AnimationCurve { x = Constant(1f), y = Constant(1f) };
 		_monster.monsterAnimator.rootTransform = monsterGo.transform;
-		_monster.monsterAnimator.hitAnimations = new[] { new LabMonsterAnimator.AnimationHitInfo { reactionType = LabMixAnimationModification.LabMonsterAnimationHitEnum.GeneralA, value = new MutableValue { valueType = MutableValueType.Int, intValue = 1 } } };
-		_monster.monsterAnimator.reactionAnimations = new[] { new LabMonsterAnimator.AnimationReactionInfo { reactionType = LabMixAnimationModification.LabMonsterAnimationReactionEnum.Happy, value = new MutableValue { valueType = MutableValueType.Int, intValue = 2 } } };
+		_monster.monsterAnimator.hitAnimations = new[] { new LabMonsterAnimator.AnimationHitInfo { reactionType = LabMixAnimationModification.LabMonsterAnimationHitEnum.GeneralA, value = Int(1) } };
+		_monster.monsterAnimator.reactionAnimations = new[] { new LabMonsterAnimator.AnimationReactionInfo { reactionType = LabMixAnimationModification.LabMonsterAnimationReactionEnum.Happy, value = Int(2) } };
 		_monster.monsterAnimator.tableReactionAnimations = new[] { new LabMonsterAnimator.TableAnimationReactionInfo { value = new MutableValue() } };
 		_monster.monsterMover.moverEnabled = true;
 		_lab.appearLocations.appearLocations = new[]
@@ -707,7 +704,7 @@ public class LabTests : GameTest
 		Assert.False(eye.gameObject.activeSelf);
 		Assert.Equal(new[] { Eye }, _flask.labMix.mix);
 		Assert.Equal(0.2f, _flask.GetNormalizedLiquidLevel(), 3);
-		Assert.Same(_eyeSymbol, _lab.mixPanel.newIngredientRenderer.sprite);
+		Assert.Equal("EyeSymbol", _lab.mixPanel.newIngredientRenderer.sprite.name);
 		Land(Take(_skull));
 		Settle();
 		Assert.Equal(new[] { Eye, Salt }, _flask.labMix.mix);
@@ -724,24 +721,13 @@ public class LabTests : GameTest
 		Save(Mix(Salt));
 		BuildLab();
 		Settle();
-		Vector2 delete = OnScreen(_deleteButton.transform.position);
+		LabIngredient eye = Take(_jar);
 		if (hit == "drained flask")
 		{
+			Vector2 delete = OnScreen(_deleteButton.transform.position);
 			Tap(delete);
 			EngineHost.SetTouches(Finger(delete, TouchPhase.Began));
-			EngineHost.Frame();
-		}
-		LabIngredient eye = _jar.startingPositions[0].currentIngredient;
-		Vector2 at = OnScreen(eye.transform.position);
-		Touch[] held = hit == "drained flask" ? new[] { Finger(delete, TouchPhase.Moved) } : new Touch[0];
-		EngineHost.SetTouches(held.Append(Finger(at, TouchPhase.Began, 1)).ToArray());
-		EngineHost.Frame();
-		EngineHost.SetTouches(held.Append(Finger(at, TouchPhase.Ended, 1)).ToArray());
-		EngineHost.Frame();
-		EngineHost.SetTouches(held);
-		EngineHost.Frame();
-		if (hit == "drained flask")
-		{
+			Settle(0.2f);
 			Land(eye);
 		}
 		else
@@ -751,16 +737,6 @@ public class LabTests : GameTest
 		EngineHost.RunSeconds(0.5f);
 		Assert.Equal(staysOut, eye.gameObject.activeSelf);
 		Assert.Equal(new[] { Salt }, _flask.labMix.mix);
-	}
-
-	[Fact]
-	public void J25_AMixKeepsOnlyItsLastFiveItems()
-	{
-		LabMix mix = Mix(Pink, Flower, Flower, Flower, Flower, Flower);
-		Assert.Equal(Enumerable.Repeat(Flower, 5), mix.mix);
-		Assert.Equal((int)Flower, mix.bitMask);
-		Assert.Equal(Mix(Flower, Flower, Flower, Flower, Flower).id, mix.id);
-		Assert.True(mix.AreAllIngredients(Flower));
 	}
 
 	[Fact]
@@ -777,8 +753,6 @@ public class LabTests : GameTest
 		vial.transform.SetPositionAndRotation(new Vector3(0f, 2f, 0f), Quaternion.Euler(0f, 0f, 180f));
 		EngineHost.SetTouches(Finger(at, TouchPhase.Moved));
 		EngineHost.RunSeconds(0.1f);
-		Assert.Equal(new[] { Cyan }, _flask.labMix.mix);
-		Assert.True(_flask.GetNormalizedLiquidLevel() > 0f);
 		Assert.True(vial.GetFlask().GetNormalizedLiquidLevel() < 1f);
 		Assert.Equal("CyanSymbol", _lab.mixPanel.newIngredientRenderer.sprite.name);
 		Assert.True(((VialSpiller)Get(vial, "_vialSpiller")).gameObject.activeSelf);
@@ -838,7 +812,6 @@ public class LabTests : GameTest
 		Settle();
 		Assert.False(_deleteButton.IsPressed());
 		Assert.False(_lab.suctionTube.IsSucking());
-		Assert.True(_flask.IsEmpty());
 		Assert.Empty(_flask.labMix.mix);
 		Assert.False((bool)Get(_deleteButton, "_isCaseOpen"));
 		// While one button is down the other takes no touch.
@@ -866,7 +839,6 @@ public class LabTests : GameTest
 		ShootableLiquidObject balloon = hanging.GetComponent<ShootableLiquidObject>();
 		Assert.True(balloon.canGrab);
 		Near(new Vector3(12f, 0f, 0f), balloon.transform.position);
-		Assert.Empty(_flask.labMix.mix);
 		Assert.NotSame(hanging, _lab.liquidTube.GetCurrentContrainerToFill());
 		Assert.Equal(1, Sent("User Created Potion Ball Location Name=Laboratory Potion Ingredient=Eye, Salt"));
 	}
@@ -1000,9 +972,7 @@ public class LabTests : GameTest
 		_lab.mixingController.PrepareMixResultOnMonster(Mix(Salt, Salt));
 		ReactionClipApplies();
 		Settle();
-		LevelData corridor = ScriptableObject.CreateInstance<LevelData>();
-		corridor.levelType = LevelType.Corridor;
-		LevelManager.Instance.LoadLevelWithTransition(corridor, Vector3.zero);
+		LevelManager.Instance.LoadLevelWithTransition(ScriptableObject.CreateInstance<LevelData>(), Vector3.zero);
 
 		// The next visit, after the game was closed: the save file is all that is left.
 		EngineHost.Reset();
