@@ -139,8 +139,12 @@ public class TopFloorFruitPot : TopFloorMagicObject, ITopFloorOrbitable {
 
     public void OnOrbitStart(TopFloorOrbitObject orbit)
     {
-        // Duplicates are not checked; Remove takes out only the first matching entry.
-        orbitingObjects.Add(orbit);
+        // An orbit started again without an end (a body set up while hidden, then shot up into
+        // orbit) is listed once, so its one end takes it off.
+        if (!orbitingObjects.Contains(orbit))
+        {
+            orbitingObjects.Add(orbit);
+        }
     }
 
     public void OnOrbitEnd(TopFloorOrbitObject orbit)

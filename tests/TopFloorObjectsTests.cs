@@ -28,6 +28,7 @@ internal sealed class TopFloorScene
 	{
 		return magicObject is TopFloorCube cube ? cube.endingSequence : magicObject is TopFloorFruitPot pot ? pot.endingSequence : ((TopFloorTeaMachine)magicObject).endingSequence;
 	}
+
 	// ---- scene: serialized fields the inspector would hold ----
 
 	/// <summary>
@@ -248,7 +249,15 @@ internal sealed class TopFloorScene
 		_room.glassManager.glasses = Enumerable.Range(0, 3).Select(i =>
 		{
 			TopFloorGlass glass = Part<TopFloorGlass>(room, "Glass" + i);
-			glass.gameObject.AddComponent<BoxCollider>();
+			glass.touchCollider = glass.gameObject.AddComponent<BoxCollider>();
+			// A drawn glass, on a layer the plates look for.
+			glass.gameObject.layer = 13;
+			Fill(glass, glass.transform);
+			// The appear and drop curves run from the machine's head or the release point (1) down
+			// to the table (0); a held glass keeps its height.
+			glass.appearPositionCurve = glass.appearHeightCurve = glass.appearScaleCurve = glass.releaseCurve = glass.upsideDownOffsetCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
+			glass.pickUpCurve = new AnimationCurve(new Keyframe(0, -10));
+			glass.sections.sections[0].pivot.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.up * 0.4f, new Vector3(0.6f, 0.8f, 0.6f)) };
 			return new TopFloorGlassManager.GlassInfo { glass = glass, fillsNeeded = 1 };
 		}).ToList();
 		_room.fruitManager = Part<TopFloorFruitManager>(room);
@@ -260,6 +269,8 @@ internal sealed class TopFloorScene
 		_room.cubeFoodManager = Part<TopFloorCubeFoodManager>(room);
 		_room.cubeFoodManager.foodInfos = Foods<TopFloorCubeFood>();
 		_room.orbitManager = Part<TopFloorOrbitManager>(room);
+		// A tap sends an orbiter off at three times its cruising speed, easing back over a second.
+		_room.orbitManager.tapSpeed = new AnimationCurve(new Keyframe(0, 3), new Keyframe(1, 1));
 		TopFloorFruitPotObjectManager potObjects = _room.fruitPotObjectManager = Part<TopFloorFruitPotObjectManager>(room);
 		potObjects.orbitManager = _room.orbitManager;
 		potObjects.planet = PotObject<TopFloorFruitPotAstronomicalBody>("Planet");
@@ -280,6 +291,15 @@ internal sealed class TopFloorScene
 		TopFloorPot.Hole hole = _room.fruitPot.pot.hole;
 		hole.spawnPivot.localPosition = hole.holeTransform.localPosition = Vector3.up * 0.5f;
 		_room.fruitPot.orbitable.radius = 2;
+		// Its orbit leans toward the camera around a point above the pot.
+		_room.fruitPot.orbitable.orbitTransform.localPosition = Vector3.up * 1.5f;
+		_room.fruitPot.orbitable.orbitTransform.localRotation = Quaternion.Euler(-20, 0, 0);
+		foreach (TopFloorFruitPotAstronomicalBody body in new[] { potObjects.planet, potObjects.sun, potObjects.moon })
+		{
+			body.orbit = new TopFloorOrbitObject { inOrbitOf = _room.fruitPot.transform };
+		}
+		// The planet's seed and ring spin on pivots of their own.
+		_parts.Add(potObjects.planet.gameObject.AddComponent<TopFloorPlanetRotation>());
 		plant.growLevels = Enumerable.Range(1, 5).Select(level => new TopFloorFruitPotPlant.PlantGrowLevel
 		{
 			growLevel = (TopFloorFruitPotPlant.State)level,
@@ -339,6 +359,19 @@ internal sealed class TopFloorScene
 			.Select((shape, i) => new TopFloorTeaMachineBouncryBall.ShapeInfo { shapeType = shape, blendShapeIndex = i }).ToArray();
 		_room.teaMachine.insides.insideSections = new TopFloorTeaMachineSection[3];
 		Fill(_room.teaMachine, _room.teaMachine.transform);
+		// The top sits fully open, 3 units up, over three drawn sections hanging below it; each is
+		// shown at the angle it is twisted to.
+		TopFloorTeaMachine tea = _room.teaMachine;
+		tea.topSemisphereTransform.localPosition = Vector3.up * 3;
+		for (int i = 0; i < 3; i++)
+		{
+			Transform section = tea.insides.insideSections[i].mainPivot;
+			section.SetParent(tea.topSemisphereTransform, false);
+			section.localPosition = Vector3.down * (0.5f + 0.9f * i);
+			section.GetChild(0).localPosition = Vector3.zero;
+			section.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(1.5f, 0.6f, 1.5f)) };
+		}
+		tea.insides.rotationCurve = new AnimationCurve(new Keyframe(-1e5f, -1e5f, 1, 1), new Keyframe(1e5f, 1e5f, 1, 1));
 
 		Fill(_room.cube, _room.cube.transform);
 		Fill(_room.fruitPot, _room.fruitPot.transform);
@@ -494,8 +527,6 @@ public class TopFloorObjectsTests : GameTest
 	TopFloor _room => _topFloor.Room;
 	TopFloorMagicObjectSelector Selector => _room.magicObjectSelector;
 
-	static readonly System.IO.StreamWriter Log = new System.IO.StreamWriter("/tmp/topfloor2-log.txt") { AutoFlush = true };
-
 	/// <summary>A first visit, past the intro ritual: the selector waits for a choice.</summary>
 	void StartTopFloor()
 	{
@@ -521,35 +552,367 @@ public class TopFloorObjectsTests : GameTest
 		return wanted;
 	}
 
-	/// <summary>Holds a finger at the world point for the given frames.</summary>
-	static void Hold(Vector2 at, int frames, TouchPhase phase = TouchPhase.Moved)
+	/// <summary>
+	/// A finger pressed on the world point, moved to the other one over moveFrames, held there for
+	/// holdFrames and lifted; other fingers given are held still throughout.
+	/// </summary>
+	void DragWorld(Vector3 from, Vector3 to, int moveFrames, int holdFrames, params Touch[] held)
 	{
-		for (int i = 0; i < frames; i++)
+		Touch Finger1(Vector3 at, TouchPhase phase) => Finger(ScreenOf(at), phase, 1);
+		EngineHost.SetTouches(held.Append(Finger1(from, TouchPhase.Began)).ToArray());
+		EngineHost.Frame();
+		for (int i = 1; i <= moveFrames + holdFrames; i++)
 		{
-			EngineHost.SetTouches(Finger(at, phase));
+			EngineHost.SetTouches(held.Append(Finger1(Vector3.Lerp(from, to, i / (float)moveFrames), TouchPhase.Moved)).ToArray());
 			EngineHost.Frame();
+		}
+		EngineHost.SetTouches(held.Append(Finger1(to, TouchPhase.Ended)).ToArray());
+		EngineHost.Frame();
+		EngineHost.SetTouches(held);
+		EngineHost.Frame();
+	}
+
+	// ---- J48 ----
+
+	/// <summary>Takes hold of the lid and pulls it up by the given height, held for half a second.</summary>
+	void PullLid(TopFloorFruitPot pot, float height)
+	{
+		DragWorld(pot.transform.position, pot.transform.position + Vector3.up * height, 10, 30);
+	}
+
+	/// <summary>Waits for the pot to shoot its objects out, then drags the body just above the hole.</summary>
+	void DropInHole(TopFloorFruitPot pot, TopFloorFruitPotAstronomicalBody body)
+	{
+		EngineHost.RunSeconds(4, 0.1f);
+		// The finger is held 0.75 units above what it drags.
+		DragWorld(body.transform.position, pot.pot.hole.holeTransform.position + Vector3.up * 1.5f, 20, 40);
+	}
+
+	[Fact]
+	public void J48_PullingTheLidOffLetsAPlanetBePlantedAndEachStageHandsOnToTheNext()
+	{
+		StartTopFloor();
+		TopFloorFruitPot pot = Select(_room.fruitPot);
+		TopFloorFruitPotObjectManager objects = _room.fruitPotObjectManager;
+		Assert.True(pot.openingSequence.IsActive());
+		Assert.False(objects.planet.gameObject.activeSelf);
+
+		// Pulling the lid more than a unit up for over 0.2 s pops it; the pot shoots its objects out.
+		PullLid(pot, 1.5f);
+		Assert.True(pot.openingSequence.IsCompleted());
+		Assert.True(pot.plantingSequence.IsActive());
+		Assert.Equal(1, pot.GetCurrentSequenceIndex());
+		Assert.True(objects.planet.gameObject.activeSelf);
+
+		DropInHole(pot, objects.planet);
+		Assert.True(objects.HasFinishedSpawning());
+		Assert.True(objects.planet.IsPlantedInPlot());
+		EngineHost.RunSeconds(4, 0.1f);
+		Assert.True(pot.plantingSequence.IsCompleted());
+		Assert.False(objects.planet.gameObject.activeSelf);
+		Assert.True(pot.wateringSequence.IsActive());
+
+		// Rain on the bulb, sun and moon near the plant and a held pull on the fruit are long
+		// physical play: those stages are completed through the object's own NextSequence.
+		pot.NextSequence();
+		Assert.True(pot.growingSequence.IsActive());
+		pot.NextSequence();
+		Assert.True(pot.pullingFruitSequence.IsActive());
+		EngineHost.RunSeconds(1, 0.1f);
+		Assert.True(pot.plant.IsFullyGrown());
+		Assert.False(objects.sun.gameObject.activeSelf);
+		pot.NextSequence();
+		Assert.True(pot.puttingFruitOnPlatesSequence.IsActive());
+		Assert.All(_room.fruitManager.foodInfos, info => Assert.True(info.food.HasJumped()));
+		Assert.False(pot.CanReceiveTouches());
+
+		// The fruit sitting on all three plates for two seconds starts the ending.
+		EngineHost.RunSeconds(3, 0.1f);
+		Assert.True(pot.puttingFruitOnPlatesSequence.IsCompleted());
+		Assert.True(pot.endingSequence.IsActive());
+	}
+
+	[Fact]
+	public void TheLidStaysOnForAMissOrAShortPullAndABodyThatIsNoSeedIsPushedBackOutOfThePot()
+	{
+		StartTopFloor();
+		TopFloorFruitPot pot = Select(_room.fruitPot);
+		TopFloorFruitPotObjectManager objects = _room.fruitPotObjectManager;
+
+		Tap(ScreenOf(pot.transform.position + Vector3.right * 3));
+		PullLid(pot, 0.5f);
+		EngineHost.RunSeconds(1, 0.1f);
+		Assert.True(pot.openingSequence.IsActive());
+		Assert.False(objects.planet.gameObject.activeSelf);
+
+		// A quick upward swipe pops it as well.
+		Drag(ScreenOf(pot.transform.position), ScreenOf(pot.transform.position + Vector3.up * 1.2f), 4);
+		EngineHost.Frame();
+		Assert.True(pot.plantingSequence.IsActive());
+
+		DropInHole(pot, objects.sun);
+		Assert.True(objects.sun.IsPlantedInPlot());
+		EngineHost.RunSeconds(4, 0.1f);
+		Assert.False(objects.sun.IsPlantedInPlot());
+		Assert.True(objects.sun.gameObject.activeSelf);
+		Assert.True(pot.plantingSequence.IsActive());
+	}
+
+	// ---- J49 ----
+
+	Vector3 _openGrip;
+
+	/// <summary>Takes hold of the closed machine's top and pulls it up; the finger stays down.</summary>
+	void PullOpen(TopFloorTeaMachine tea, float height)
+	{
+		Vector3 top = tea.topSemisphereTransform.position;
+		_openGrip = top + Vector3.up * height;
+		EngineHost.SetTouches(Finger(ScreenOf(top), TouchPhase.Began));
+		EngineHost.Frame();
+		for (int i = 1; i <= 150; i++)
+		{
+			EngineHost.SetTouches(OpenHold);
+			EngineHost.Frame();
+			_openGrip = top + Vector3.up * height * Mathf.Min(1, i / 30f);
 		}
 	}
 
-	static void Lift(Vector2 at)
+	Touch OpenHold => Finger(ScreenOf(_openGrip), TouchPhase.Moved);
+
+	void LetGo()
 	{
-		EngineHost.SetTouches(Finger(at, TouchPhase.Ended));
+		EngineHost.SetTouches(Finger(ScreenOf(_openGrip), TouchPhase.Ended));
 		EngineHost.Frame();
 		EngineHost.SetTouches();
 		EngineHost.Frame();
 	}
 
+	/// <summary>Signed degrees from the section's face to the nearer of the faces toward or away from the camera.</summary>
+	static float Misalignment(TopFloorTeaMachineSection section)
+	{
+		Vector3 forward = section.mainPivot.forward;
+		return Mathf.DeltaAngle(0, Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg * 2) / 2;
+	}
+
+	/// <summary>
+	/// While the machine is held open, twists each section sideways with a second finger until it
+	/// faces the camera, a few rounds over, as a twist also turns some of the others.
+	/// </summary>
+	void TwistSectionsIntoLine(TopFloorTeaMachine tea)
+	{
+		for (int round = 0; round < 4; round++)
+		{
+			foreach (TopFloorTeaMachineSection section in tea.insides.insideSections.Where(section => Mathf.Abs(Misalignment(section)) > 15))
+			{
+				Vector3 at = section.mainPivot.position;
+				EngineHost.SetTouches(OpenHold, Finger(ScreenOf(at), TouchPhase.Began, 1));
+				EngineHost.Frame();
+				for (int i = 0; i < 200 && Mathf.Abs(Misalignment(section)) > 5; i++)
+				{
+					at += Vector3.right * (Misalignment(section) > 0 ? -0.05f : 0.05f);
+					EngineHost.SetTouches(OpenHold, Finger(ScreenOf(at), TouchPhase.Moved, 1));
+					EngineHost.Frame();
+				}
+				DragWorld(at, at, 1, 20, OpenHold);
+			}
+		}
+	}
+
 	[Fact]
-	public void Scratch48()
+	public void J49_PullingTheMachineOpenAndTwistingItsSectionsIntoLineStartsThePump()
+	{
+		StartTopFloor();
+		TopFloorTeaMachine tea = Select(_room.teaMachine);
+		Assert.True(tea.open.IsActive());
+
+		// The top sticks under each section until it pops up, then opens past 70%.
+		PullOpen(tea, 4);
+		Assert.True(tea.open.IsCompleted());
+		Assert.Equal(1, tea.open.GetOpenAmmount(), 2);
+		Assert.True(tea.unlockByDragSequence.IsActive());
+		Assert.All(tea.insides.insideSections, section => Assert.True(section.IsVisible()));
+
+		TwistSectionsIntoLine(tea);
+		for (int i = 0; i < 200 && !tea.pumpingSequence.IsActive(); i++)
+		{
+			EngineHost.SetTouches(OpenHold);
+			EngineHost.Frame();
+		}
+		Assert.True(tea.unlockByDragSequence.IsCompleted());
+		Assert.True(tea.pumpingSequence.IsActive());
+		Assert.True(tea.legs.areLegsUnfolded);
+		LetGo();
+
+		// Ten full squeezes of the pump and the pouring walk are long physical play: those stages
+		// are completed through the object's own NextSequence.
+		tea.NextSequence();
+		Assert.True(tea.pouringTeaSequence.IsActive());
+		tea.NextSequence();
+		Assert.True(tea.puttingGlassesOnPlatesSequence.IsActive());
+		Assert.True(_room.glassManager.AreAllGlassesFilled());
+		Assert.All(_room.glassManager.glasses.Where(info => info.glass != null), info => Assert.True(info.glass.gameObject.activeSelf));
+		Assert.False(tea.CanReceiveTouches());
+	}
+
+	[Fact]
+	public void AMachineLetGoBeforeItIsOpenClosesAgainAndAwaitsTheNextPull()
+	{
+		StartTopFloor();
+		TopFloorTeaMachine tea = Select(_room.teaMachine);
+
+		// A finger far from the machine does not take hold of it.
+		PullOpen(tea, 0);
+		LetGo();
+		DragWorld(tea.transform.position + Vector3.right * 4, tea.transform.position + Vector3.right * 4 + Vector3.up * 4, 10, 30);
+		Assert.Equal(0, tea.open.GetOpenAmmount(), 2);
+
+		// Held at half height the top stops under the second section; let go, it closes.
+		PullOpen(tea, 1.5f);
+		Assert.True(tea.open.IsActive());
+		Assert.InRange(tea.open.GetOpenAmmount(), 0.1f, 0.5f);
+		LetGo();
+		EngineHost.RunSeconds(1, 0.1f);
+		Assert.Equal(0, tea.open.GetOpenAmmount(), 2);
+		Assert.True(tea.open.IsActive());
+		Assert.All(tea.insides.insideSections, section => Assert.False(section.IsVisible()));
+
+		PullOpen(tea, 4);
+		Assert.True(tea.unlockByDragSequence.IsActive());
+	}
+
+	// ---- J50 ----
+
+	/// <summary>
+	/// Drags the glasses from the heap where the machine threw them onto the plates; the plate
+	/// nearest the heap on screen comes last, as a glass on it would stand in the way.
+	/// </summary>
+	void GlassesOntoPlates()
+	{
+		Vector3 heap = _room.glassManager.glasses[0].glass.touchCollider.bounds.center;
+		foreach (TopFloorPlate plate in _room.plateManager.plates.OrderByDescending(plate => (ScreenOf(plate.transform.position) - ScreenOf(heap)).magnitude))
+		{
+			Vector3 target = plate.transform.position;
+			target.y = heap.y;
+			DragWorld(heap, target, 30, 30);
+			EngineHost.RunSeconds(1, 0.1f);
+		}
+	}
+
+	TopFloorTeaMachine TeaReadyToServe()
+	{
+		StartTopFloor();
+		TopFloorTeaMachine tea = Select(_room.teaMachine);
+		while (!tea.puttingGlassesOnPlatesSequence.IsActive())
+		{
+			tea.NextSequence();
+		}
+		EngineHost.RunSeconds(2, 0.1f);
+		return tea;
+	}
+
+	[Fact]
+	public void J50_GlassesDraggedOntoThePlatesStartTheFeastAndTappingYourOwnGlassDrinksIt()
+	{
+		TopFloorTeaMachine tea = TeaReadyToServe();
+		TopFloorPlateManager plates = _room.plateManager;
+		Assert.Equal(0, plates.GetNumberOfReadyPlates());
+
+		GlassesOntoPlates();
+		Assert.Equal(3, plates.GetNumberOfReadyPlates());
+		Assert.All(plates.plates, plate => Assert.Equal(TopFloorPlateObjectType.Glass, plate.GetPlateObject().GetPlateObjectType()));
+		EngineHost.RunSeconds(2, 0.1f);
+		Assert.True(tea.puttingGlassesOnPlatesSequence.IsCompleted());
+		Assert.True(tea.endingSequence.IsActive());
+
+		// Once the feast begins the player's glass rises to its eating pivot; each tap is a sip.
+		TopFloorGlass mine = (TopFloorGlass)plates.playerPlate.GetPlateObject();
+		EngineHost.RunSeconds(1.5f, 0.1f);
+		Assert.True(mine.IsFilled());
+		Tap(ScreenOf(mine.touchCollider.bounds.center));
+		Assert.False(mine.IsFilled());
+		Assert.All(plates.plates.Where(plate => plate != plates.playerPlate), plate => Assert.True(((TopFloorGlass)plate.GetPlateObject()).IsFilled()));
+	}
+
+	[Fact]
+	public void AGlassDroppedBesideThePlatesLeavesThemWaitingAndTheTeaUnserved()
+	{
+		TopFloorTeaMachine tea = TeaReadyToServe();
+		Vector3 heap = _room.glassManager.glasses[0].glass.touchCollider.bounds.center;
+		DragWorld(heap, heap + Vector3.right * 1.5f, 30, 30);
+		EngineHost.RunSeconds(4, 0.1f);
+		Assert.Equal(0, _room.plateManager.GetNumberOfReadyPlates());
+		Assert.All(_room.plateManager.plates, plate => Assert.False(plate.HaveItem()));
+		Assert.True(tea.puttingGlassesOnPlatesSequence.IsActive());
+	}
+
+	// ---- J52 ----
+
+	[Fact]
+	public void J52_AnIdleTravellerTappedIsPokedAndAPlanetDraggedOverToItOrbitsIt()
+	{
+		StartTopFloor();
+		TopFloorMonster traveller = _room.travellers[1];
+		Animator animator = traveller.monsterAnimator.animator;
+
+		// Busy (in no idle state) the traveller lets the tap pass.
+		Tap(ScreenOf(traveller.transform.position));
+		Assert.False(animator.GetBool("ReactionPoke"));
+		// The engine's controller would rest in a state tagged idle; the stand-in has none, so the
+		// test puts the traveller's animator there, as the engine would.
+		animator.Play("IdlingHigh");
+		EngineHost.Frame();
+		Tap(ScreenOf(traveller.transform.position));
+		Assert.True(animator.GetBool("ReactionPoke"));
+
+		TopFloorFruitPot pot = Select(_room.fruitPot);
+		PullLid(pot, 1.5f);
+		EngineHost.RunSeconds(4, 0.1f);
+		TopFloorFruitPotAstronomicalBody planet = _room.fruitPotObjectManager.planet;
+		Assert.Same(pot.transform, planet.orbit.inOrbitOf);
+		Assert.True(planet.orbit.IsInOrbit());
+		Assert.Contains(planet.orbit, pot.orbitingObjects);
+
+		// Dragged out of its orbit and let go near the traveller, it circles the traveller instead.
+		DragWorld(planet.transform.position, traveller.transform.position + Vector3.up * 2, 30, 30);
+		Assert.Same(traveller.transform, planet.orbit.inOrbitOf);
+		Assert.DoesNotContain(planet.orbit, pot.orbitingObjects);
+		EngineHost.RunSeconds(3);
+		Assert.InRange(Vector3.Distance(planet.transform.position, traveller.transform.position), 0.3f, 3f);
+	}
+
+	[Fact]
+	public void ATappedPlanetSpeedsAlongItsOrbitAndItsSeedStopsSpinningWhileHeld()
 	{
 		StartTopFloor();
 		TopFloorFruitPot pot = Select(_room.fruitPot);
-		Vector2 lid = ScreenOf(pot.transform.position);
-		Vector2 up = ScreenOf(pot.transform.position + Vector3.up * 1.5f);
-		EngineHost.SetTouches(Finger(lid, TouchPhase.Began));
+		PullLid(pot, 1.5f);
+		EngineHost.RunSeconds(6, 0.1f);
+		TopFloorFruitPotAstronomicalBody planet = _room.fruitPotObjectManager.planet;
+		TopFloorPlanetRotation rotation = planet.GetComponent<TopFloorPlanetRotation>();
+
+		// Cruising at 1.2 units a second on an orbit of radius 2: about 34 degrees a second.
+		float cruising = Mathf.Abs(planet.orbit.GetCurrentAngularVelocity());
+		Assert.InRange(cruising, 30, 40);
+		Tap(ScreenOf(planet.transform.position));
+		Assert.InRange(Mathf.Abs(planet.orbit.GetCurrentAngularVelocity()), 2 * cruising, 4 * cruising);
+
+		// Untouched the seed spins at 90 degrees a second; held, it slows to a stop.
+		float SeedTurn()
+		{
+			Quaternion before = rotation.seedPivot.rotation;
+			EngineHost.Frame();
+			return Quaternion.Angle(before, rotation.seedPivot.rotation);
+		}
+		Assert.InRange(SeedTurn(), 1.4f, 1.6f);
+		Vector2 at = ScreenOf(planet.transform.position);
+		EngineHost.SetTouches(Finger(at, TouchPhase.Began));
 		EngineHost.Frame();
-		for (int i = 0; i < 30; i++) { Hold(Vector2.Lerp(lid, up, i / 10f > 1 ? 1 : i / 10f), 1); Log.WriteLine($"{i} opening {pot.openingSequence.state} planting {pot.plantingSequence.state}"); }
-		Lift(up);
-		Log.WriteLine($"active {pot.IsActive()} idx {pot.GetCurrentSequenceIndex()} opening {pot.openingSequence.state} pos {pot.transform.position} coll {pot.GetComponent<Collider>()}");
+		for (int i = 0; i < 40; i++)
+		{
+			EngineHost.SetTouches(Finger(at, TouchPhase.Moved));
+			EngineHost.Frame();
+		}
+		Assert.True(planet.orbit.IsTouched());
+		Assert.InRange(SeedTurn(), 0, 0.01f);
 	}
 }

@@ -119,7 +119,8 @@ namespace UnityEngine
 			return Params().layerWeights.TryGetValue(layerIndex, out value) ? value : (layerIndex == 0 ? 1f : 0f);
 		}
 
-		// No controller runs, so a layer stays in the state last played on it (none at first; its tag is unknown).
+		// No controller runs, so a layer stays in the state last played on it (none at first). With no
+		// controller to hold tags, a state reads as tagged with its own name.
 		public void Play(string stateName, int layer = -1)
 		{
 			Params().states[Mathf.Max(layer, 0)] = StringToHash(stateName);
@@ -129,7 +130,7 @@ namespace UnityEngine
 		{
 			int state;
 			Params().states.TryGetValue(layerIndex, out state);
-			return new AnimatorStateInfo { shortNameHash = state };
+			return new AnimatorStateInfo { shortNameHash = state, tagHash = state };
 		}
 
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
