@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine.Component, UnityEngine.Behaviour): what a component reaches through its GameObject.
-using System;
-
 namespace UnityEngine
 {
 	public class Component : Object
@@ -33,11 +31,6 @@ namespace UnityEngine
 			return _gameObject.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return _gameObject.GetComponent(type);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return _gameObject.GetComponents<T>();
@@ -46,11 +39,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false)
 		{
 			return _gameObject.GetComponentInChildren<T>(includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive = false)
-		{
-			return _gameObject.GetComponentInChildren(type, includeInactive);
 		}
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)

@@ -25,7 +25,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour _owner;
-		internal readonly IEnumerator _routine;
 		internal readonly string _methodName;
 		// Nested IEnumerators run on top of the routine that yielded them.
 		internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
@@ -38,7 +37,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			_owner = owner;
-			_routine = routine;
 			_methodName = methodName;
 			_stack.Push(routine);
 		}

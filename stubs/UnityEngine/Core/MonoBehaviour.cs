@@ -44,17 +44,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in _coroutines.ToArray())
-			{
-				if (c._routine == routine)
-				{
-					Lifecycle.StopCoroutine(c);
-				}
-			}
-		}
-
 		public void StopCoroutine(string methodName)
 		{
 			foreach (Coroutine c in _coroutines.ToArray())

@@ -72,11 +72,6 @@ namespace UnityEngine
 			return Cloning.Instantiate(original, null, false, true, position, rotation);
 		}
 
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return Cloning.Instantiate(original, parent, true, true, position, rotation);
-		}
-
 		// Marks now; removed at the end of the frame once the delay has passed.
 		public static void Destroy(Object obj, float t = 0f)
 		{
@@ -126,24 +121,12 @@ namespace UnityEngine
 			}
 			return result;
 		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return Lifecycle.FindObjects(type, false).ToArray();
-		}
 	}
 
 	[Flags]
 	public enum HideFlags
 	{
 		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
 		HideAndDontSave = 61
 	}
 }

@@ -42,7 +42,6 @@ namespace UnityEngine
 		public static float timeScale
 		{
 			get { return _timeScale; }
-			set { _timeScale = value; }
 		}
 
 		internal static void Advance(float unscaledDelta)

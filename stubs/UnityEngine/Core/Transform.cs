@@ -36,11 +36,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform p)
-		{
-			SetParent(p, true);
-		}
-
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p is not null && p._destroyed)
@@ -166,7 +161,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles
 		{
 			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 localEulerAngles
@@ -302,7 +296,7 @@ namespace UnityEngine
 	{
 		public Vector2 anchoredPosition { get; set; }
 
-		public Vector2 sizeDelta { get; set; }
+		public Vector2 sizeDelta { get; }
 	}
 
 	public enum Space

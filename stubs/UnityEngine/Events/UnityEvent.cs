@@ -18,11 +18,6 @@ namespace UnityEngine.Events
 			_listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			_listeners.Remove(call);
-		}
-
 		public void Invoke(T0 arg0)
 		{
 			foreach (UnityAction<T0> call in _listeners.ToArray())
@@ -40,11 +35,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0, T1> call)
 		{
 			_listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0, T1> call)
-		{
-			_listeners.Remove(call);
 		}
 
 		public void Invoke(T0 arg0, T1 arg1)

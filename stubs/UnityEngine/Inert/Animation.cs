@@ -17,8 +17,7 @@ namespace UnityEngine
 
 	public enum AnimationBlendMode
 	{
-		Blend = 0,
-		Additive = 1
+		Blend = 0
 	}
 
 	public class AnimationClip : Object
@@ -164,7 +163,7 @@ namespace UnityEngine
 		private readonly List<KeyValuePair<string, AnimationClip>> _clips = new List<KeyValuePair<string, AnimationClip>>();
 		private Owned<Playback> _playback;
 
-		public AnimationClip clip { get; set; }
+		public AnimationClip clip { get; }
 
 		public AnimationState this[string name]
 		{
@@ -302,29 +301,6 @@ namespace UnityEngine
 			}
 			Runtime().clones.Clear();
 			Runtime().queue.Clear();
-		}
-
-		public void Stop(string name)
-		{
-			Advance();
-			foreach (AnimationState state in AllStates())
-			{
-				if (state.stateName == name)
-				{
-					StopState(state);
-				}
-			}
-			Runtime().clones.RemoveAll(state => state.stateName == name);
-			Runtime().queue.RemoveAll(state => state.stateName == name);
-		}
-
-		public void Rewind()
-		{
-			Advance();
-			foreach (AnimationState state in AllStates())
-			{
-				state.currentTime = 0f;
-			}
 		}
 
 		public void Rewind(string name)

@@ -102,21 +102,9 @@ namespace UnityEngine
 			Params().integers[id] = value;
 		}
 
-		public int GetInteger(int id)
-		{
-			int value;
-			return Params().integers.TryGetValue(id, out value) ? value : 0;
-		}
-
 		public void SetLayerWeight(int layerIndex, float weight)
 		{
 			Params().layerWeights[layerIndex] = weight;
-		}
-
-		public float GetLayerWeight(int layerIndex)
-		{
-			float value;
-			return Params().layerWeights.TryGetValue(layerIndex, out value) ? value : (layerIndex == 0 ? 1f : 0f);
 		}
 
 		// No controller runs, so a layer stays in the state last played on it (none at first). With no

@@ -6,16 +6,12 @@ namespace UnityEngine
 	public enum AudioDataLoadState
 	{
 		Unloaded = 0,
-		Loading = 1,
-		Loaded = 2,
-		Failed = 3
+		Loaded = 2
 	}
 
 	public enum AudioRolloffMode
 	{
-		Logarithmic = 0,
-		Linear = 1,
-		Custom = 2
+		Logarithmic = 0
 	}
 
 	public class AudioClip : Object
@@ -97,7 +93,6 @@ namespace UnityEngine
 		public int timeSamples
 		{
 			get { return (int)(time * SampleRate); }
-			set { time = value / (float)SampleRate; }
 		}
 
 		// Starts from the time set while stopped, or from the beginning when already playing.

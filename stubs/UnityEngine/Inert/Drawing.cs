@@ -3,15 +3,7 @@ namespace UnityEngine
 {
 	public enum TextAnchor
 	{
-		UpperLeft = 0,
-		UpperCenter = 1,
-		UpperRight = 2,
-		MiddleLeft = 3,
-		MiddleCenter = 4,
-		MiddleRight = 5,
-		LowerLeft = 6,
-		LowerCenter = 7,
-		LowerRight = 8
+		UpperLeft = 0
 	}
 
 	public static class Graphics
@@ -99,7 +91,7 @@ namespace UnityEngine
 
 	public class GUIStyle
 	{
-		public GUIStyleState normal { get; set; } = new GUIStyleState();
+		public GUIStyleState normal { get; } = new GUIStyleState();
 		public TextAnchor alignment { get; set; }
 	}
 }

@@ -66,11 +66,6 @@ namespace UnityEngine
 			set { SetColor("_Color", value); }
 		}
 
-		public bool HasProperty(string name)
-		{
-			return HasProperty(Shader.PropertyToID(name));
-		}
-
 		public bool HasProperty(int nameID)
 		{
 			return _floats.ContainsKey(nameID) || _colors.ContainsKey(nameID) || _vectors.ContainsKey(nameID) || _textures.ContainsKey(nameID) || _floatArrays.ContainsKey(nameID);
@@ -97,20 +92,9 @@ namespace UnityEngine
 			return _floats.TryGetValue(nameID, out value) ? value : 0f;
 		}
 
-		// Integers share the float storage, as in the engine.
-		public void SetInt(string name, int value)
-		{
-			SetFloat(name, value);
-		}
-
 		public void SetInt(int nameID, int value)
 		{
 			SetFloat(nameID, value);
-		}
-
-		public int GetInt(string name)
-		{
-			return (int)GetFloat(name);
 		}
 
 		public int GetInt(int nameID)
@@ -149,17 +133,6 @@ namespace UnityEngine
 			_vectors[nameID] = value;
 		}
 
-		public Vector4 GetVector(string name)
-		{
-			return GetVector(Shader.PropertyToID(name));
-		}
-
-		public Vector4 GetVector(int nameID)
-		{
-			Vector4 value;
-			return _vectors.TryGetValue(nameID, out value) ? value : default(Vector4);
-		}
-
 		public void SetTexture(string name, Texture value)
 		{
 			SetTexture(Shader.PropertyToID(name), value);
@@ -168,11 +141,6 @@ namespace UnityEngine
 		public void SetTexture(int nameID, Texture value)
 		{
 			_textures[nameID] = value;
-		}
-
-		public Texture GetTexture(string name)
-		{
-			return GetTexture(Shader.PropertyToID(name));
 		}
 
 		public Texture GetTexture(int nameID)
@@ -191,27 +159,6 @@ namespace UnityEngine
 			_floatArrays[nameID] = (float[])values.Clone();
 		}
 
-		public void SetFloatArray(string name, List<float> values)
-		{
-			SetFloatArray(Shader.PropertyToID(name), values.ToArray());
-		}
-
-		public void SetFloatArray(int nameID, List<float> values)
-		{
-			SetFloatArray(nameID, values.ToArray());
-		}
-
-		public float[] GetFloatArray(string name)
-		{
-			return GetFloatArray(Shader.PropertyToID(name));
-		}
-
-		public float[] GetFloatArray(int nameID)
-		{
-			float[] values;
-			return _floatArrays.TryGetValue(nameID, out values) ? (float[])values.Clone() : null;
-		}
-
 		public void EnableKeyword(string keyword)
 		{
 			_keywords.Add(keyword);
@@ -220,11 +167,6 @@ namespace UnityEngine
 		public void DisableKeyword(string keyword)
 		{
 			_keywords.Remove(keyword);
-		}
-
-		public bool IsKeywordEnabled(string keyword)
-		{
-			return _keywords.Contains(keyword);
 		}
 
 		public bool SetPass(int pass)
@@ -237,11 +179,6 @@ namespace UnityEngine
 	public class MaterialPropertyBlock
 	{
 		public Color GetColor(string name)
-		{
-			return default(Color);
-		}
-
-		public Color GetColor(int nameID)
 		{
 			return default(Color);
 		}

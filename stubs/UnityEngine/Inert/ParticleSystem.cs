@@ -7,8 +7,7 @@ namespace UnityEngine
 	{
 		None = 0,
 		Disable = 1,
-		Destroy = 2,
-		Callback = 3
+		Destroy = 2
 	}
 
 	public enum ParticleSystemStopBehavior
@@ -20,9 +19,7 @@ namespace UnityEngine
 	public enum ParticleSystemTriggerEventType
 	{
 		Inside = 0,
-		Outside = 1,
-		Enter = 2,
-		Exit = 3
+		Enter = 2
 	}
 
 	public class ParticleSystem : Component
@@ -180,7 +177,7 @@ namespace UnityEngine
 
 		public struct Particle
 		{
-			public Vector3 position { get; set; }
+			public Vector3 position { get; }
 
 			public Color32 GetCurrentColor(ParticleSystem system)
 			{
@@ -292,7 +289,6 @@ namespace UnityEngine
 			public bool enabled
 			{
 				get { return _system._trailsEnabled; }
-				set { _system._trailsEnabled = value; }
 			}
 
 			public MinMaxGradient colorOverTrail

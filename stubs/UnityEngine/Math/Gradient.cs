@@ -17,16 +17,6 @@ namespace UnityEngine
 		};
 
 		// Copies; set the whole array to change keys.
-		public GradientColorKey[] colorKeys
-		{
-			get { return (GradientColorKey[])_colorKeys.Clone(); }
-			set
-			{
-				_colorKeys = (GradientColorKey[])value.Clone();
-				Array.Sort(_colorKeys, (a, b) => a.time.CompareTo(b.time));
-			}
-		}
-
 		public GradientAlphaKey[] alphaKeys
 		{
 			get { return (GradientAlphaKey[])_alphaKeys.Clone(); }

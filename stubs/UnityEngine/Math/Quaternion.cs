@@ -60,10 +60,6 @@ namespace UnityEngine
 				}
 				return new Vector3(WrapDegrees(ex), WrapDegrees(ey), WrapDegrees(ez));
 			}
-			set
-			{
-				this = Euler(value);
-			}
 		}
 
 		private static float WrapDegrees(double radians)

@@ -8,9 +8,6 @@ namespace UnityEngine
 	{
 		private static readonly List<Camera> _cameras = new List<Camera>();
 
-		private float _aspect;
-		private bool _aspectSet;
-
 		public float fieldOfView { get; set; } = 60f;
 
 		public float fov
@@ -19,20 +16,15 @@ namespace UnityEngine
 			set { fieldOfView = value; }
 		}
 
-		public float nearClipPlane { get; set; } = 0.3f;
+		public float nearClipPlane { get; } = 0.3f;
 
 		public int eventMask { get; set; } = -1;
 
-		public int cullingMask { get; set; } = -1;
+		public int cullingMask { get; } = -1;
 
 		public float aspect
 		{
-			get { return _aspectSet ? _aspect : (float)Screen.width / Screen.height; }
-			set
-			{
-				_aspect = value;
-				_aspectSet = true;
-			}
+			get { return (float)Screen.width / Screen.height; }
 		}
 
 		public static Camera main

@@ -200,7 +200,7 @@ namespace UnityEngine
 	// Queries use its bounding rectangle.
 	public class CapsuleCollider2D : Collider2D
 	{
-		public Vector2 size { get; set; } = new Vector2(0.5f, 1f);
+		public Vector2 size { get; } = new Vector2(0.5f, 1f);
 
 		public override Bounds bounds
 		{

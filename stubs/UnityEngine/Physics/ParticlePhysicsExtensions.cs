@@ -6,13 +6,13 @@ namespace UnityEngine
 {
 	public struct ParticleCollisionEvent
 	{
-		public Component colliderComponent { get; set; }
+		public Component colliderComponent { get; }
 
-		public Vector3 intersection { get; set; }
+		public Vector3 intersection { get; }
 
-		public Vector3 normal { get; set; }
+		public Vector3 normal { get; }
 
-		public Vector3 velocity { get; set; }
+		public Vector3 velocity { get; }
 	}
 
 	public static class ParticlePhysicsExtensions

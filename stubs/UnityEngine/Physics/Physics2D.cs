@@ -21,11 +21,6 @@ namespace UnityEngine
 		public Vector2 point { get; set; }
 
 		public Vector2 normal { get; set; }
-
-		public static implicit operator bool(RaycastHit2D hit)
-		{
-			return hit.collider != null;
-		}
 	}
 
 	public struct ContactFilter2D

@@ -46,13 +46,11 @@ namespace UnityEngine
 		public Vector3 position
 		{
 			get { return transform.position; }
-			set { transform.position = value; }
 		}
 
 		public Quaternion rotation
 		{
 			get { return transform.rotation; }
-			set { transform.rotation = value; }
 		}
 
 		public void MovePosition(Vector3 position)

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
 		public UnityEvent onClick
 		{
 			get { return Owned<UnityEvent>.Get(ref _onClick, this, original => new UnityEvent()); }
-			set { Owned<UnityEvent>.Set(ref _onClick, this, value); }
 		}
 	}
 
@@ -28,7 +27,6 @@ namespace UnityEngine.UI
 		public ToggleEvent onValueChanged
 		{
 			get { return Owned<ToggleEvent>.Get(ref _onValueChanged, this, original => new ToggleEvent()); }
-			set { Owned<ToggleEvent>.Set(ref _onValueChanged, this, value); }
 		}
 
 		public bool isOn
@@ -58,7 +56,6 @@ namespace UnityEngine.UI
 		public SliderEvent onValueChanged
 		{
 			get { return Owned<SliderEvent>.Get(ref _onValueChanged, this, original => new SliderEvent()); }
-			set { Owned<SliderEvent>.Set(ref _onValueChanged, this, value); }
 		}
 		public float minValue { get; set; }
 		public float maxValue { get; set; } = 1f;
@@ -92,7 +89,6 @@ namespace UnityEngine.UI
 		public DropdownEvent onValueChanged
 		{
 			get { return Owned<DropdownEvent>.Get(ref _onValueChanged, this, original => new DropdownEvent()); }
-			set { Owned<DropdownEvent>.Set(ref _onValueChanged, this, value); }
 		}
 
 		public int value
