@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using PlaygroundSplines;
 using UnityEngine;
@@ -44,99 +42,18 @@ public class BasementTests : GameTest
 
 	// ---- serialized defaults: what a scene or asset holds for fields nobody set ----
 
-	/// <summary>
-	/// Gives the game's serialized fields left null what deserializing a scene would: empty arrays and
-	/// strings, nested serializable classes, and as authored content linear 0→1 curves, plain materials
-	/// and sounds with one 1 s clip named after the field. References to objects are wired by hand.
-	/// </summary>
-	static void Fill(object target)
-	{
-		for (Type t = target.GetType(); t != null && t.Assembly == typeof(Game).Assembly; t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsNotSerialized || f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || (f.GetValue(target) is object v && !(v is UnityEngine.Object o && o == null)))
-				{
-					continue;
-				}
-				Type ft = f.FieldType;
-				object value = null;
-				if (ft == typeof(AnimationCurve))
-				{
-					value = Line(0, 0, 1, 1);
-				}
-				else if (ft == typeof(string))
-				{
-					value = "";
-				}
-				else if (ft.IsArray)
-				{
-					value = Array.CreateInstance(ft.GetElementType(), 0);
-				}
-				else if (ft == typeof(Material))
-				{
-					value = new Material((Shader)null);
-				}
-				else if (typeof(SABase).IsAssignableFrom(ft))
-				{
-					SABase sound = (SABase)ScriptableObject.CreateInstance(ft);
-					sound.Clips = new[] { new AudioClip { name = f.Name, length = 1 } };
-					value = sound;
-				}
-				else if (ft.Assembly == typeof(Game).Assembly && ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null)
-				{
-					value = Activator.CreateInstance(ft);
-					Fill(value);
-				}
-				if (value != null)
-				{
-					f.SetValue(target, value);
-				}
-			}
-		}
-	}
-
-	/// <summary>A straight curve through two keys, flat outside them.</summary>
-	static AnimationCurve Line(float t0, float v0, float t1, float v1)
-	{
-		float slope = (v1 - v0) / (t1 - t0);
-		return new AnimationCurve(new Keyframe(t0, v0, slope, slope), new Keyframe(t1, v1, slope, slope));
-	}
-
-	static T Asset<T>() where T : ScriptableObject
-	{
-		T asset = ScriptableObject.CreateInstance<T>();
-		Fill(asset);
-		return asset;
-	}
-
-	static Transform Point(Transform parent, Vector3 position, string name = "Point")
-	{
-		Transform point = new GameObject(name).transform;
-		point.SetParent(parent, false);
-		point.position = position;
-		return point;
-	}
-
 	/// <summary>A component on its own object under parent, with its serialized defaults.</summary>
 	static T Part<T>(Transform parent, string name = null, Vector3 position = default) where T : Component
 	{
-		T part = Point(parent, position, name ?? typeof(T).Name).gameObject.AddComponent<T>();
+		T part = ChildAt(parent, name ?? typeof(T).Name, position).AddComponent<T>();
 		Fill(part);
 		return part;
-	}
-
-	AnimationClip Clip(string name, Animation owner = null)
-	{
-		AnimationClip clip = new AnimationClip { name = name, length = 1 };
-		(owner ?? _anim).AddClip(clip, name);
-		return clip;
 	}
 
 	AnimationReactionObject Reaction(string name)
 	{
 		AnimationReactionObject reaction = Asset<AnimationReactionObject>();
-		reaction.clip = Clip(name);
+		reaction.clip = Clip(_anim, name);
 		_reactions.Add(reaction);
 		return reaction;
 	}
@@ -144,7 +61,7 @@ public class BasementTests : GameTest
 	/// <summary>A rig bone; its value is its index in the bone hookup's array.</summary>
 	BoneHookupEnum Bone(string name, Vector3 position, float scale = 1)
 	{
-		Transform bone = Point(_rig, position, name);
+		Transform bone = ChildAt(_rig, name, position).transform;
 		bone.localScale = Vector3.one * scale;
 		_bones.Add(bone);
 		return (BoneHookupEnum)(_bones.Count - 1);
@@ -193,10 +110,10 @@ public class BasementTests : GameTest
 		GameObject prefab = EngineHost.NewPrefab(name);
 		T sprite = prefab.AddComponent<T>();
 		Fill(sprite);
-		Transform body = Point(prefab.transform, Vector3.zero, "Body");
+		Transform body = ChildAt(prefab.transform, "Body", Vector3.zero).transform;
 		sprite.spriteBodyRef = body.gameObject.AddComponent<SpriteRenderer>();
 		sprite.spriteColliderRef = body.gameObject.AddComponent<BoxCollider>();
-		sprite.spriteFaceRef = Point(body, Vector3.zero, "Face").gameObject.AddComponent<SpriteRenderer>();
+		sprite.spriteFaceRef = ChildAt(body, "Face", Vector3.zero).AddComponent<SpriteRenderer>();
 		return sprite;
 	}
 
@@ -211,15 +128,14 @@ public class BasementTests : GameTest
 	{
 		EngineHost.LogWriter = _log;
 		EngineHost.RegisterResource("MysteryLockFilterManager", EngineHost.NewPrefab("MysteryLockFilterManager"));
-		_scene = new GameObject("Scene");
-		_scene.SetActive(false);
+		_scene = Inactive("Scene");
 		Transform s = _scene.transform;
 
 		_cam = Part<Camera>(s, "Main Camera");
 		BasementCamera basementCamera = _cam.gameObject.AddComponent<BasementCamera>();
 		Fill(basementCamera);
-		basementCamera.startingPosition = Point(s, new Vector3(0, 0, -12));
-		basementCamera.endingPosition = Point(s, new Vector3(0, 0, -10));
+		basementCamera.startingPosition = ChildAt(s, "Point", new Vector3(0, 0, -12)).transform;
+		basementCamera.endingPosition = ChildAt(s, "Point", new Vector3(0, 0, -10)).transform;
 		Part<SimplyTouch>(s);
 		Part<SimplyAudio>(s);
 
@@ -263,9 +179,9 @@ public class BasementTests : GameTest
 		_room.songSequencer = _seq = Part<BasementSongSequencer>(_room.transform);
 		_room.basementMonster = _monster = Part<BasementMonster>(_room.transform);
 		_monster.gameObject.AddComponent<BoxCollider>().size = new Vector3(12, 12, 1);
-		_rig = Point(_monster.transform, Vector3.zero, "Rig");
+		_rig = ChildAt(_monster.transform, "Rig", Vector3.zero).transform;
 		_anim = Part<Animation>(_monster.transform);
-		_bones.Add(Point(_rig, Vector3.zero, "none"));
+		_bones.Add(ChildAt(_rig, "none", Vector3.zero).transform);
 		Bone("m_main02_JNT", Vector3.zero);
 		Bone("m_jawRoot_JNT", new Vector3(0, -2, 0));
 		Bone("m_face_GEO", Vector3.zero);
@@ -285,8 +201,8 @@ public class BasementTests : GameTest
 		background.rightEarInstrument = _rightEar;
 		background.beatAnimation = Part<Animation>(background.transform, "Beat");
 		background.trackSwitchAnimation = Part<Animation>(background.transform, "Switch");
-		background.shakeClip = Clip("shake", background.beatAnimation);
-		background.switchTrackClip = Clip("switch", background.trackSwitchAnimation);
+		background.shakeClip = Clip(background.beatAnimation, "shake");
+		background.switchTrackClip = Clip(background.trackSwitchAnimation, "switch");
 		background.songEffectStars01 = _bundles[0].starPattern01;
 
 		_monster.monsterBoneHookup.boneArray = _bones.ToArray();
@@ -334,7 +250,7 @@ public class BasementTests : GameTest
 		_topHead.scalp.boneController = Controller("scalp_JNT", new Vector3(0, 4.2f, 0));
 		_topHead.brain.boneController = _brain.boneController;
 		_topHead.eyes = new[] { _leftEye, _rightEye };
-		_topHead.snapBackAnimation = Clip("headSnapBack");
+		_topHead.snapBackAnimation = Clip(_anim, "headSnapBack");
 
 		_pad = Instrument<InteractionInstrumentTouch>("Pad", new Vector3(-3.5f, -3, 0), Vector3.one, Tracking.FeatureTouches.Mouth);
 		_pad.trackObject = _masterTrack;
@@ -363,8 +279,8 @@ public class BasementTests : GameTest
 	void BuildTeeth()
 	{
 		_teeth = Part<TeethPlayer>(_monster.transform, "Teeth");
-		_teeth.upperTeethParent = Point(_teeth.transform, Vector3.zero, "Upper");
-		_teeth.lowerTeethParent = Point(_teeth.transform, Vector3.zero, "Lower");
+		_teeth.upperTeethParent = ChildAt(_teeth.transform, "Upper", Vector3.zero).transform;
+		_teeth.lowerTeethParent = ChildAt(_teeth.transform, "Lower", Vector3.zero).transform;
 		_teeth.upperGumRenderer = Part<SkinnedMeshRenderer>(_teeth.transform);
 		_teeth.lowerGumRenderer = Part<SkinnedMeshRenderer>(_teeth.transform);
 		_teeth.innerMouthRenderer = Part<SkinnedMeshRenderer>(_teeth.transform);
@@ -384,13 +300,13 @@ public class BasementTests : GameTest
 		BasementMonsterAnimation animation = _monster.monsterAnimation;
 		animation.monsterAnimator = _anim;
 		animation.startTeeth = _startTeeth;
-		animation.idleStart = Clip("idleStart");
-		animation.bounceSmall = Clip("bounceSmall");
-		animation.bounceMedium = Clip("bounceMedium");
-		animation.bounceLarge = Clip("bounceLarge");
-		animation.wakeupReaction = Clip("wakeup");
-		animation.pokeGeneralReaction = Clip("poke");
-		animation.brainSpinReaction = Clip("brainSpin");
+		animation.idleStart = Clip(_anim, "idleStart");
+		animation.bounceSmall = Clip(_anim, "bounceSmall");
+		animation.bounceMedium = Clip(_anim, "bounceMedium");
+		animation.bounceLarge = Clip(_anim, "bounceLarge");
+		animation.wakeupReaction = Clip(_anim, "wakeup");
+		animation.pokeGeneralReaction = Clip(_anim, "poke");
+		animation.brainSpinReaction = Clip(_anim, "brainSpin");
 		animation.dragLeftEyeReaction = Reaction("dragLeftEye");
 		animation.dragRightEyeReaction = Reaction("dragRightEye");
 		animation.dragBothEyesReaction = Reaction("dragBothEyes");
@@ -417,12 +333,12 @@ public class BasementTests : GameTest
 
 		BasementMonsterRendering rendering = _monster.monsterRendering;
 		Transform m = _monster.transform;
-		rendering.headShadow.shadowTransform = Point(m, Vector3.zero);
+		rendering.headShadow.shadowTransform = ChildAt(m, "Point", Vector3.zero).transform;
 		rendering.headShadow.followJoint = rendering.headShadow.scaleJoint = _bones[1];
 		foreach (BasementMonsterRendering.EarShadow ear in new[] { rendering.leftEarShadow, rendering.rightEarShadow })
 		{
-			ear.shadowTransform = Point(m, Vector3.zero);
-			ear.followJoint = ear.followJointTop = ear.followJointLow = Point(m, Vector3.zero);
+			ear.shadowTransform = ChildAt(m, "Point", Vector3.zero).transform;
+			ear.followJoint = ear.followJointTop = ear.followJointLow = ChildAt(m, "Point", Vector3.zero).transform;
 		}
 	}
 
@@ -509,14 +425,7 @@ public class BasementTests : GameTest
 	/// <summary>Wakes the scene and the game root that holds the room, then runs the level's fade-in.</summary>
 	void StartBasement()
 	{
-		_scene.SetActive(true);
-		GameObject root = new GameObject("Game");
-		root.SetActive(false);
-		Game game = root.AddComponent<Game>();
-		game.currentRoom = _room;
-		game.mainCamera = _cam;
-		game.sceneGui = _scene.GetComponentInChildren<SceneGUI>();
-		root.SetActive(true);
+		Wake(_scene, _room, _cam, _scene.GetComponentInChildren<SceneGUI>(true));
 		Run(0.6f);
 	}
 

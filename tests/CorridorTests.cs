@@ -25,23 +25,9 @@ public class CorridorTests : GameTest
 	/// <summary>Roots start inactive so fields are filled before Awake, as a scene load does.</summary>
 	GameObject Root(string name)
 	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
+		GameObject go = Inactive(name);
 		_roots.Add(go);
 		return go;
-	}
-
-	static GameObject Child(GameObject parent, string name, Vector3 localPosition)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = localPosition;
-		return go;
-	}
-
-	static AnimationCurve Linear(float duration = 1f)
-	{
-		return new AnimationCurve(new Keyframe(0f, 0f, 1f / duration, 1f / duration), new Keyframe(duration, 1f, 1f / duration, 1f / duration));
 	}
 
 	static LevelData Level(string name, LevelType type, int index = 0)
@@ -52,13 +38,6 @@ public class CorridorTests : GameTest
 		level.levelType = type;
 		level.levelIndex = index;
 		return level;
-	}
-
-	static T Effect<T>(string name) where T : SABase
-	{
-		T effect = ScriptableObject.CreateInstance<T>();
-		effect.Clips = new[] { new AudioClip { name = name, length = 0.1f } };
-		return effect;
 	}
 
 	/// <summary>
@@ -78,11 +57,11 @@ public class CorridorTests : GameTest
 
 		GameObject audio = Root("AudioHubs");
 		_general = audio.AddComponent<AudioHub>();
-		_general.floorSqueakGroup = Effect<SAEffect>("floorSqueak");
-		_general.doorOpenInit = Effect<SAEffect>("doorOpen");
-		_general.doorClose = Effect<SAEffect>("doorClose");
-		_general.elevatorDoorBell = Effect<SAEffect>("elevatorBell");
-		_general.elevatorDoorOpen = Effect<SAEffect>("elevatorOpen");
+		_general.floorSqueakGroup = Sound<SAEffect>(0.1f, "floorSqueak");
+		_general.doorOpenInit = Sound<SAEffect>(0.1f, "doorOpen");
+		_general.doorClose = Sound<SAEffect>(0.1f, "doorClose");
+		_general.elevatorDoorBell = Sound<SAEffect>(0.1f, "elevatorBell");
+		_general.elevatorDoorOpen = Sound<SAEffect>(0.1f, "elevatorOpen");
 		_general.doorSqueakOpenClip = new AudioClip { length = 1f };
 		_general.doorSqueakCloseClip = new AudioClip { length = 1f };
 		_hub = audio.AddComponent<THub>();
@@ -248,14 +227,10 @@ public class CorridorTests : GameTest
 	/// <summary>A finger held still at one point for the given time, then lifted.</summary>
 	static void Hold(Vector2 position, float seconds)
 	{
-		EngineHost.SetTouches(Finger(position, TouchPhase.Began));
-		EngineHost.Frame();
+		Press(position);
 		EngineHost.SetTouches(Finger(position, TouchPhase.Stationary));
 		EngineHost.RunSeconds(seconds);
-		EngineHost.SetTouches(Finger(position, TouchPhase.Ended));
-		EngineHost.Frame();
-		EngineHost.SetTouches();
-		EngineHost.Frame();
+		Lift(position);
 	}
 
 	static readonly Vector2 Left = new Vector2(600f, 500f);
@@ -517,8 +492,8 @@ public class CorridorTests : GameTest
 	{
 		Corridor<KitchenCorridorAudioHub>(Level("KitchenCorridor", LevelType.Corridor));
 		KitchenCorridorAudioHub hub = (KitchenCorridorAudioHub)_hub;
-		hub.fridgeOpen = Effect<SAEffect>("fridgeOpen");
-		hub.fridgeClose = Effect<SAEffect>("fridgeClose");
+		hub.fridgeOpen = Sound<SAEffect>(0.1f, "fridgeOpen");
+		hub.fridgeClose = Sound<SAEffect>(0.1f, "fridgeClose");
 		Door door = Door<Door>(1.5f, Level("Kitchen", LevelType.MonsterRoom, 2));
 		door.doorType = type;
 		Room<KitchenCorridor>().doors = new[] { door };
@@ -645,7 +620,7 @@ public class CorridorTests : GameTest
 			triggerType = SimpleTriggerAnimationClip.SimpleTriggerType.PlayerSplineTime,
 			animationClip = clip,
 			playType = SimpleTriggerAnimationClip.SimpleAnimationPlayType.Play,
-			triggerSoundEffect = Effect<SAEffect>("wobble")
+			triggerSoundEffect = Sound<SAEffect>(0.1f, "wobble")
 		};
 		return trigger;
 	}
@@ -759,11 +734,11 @@ public class CorridorTests : GameTest
 	{
 		Corridor<LobbyAudioHub>(Level("Lobby", LevelType.Hub, 1));
 		LobbyAudioHub hub = (LobbyAudioHub)_hub;
-		hub.clockTick = Effect<SAEffect>("tick");
-		hub.clockTock = Effect<SAEffect>("tock");
-		hub.clockBellWindUp = Effect<SAEffect>("windUp");
-		hub.clockOneBell = Effect<SAEffect>("bell");
-		hub.clockClose = Effect<SAEffect>("close");
+		hub.clockTick = Sound<SAEffect>(0.1f, "tick");
+		hub.clockTock = Sound<SAEffect>(0.1f, "tock");
+		hub.clockBellWindUp = Sound<SAEffect>(0.1f, "windUp");
+		hub.clockOneBell = Sound<SAEffect>(0.1f, "bell");
+		hub.clockClose = Sound<SAEffect>(0.1f, "close");
 		LobbyRoom(new DoorBase[0], null);
 		GameObject go = Root("Clock");
 		go.transform.position = new Vector3(0f, 1f, 3f);
@@ -844,9 +819,9 @@ public class CorridorTests : GameTest
 	BasementElevatorLobbyDoor Lift(LevelData elevatorLevel, out ElevatorIndicator indicator)
 	{
 		LobbyAudioHub hub = (LobbyAudioHub)_hub;
-		hub.basementElevatorEngineLoop = Effect<SALoop>("engine");
-		hub.basementElevatorButtonStart = Effect<SAEffect>("buttonIn");
-		hub.basementElevatorButtonStop = Effect<SAEffect>("buttonOut");
+		hub.basementElevatorEngineLoop = Sound<SALoop>(0.1f, "engine");
+		hub.basementElevatorButtonStart = Sound<SAEffect>(0.1f, "buttonIn");
+		hub.basementElevatorButtonStop = Sound<SAEffect>(0.1f, "buttonOut");
 		GameObject go = Root("LiftDoor");
 		go.transform.position = new Vector3(1.5f, 0f, 3f);
 		go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);

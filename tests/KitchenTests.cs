@@ -28,152 +28,22 @@ public class KitchenTests : GameTest
 
 	// ---- scene: what the inspector would hold ----
 
-	/// <summary>
-	/// Fills the serialized fields left empty, as a scene would: engine parts on child objects, assets,
-	/// curves (linear 0→1 over 1 s), empty arrays and nested serializable classes.
-	/// </summary>
-	static void Fill(object target, Transform owner, HashSet<object> seen, int depth = 0)
-	{
-		if (target == null || !seen.Add(target) || depth > 6)
-		{
-			return;
-		}
-		for (Type t = target.GetType(); t != null && t.Assembly == typeof(Game).Assembly && t != typeof(SubComponent) && t != typeof(MasterBehaviour); t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
-				{
-					continue;
-				}
-				object value = f.GetValue(target);
-				if (value == null || (value is Object o && o == null))
-				{
-					value = NewValue(f.FieldType, owner, f.Name);
-				}
-				if (value == null)
-				{
-					continue;
-				}
-				if (IsGameData(value.GetType()) || value is ScriptableObject)
-				{
-					Fill(value, owner, seen, depth + 1);
-				}
-				else if (value is Array array && IsGameData(array.GetType().GetElementType()))
-				{
-					for (int i = 0; i < array.Length; i++)
-					{
-						object element = array.GetValue(i) ?? NewValue(array.GetType().GetElementType(), owner, f.Name);
-						Fill(element, owner, seen, depth + 1);
-						array.SetValue(element, i);
-					}
-				}
-				f.SetValue(target, value);
-			}
-		}
-	}
-
-	static bool IsGameData(Type type)
-	{
-		return type.Assembly == typeof(Game).Assembly && !typeof(Object).IsAssignableFrom(type) && type.IsSerializable && !type.IsEnum && !type.IsArray;
-	}
-
-	static object NewValue(Type type, Transform owner, string name)
-	{
-		if (type == typeof(AnimationCurve))
-		{
-			return new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-		}
-		if (type == typeof(string))
-		{
-			return "";
-		}
-		if (type.IsArray)
-		{
-			return Array.CreateInstance(type.GetElementType(), 0);
-		}
-		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-		{
-			return Activator.CreateInstance(type);
-		}
-		if (type == typeof(GameObject) || type == typeof(Transform))
-		{
-			GameObject child = Child(owner, name);
-			return type == typeof(Transform) ? child.transform : child;
-		}
-		if (type == typeof(Collider))
-		{
-			return Child(owner, name).AddComponent<BoxCollider>();
-		}
-		if (type.IsAssignableFrom(typeof(MeshRenderer)))
-		{
-			return Mesh(owner, name);
-		}
-		if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(Transform).Assembly && !type.IsAbstract)
-		{
-			return Child(owner, name).AddComponent(type);
-		}
-		if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-		{
-			ScriptableObject asset = ScriptableObject.CreateInstance(type);
-			if (asset is SABase sound)
-			{
-				sound.Clips = new[] { new AudioClip { length = 1 } };
-			}
-			return asset;
-		}
-		if (type == typeof(Material))
-		{
-			return new Material((Shader)null);
-		}
-		if (type == typeof(Mesh))
-		{
-			return new Mesh();
-		}
-		if (IsGameData(type) && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
-		{
-			return Activator.CreateInstance(type);
-		}
-		return null;
-	}
-
 	static Vector3 V(float x, float y, float z = 0)
 	{
 		return new Vector3(x, y, z);
 	}
 
-	static GameObject Child(Transform parent, string name, Vector3? position = null)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		go.transform.position = position ?? go.transform.position;
-		if (parent != null)
-		{
-			go.layer = parent.gameObject.layer;
-		}
-		return go;
-	}
-
 	T Part<T>(Transform parent = null, string name = null, Vector3? position = null) where T : MonoBehaviour
 	{
-		T part = Child(parent ?? _scene.transform, name ?? typeof(T).Name, position).AddComponent<T>();
+		T part = ChildAt(parent ?? _scene.transform, name ?? typeof(T).Name, position).AddComponent<T>();
 		_parts.Add(part);
 		return part;
-	}
-
-	static Renderer Mesh(Transform parent, string name)
-	{
-		GameObject go = Child(parent, name, parent.position);
-		go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-		MeshRenderer renderer = go.AddComponent<MeshRenderer>();
-		renderer.sharedMaterial = new Material((Shader)null);
-		return renderer;
 	}
 
 	/// <summary>A slime blob: body pivot with body and bubble meshes, face pivot, joints; a prefab when prefab is set.</summary>
 	KitchenNodeMonster Blob(Shape shape, Vector3 position, bool prefab = false, KitchenNodeMonster.NodePersonality personality = default(KitchenNodeMonster.NodePersonality))
 	{
-		GameObject go = prefab ? EngineHost.NewPrefab("Blob" + shape) : Child(_scene.transform, "Blob" + shape, position);
+		GameObject go = prefab ? EngineHost.NewPrefab("Blob" + shape) : ChildAt(_scene.transform, "Blob" + shape, position);
 		go.layer = Draggable;
 		go.AddComponent<Rigidbody2D>().mass = shape == Shape.Heavy ? 4 : 1;
 		go.AddComponent<CircleCollider2D>().radius = 0.5f;
@@ -183,16 +53,16 @@ public class KitchenTests : GameTest
 		KitchenNodeMonster node = go.AddComponent<KitchenNodeMonster>();
 		node.nodeShape = shape;
 		node.nodePersonality = personality;
-		Transform pivot = Child(go.transform, "BodyPivot", position).transform;
-		node.body = new KitchenMonsterBody { targetRenderer = Mesh(pivot, "Body") };
-		node.shapeChanger = new KitchenNodeMonsterShapeChanger { bodyMeshFilter = node.body.targetRenderer.GetComponent<MeshFilter>(), bubbleMeshFilter = Mesh(pivot, "Bubble").GetComponent<MeshFilter>() };
-		node.faceAnimator = new KitchenMonsterAnimator { facePrefab = _face, facePivot = Child(go.transform, "FacePivot", position).transform };
+		Transform pivot = ChildAt(go.transform, "BodyPivot", position).transform;
+		node.body = new KitchenMonsterBody { targetRenderer = Drawn(pivot, "Body") };
+		node.shapeChanger = new KitchenNodeMonsterShapeChanger { bodyMeshFilter = node.body.targetRenderer.GetComponent<MeshFilter>(), bubbleMeshFilter = Drawn(pivot, "Bubble").GetComponent<MeshFilter>() };
+		node.faceAnimator = new KitchenMonsterAnimator { facePrefab = _face, facePivot = ChildAt(go.transform, "FacePivot", position).transform };
 		node.voice = new KitchenMonsterVoice { voiceType = shape == Shape.Heavy ? KitchenMonsterVoiceType.Heavy : KitchenMonsterVoiceType.Regular };
 		node.velocityToSoundThresholds = new[] { 2f, 8f };
 		node.sticker = new KitchenMonsterSticker { stickyMask = 1 << Wall };
 		if (prefab)
 		{
-			Fill(node, go.transform, new HashSet<object>(ReferenceEqualityComparer.Instance));
+			Fill(node, go.transform);
 		}
 		else
 		{
@@ -203,32 +73,32 @@ public class KitchenTests : GameTest
 
 	KitchenToy Toy(ToyShapeEnum shape, Vector3 position, bool dispensible = true)
 	{
-		GameObject go = Child(_scene.transform, "Toy" + shape, position);
+		GameObject go = ChildAt(_scene.transform, "Toy" + shape, position);
 		go.layer = Draggable;
 		go.AddComponent<BoxCollider2D>().size = new Vector2(1f, 0.4f);
 		go.AddComponent<TargetJoint2D>().enabled = false;
 		KitchenToy toy = shape == ToyShapeEnum.SodaBottle ? go.AddComponent<KitchenToySodaBottle>() : go.AddComponent<KitchenToy>();
 		toy.toyShape = shape;
 		toy.isDispensible = dispensible;
-		toy.graphicsPivot = Mesh(go.transform, "Graphics").transform;
+		toy.graphicsPivot = Drawn(go.transform, "Graphics").transform;
 		_parts.Add(toy);
 		return toy;
 	}
 
 	KitchenVacuum Vacuum(KitchenVacuum.VacuumStates direction, Vector3 position)
 	{
-		Transform anchor = Child(_scene.transform, "Anchor" + direction, position + Vector3.up * 3).transform;
+		Transform anchor = ChildAt(_scene.transform, "Anchor" + direction, position + Vector3.up * 3).transform;
 		KitchenToy toy = Toy(direction == KitchenVacuum.VacuumStates.Suck ? ToyShapeEnum.SuctionTentacle : ToyShapeEnum.BlowTentacle, position, false);
 		toy.gameObject.AddComponent<SpringJoint2D>();
 		KitchenVacuum vacuum = toy.gameObject.AddComponent<KitchenVacuum>();
 		_parts.Add(vacuum);
 		vacuum.vacuumDirection = direction;
 		vacuum.jointAnchour = anchor;
-		vacuum.nozzleTip = Child(toy.transform, "NozzleTip", position).transform;
+		vacuum.nozzleTip = ChildAt(toy.transform, "NozzleTip", position).transform;
 		// The nozzle points away from the anchor the hose hangs from.
 		vacuum.nozzleTip.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
-		vacuum.nozzle3DPivot = Child(Child(toy.transform, "Nozzle3D", position).transform, "Pivot", position).transform;
-		vacuum.hosePivot = Child(toy.transform, "HosePivot", position).transform;
+		vacuum.nozzle3DPivot = ChildAt(ChildAt(toy.transform, "Nozzle3D", position).transform, "Pivot", position).transform;
+		vacuum.hosePivot = ChildAt(toy.transform, "HosePivot", position).transform;
 		vacuum.vacuumMask = 1 << Draggable;
 		vacuum.blowCollisionMask = 1 << Wall;
 		vacuum.shootFrequencyRange = new Vector2(0.5f, 0.5f);
@@ -238,7 +108,7 @@ public class KitchenTests : GameTest
 	/// <summary>A spline from a to b (one straight bezier).</summary>
 	PlaygroundSpline Spline(string name, Vector3 a, Vector3 b)
 	{
-		PlaygroundSpline spline = Child(_scene.transform, name).AddComponent<PlaygroundSpline>();
+		PlaygroundSpline spline = ChildAt(_scene.transform, name).AddComponent<PlaygroundSpline>();
 		spline.points = new List<Vector3> { a, Vector3.Lerp(a, b, 1 / 3f), Vector3.Lerp(a, b, 2 / 3f), b };
 		return spline;
 	}
@@ -249,16 +119,15 @@ public class KitchenTests : GameTest
 	/// </summary>
 	void BuildKitchen(int extraToys = 12)
 	{
-		_scene = new GameObject("Scene");
-		_scene.SetActive(false);
+		_scene = Inactive("Scene");
 		Part<SimplyTouch>();
 		_cameraRig = Part<CameraTargetController>(null, "CameraRig", V(0, 0, -10));
-		_camera = Child(_cameraRig.transform, "Main Camera", V(0, 0, -10)).AddComponent<Camera>();
+		_camera = ChildAt(_cameraRig.transform, "Main Camera", V(0, 0, -10)).AddComponent<Camera>();
 		_cameraRig.mainCamera = _camera;
 		_cameraRig.targetTransform = _cameraRig.transform;
 		_cameraRig.cameraDirection = CameraDirection.Vertical;
 		_cameraRig.targets = new[] { V(0, 0, -10), V(0, -20, -10) }
-			.Select((p, i) => new CameraTarget { transform = Child(_scene.transform, "Target" + i, p).transform, fieldOfView = 60 }).ToArray();
+			.Select((p, i) => new CameraTarget { transform = ChildAt(_scene.transform, "Target" + i, p).transform, fieldOfView = 60 }).ToArray();
 
 		Part<SimplyAudio>();
 		ShadowManager shadows = Part<ShadowManager>();
@@ -296,9 +165,9 @@ public class KitchenTests : GameTest
 		_parts.AddRange(new MonoBehaviour[] { _kitchen.touchController, _kitchen.audioController, _hub, _hub.general });
 		StickyParticles sticky = _kitchen.stickyParticles = Part<StickyParticles>();
 		sticky.useMultithreading = false;
-		_kitchen.blowAreaEffectors = new[] { Child(_scene.transform, "BlowArea").AddComponent<AreaEffector2D>() };
+		_kitchen.blowAreaEffectors = new[] { ChildAt(_scene.transform, "BlowArea").AddComponent<AreaEffector2D>() };
 		_kitchen.startingNodeStructures = new Kitchen.StartingNodeStructures { structures = ScriptableObject.CreateInstance<KitchenStartingNodeStructures>() };
-		GameObject floor = Child(_scene.transform, "Floor", V(0, -5));
+		GameObject floor = ChildAt(_scene.transform, "Floor", V(0, -5));
 		floor.layer = Wall;
 		floor.AddComponent<BoxCollider2D>().size = new Vector2(40, 1);
 
@@ -311,29 +180,29 @@ public class KitchenTests : GameTest
 		}
 		foreach (string side in new[] { "l", "r" })
 		{
-			Transform eye = Child(_face.transform, side + "_eye_GRP").transform;
+			Transform eye = ChildAt(_face.transform, side + "_eye_GRP").transform;
 			foreach (string part in new[] { "white", "pupilOpen", "pupilClosed" })
 			{
-				Mesh(eye, side + "_eye_" + part + "_GEO");
+				Drawn(eye, side + "_eye_" + part + "_GEO");
 			}
 		}
-		Child(_face.transform, "mouth_GRP");
+		ChildAt(_face.transform, "mouth_GRP");
 
 		_kitchen.toysManager = Part<KitchenToysManager>(_kitchen.transform);
 		KitchenTentaclesManager tentacles = _kitchen.tentaclesManager = Part<KitchenTentaclesManager>(_kitchen.transform);
 		GameObject tentacle = EngineHost.NewPrefab("Tentacle");
-		Transform segment = Child(tentacle.transform, "Group").transform;
+		Transform segment = ChildAt(tentacle.transform, "Group").transform;
 		List<Transform> segments = new List<Transform>();
 		for (int i = 0; i < 3; i++)
 		{
-			segment = Mesh(segment, "Segment" + i).transform;
+			segment = Drawn(segment, "Segment" + i).transform;
 			segments.Add(segment);
 		}
 		tentacles.tentaclePrefab = tentacle.AddComponent<KitchenMonsterTentacle>();
 		tentacles.tentaclePrefab.segmentTransforms = segments.ToArray();
 		tentacles.tentaclePrefab.coloredRenderers = segments.Select(s => s.GetComponent<Renderer>()).ToArray();
 		tentacles.tentaclePrefab.grabbedIndicator = new KitchenMonsterTentacle.GrabbedIndicator { transform = segment };
-		Fill(tentacles.tentaclePrefab, tentacle.transform, new HashSet<object>(ReferenceEqualityComparer.Instance));
+		Fill(tentacles.tentaclePrefab, tentacle.transform);
 
 		KitchenNodeMonsterManager nodes = _kitchen.nodesManager = Part<KitchenNodeMonsterManager>(_kitchen.transform);
 		nodes.typeInfos = new[] { Shape.Sphere, Shape.Heavy, Shape.Light }
@@ -353,13 +222,13 @@ public class KitchenTests : GameTest
 		_kitchen.blowingVacuum = Vacuum(KitchenVacuum.VacuumStates.Blow, V(-6, 3));
 
 		KitchenToyDispenser dispenser = _kitchen.toyDispenser = Part<KitchenToyDispenser>(null, "Dispenser", V(7, 3));
-		Child(dispenser.transform, "Lid", V(7, 3)).AddComponent<BoxCollider>().size = V(2, 2, 2);
+		ChildAt(dispenser.transform, "Lid", V(7, 3)).AddComponent<BoxCollider>().size = V(2, 2, 2);
 		dispenser.positioner = Part<AspectRatioPositioner>(dispenser.transform);
 		dispenser.positioner.gameObject.SetActive(false);
 		dispenser.lid = new KitchenToyDispenserLid { closeAnimation = new AnimationCurve(new Keyframe(0, 1), new Keyframe(0.5f, 0)) };
 		dispenser.shooter = new KitchenToyDispenserShooter
 		{
-			shootDirection = Child(dispenser.transform, "Shoot", V(6, 3)).transform,
+			shootDirection = ChildAt(dispenser.transform, "Shoot", V(6, 3)).transform,
 			shotSpline = Spline("ShotSpline", V(6, 3, 2), V(2, 1)),
 		};
 		dispenser.shooter.shootDirection.rotation = Quaternion.Euler(0, 0, 180);
@@ -367,32 +236,32 @@ public class KitchenTests : GameTest
 
 		KitchenBigMonster monster = _kitchen.bigMonster = Part<KitchenBigMonster>(null, "BigMonster", V(0, -20));
 		Transform body = monster.transform;
-		monster.monsterRenderer = new KitchenBigMonsterRenderer { targetRenderer = Mesh(body, "Body") };
-		Transform pivot = Child(body, "Pivot", body.position).transform;
-		Transform[] eyes = new[] { "REye", "MEye", "LEye", "Mouth" }.Select((n, i) => Child(pivot, n, body.position + V(i - 1.5f, 1)).transform).ToArray();
+		monster.monsterRenderer = new KitchenBigMonsterRenderer { targetRenderer = Drawn(body, "Body") };
+		Transform pivot = ChildAt(body, "Pivot", body.position).transform;
+		Transform[] eyes = new[] { "REye", "MEye", "LEye", "Mouth" }.Select((n, i) => ChildAt(pivot, n, body.position + V(i - 1.5f, 1)).transform).ToArray();
 		foreach (Transform eye in eyes)
 		{
-			Child(eye, eye.name + "Root", eye.position);
+			ChildAt(eye, eye.name + "Root", eye.position);
 		}
 		monster.brain = new KitchenBigMonsterBrain { segments = eyes.Select(e => new KitchenBigMonsterBrain.Segment { pivot = e, parent = pivot }).ToArray() };
 		monster.eyes = new KitchenBigMonsterEyes { rightEyeTransform = eyes[0], middleEyeTransform = eyes[1], leftEyeTransform = eyes[2], mouthTransform = eyes[3] };
 		foreach (string name in new[] { "l_eye_white_GEO", "l_eye_pupilOpen_GEO", "m_eye_white_GEO", "m_eye_pupilOpen_GEO", "r_eye_white_GEO", "r_eye_pupilOpen_GEO",
 			"l_armTopRoot_JNT", "l_armTopMid_JNT", "l_armLowRoot_JNT", "l_armLowMid_JNT", "r_armLowRoot_JNT", "r_armLowMid_JNT", "r_armTopRoot_JNT", "r_armTopTip_JNT" })
 		{
-			Child(body, name, body.position);
+			ChildAt(body, name, body.position);
 		}
-		TargetJoint2D[] holds = new[] { -2, 2 }.Select(x => Child(body, "Hold" + x, body.position + V(x, -1)).AddComponent<TargetJoint2D>()).ToArray();
+		TargetJoint2D[] holds = new[] { -2, 2 }.Select(x => ChildAt(body, "Hold" + x, body.position + V(x, -1)).AddComponent<TargetJoint2D>()).ToArray();
 		Array.ForEach(holds, h => h.enabled = false);
 		monster.holdPoints = new KithchenBigMonsterHoldPoints { holdPointsTransforms = holds.Select(h => h.transform).ToArray() };
 		monster.physics = new KitchenBigMonsterPhysics { SuctionVauum = _kitchen.suctioningVacuum, BlowVacuum = _kitchen.blowingVacuum };
 
-		Child(body, "Model", body.position).AddComponent<KitchenBigMonsterAnimationEvents>();
+		ChildAt(body, "Model", body.position).AddComponent<KitchenBigMonsterAnimationEvents>();
 
 		KitchenFloorIndicator floors = Part<KitchenFloorIndicator>(null, "Floors");
 		floors.targetController = _cameraRig;
 		floors.mainCamera = _camera;
-		Mesh(floors.transform, "Floor0");
-		Mesh(floors.transform, "Floor1");
+		Drawn(floors.transform, "Floor0");
+		Drawn(floors.transform, "Floor1");
 	}
 
 	/// <summary>Fills the scene, wakes it and the game root (which needs the room) and runs the first frame.</summary>
@@ -401,16 +270,9 @@ public class KitchenTests : GameTest
 		HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
 		foreach (MonoBehaviour part in _parts)
 		{
-			Fill(part, part.transform, seen);
+			Fill(part, part.transform, seen: seen);
 		}
-		_scene.SetActive(true);
-		GameObject root = new GameObject("Game");
-		root.SetActive(false);
-		Game game = root.AddComponent<Game>();
-		game.currentRoom = _kitchen;
-		game.mainCamera = _camera;
-		game.sceneGui = _sceneGui;
-		root.SetActive(true);
+		Wake(_scene, _kitchen, _camera, _sceneGui);
 		EngineHost.LogWriter = _log;
 		EngineHost.Frame();
 	}
@@ -468,11 +330,6 @@ public class KitchenTests : GameTest
 	static int Playing(params SABase[] sounds)
 	{
 		return SimplyAudio.Instance.GetComponentsInChildren<AudioSource>().Count(s => s.isPlaying && sounds.Any(sound => sound.Clips[0] == s.clip));
-	}
-
-	static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
-	{
-		Assert.True(Vector3.Distance(expected, actual) < tolerance, "expected " + expected + ", was " + actual);
 	}
 
 	/// <summary>Leaves through the level manager (as the back button does) and lets the scene unload.</summary>

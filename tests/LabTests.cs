@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -29,71 +28,15 @@ public class LabTests : GameTest
 	LabMonster _monster;
 	StringWriter _log;
 
-	/// <summary>
-	/// What the engine's deserializer gives a scene object: empty curves, arrays, lists and strings,
-	/// and instances of serializable classes, for every serialized field left null.
-	/// </summary>
-	static T Fill<T>(T target, int depth = 0)
-	{
-		for (Type t = target.GetType(); depth < 6 && t != null && t.Assembly == typeof(Game).Assembly; t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(Any | BindingFlags.DeclaredOnly))
-			{
-				if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
-				{
-					continue;
-				}
-				Type ft = f.FieldType;
-				object value = f.GetValue(target);
-				if (value == null)
-				{
-					value = ft == typeof(string) ? "" : ft == typeof(AnimationCurve) ? new AnimationCurve() : ft == typeof(Gradient) ? new Gradient()
-						: ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0)
-						: (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) || Serializable(ft) ? Activator.CreateInstance(ft) : null;
-					f.SetValue(target, value);
-				}
-				if (value != null && Serializable(ft))
-				{
-					Fill(value, depth + 1);
-				}
-			}
-		}
-		return target;
-	}
-
-	static bool Serializable(Type t)
-	{
-		return t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.Assembly == typeof(Game).Assembly && !typeof(UnityEngine.Object).IsAssignableFrom(t)
-			&& t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null;
-	}
-
+	/// <summary>A component of T on go, with the deserializer's own defaults only.</summary>
 	static T Add<T>(GameObject go) where T : Component
 	{
-		return Fill(go.AddComponent<T>());
-	}
-
-	static GameObject Child(GameObject parent, string name, Vector3 localPosition = default)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = localPosition;
-		return go;
+		return Fill(go.AddComponent<T>(), authoring: Authoring.None);
 	}
 
 	GameObject Go(string name, Vector3 position = default)
 	{
 		return Child(_root, name, position);
-	}
-
-	static AnimationCurve Linear(float duration = 1f, float from = 0f, float to = 1f)
-	{
-		float slope = (to - from) / duration;
-		return new AnimationCurve(new Keyframe(0f, from, slope, slope), new Keyframe(duration, to, slope, slope));
-	}
-
-	static AnimationCurve Constant(float value)
-	{
-		return new AnimationCurve(new Keyframe(0f, value), new Keyframe(1f, value));
 	}
 
 	static MutableValue Int(int value)
@@ -136,8 +79,7 @@ public class LabTests : GameTest
 		_log = new StringWriter();
 		EngineHost.LogWriter = _log;
 		EngineHost.RegisterResource("MysteryLockFilterManager", EngineHost.NewPrefab("MysteryLockFilterManager"));
-		_root = new GameObject("Scene");
-		_root.SetActive(false);
+		_root = Inactive("Scene");
 
 		GameObject gameGo = Go("Game");
 		Game game = Add<Game>(gameGo);
@@ -191,9 +133,7 @@ public class LabTests : GameTest
 		{
 			if (typeof(SABase).IsAssignableFrom(f.FieldType))
 			{
-				SABase effect = (SABase)ScriptableObject.CreateInstance(f.FieldType);
-				effect.Clips = new[] { new AudioClip { name = f.Name, length = 5f } };
-				f.SetValue(sounds, effect);
+				f.SetValue(sounds, Sound(f.FieldType, 5f, f.Name));
 			}
 		}
 
@@ -211,25 +151,25 @@ public class LabTests : GameTest
 		// Mixing data: one fluid per component, each with its own colour set.
 		GameObject mixingGo = Go("Mixing");
 		_lab.mixingController = Add<LabMixingController>(mixingGo);
-		LabFluidDataHub hub = Fill(ScriptableObject.CreateInstance<LabFluidDataHub>());
-		hub.defaultFluidDataValues = Fill(ScriptableObject.CreateInstance<LabFluidData>());
+		LabFluidDataHub hub = Asset<LabFluidDataHub>(Authoring.None);
+		hub.defaultFluidDataValues = Asset<LabFluidData>(Authoring.None);
 		foreach (LabFluidComponentType type in new[] { Pink, Yellow, Cyan, Salt, Flower, Eye })
 		{
-			LabFluidData data = Fill(ScriptableObject.CreateInstance<LabFluidData>());
+			LabFluidData data = Asset<LabFluidData>(Authoring.None);
 			data.labFluidComponentType = type;
 			data.labMixResult.renderingModification.applyColorSet = true;
 			data.labMixResult.renderingModification.colorSetChange = Int((int)Mathf.Log((int)type, 2) + 1);
 			hub.GetBlueprints().Add(data);
 		}
 		_lab.mixingController.labFluidHub = hub;
-		MixingValues values = Fill(ScriptableObject.CreateInstance<MixingValues>());
+		MixingValues values = Asset<MixingValues>(Authoring.None);
 		values.renderValues.textures = new[] { new RenderModificationValuesInfo.TextureInfo(), new RenderModificationValuesInfo.TextureInfo() };
 		_lab.mixingController.mixingValues = values;
 		_lab.labMonsterColorSetController = Add<LabMonsterColorSetController>(mixingGo);
 		_lab.labMonsterColorSetController.colorSetTexture = new Texture2D { width = 16, height = 16 };
 		_lab.labLightingController = Add<LabLightingController>(mixingGo);
 		_lab.appearLocations = Add<AppearLocations>(mixingGo);
-		_lab.labParticlesHub = Fill(ScriptableObject.CreateInstance<LaboratoryParticlesHub>());
+		_lab.labParticlesHub = Asset<LaboratoryParticlesHub>(Authoring.None);
 		GameObject breakPrefab = EngineHost.NewPrefab("VialBreak");
 		BreakVialParticles breakParticles = Add<BreakVialParticles>(breakPrefab);
 		breakParticles.main = breakParticles.colorParticles = Particles(breakPrefab);
@@ -259,8 +199,8 @@ public class LabTests : GameTest
 		};
 		reaction.particleController.flaskParticles = new[]
 		{
-			Fill(new LabFlaskParticleSystem { particleSystem = Particles(Child(reactionGo, "Bubbles"), flaskMaterial), reactionType = (LabFlaskParticleReaction)(-1) }),
-			Fill(new LabFlaskParticleSystem { particleSystem = Particles(Child(reactionGo, "Smoke"), throwMaterial) }),
+			Fill(new LabFlaskParticleSystem { particleSystem = Particles(Child(reactionGo, "Bubbles"), flaskMaterial), reactionType = (LabFlaskParticleReaction)(-1) }, authoring: Authoring.None),
+			Fill(new LabFlaskParticleSystem { particleSystem = Particles(Child(reactionGo, "Smoke"), throwMaterial) }, authoring: Authoring.None),
 		};
 
 		// Mix panel above the table.
@@ -397,7 +337,7 @@ public class LabTests : GameTest
 
 	AppearLocations.RoomAppearLocations Appear(LaboratoryLocation room, AppearLocations.AppearLocationEnum spot, Vector3 position)
 	{
-		AppearLocations.AppearLocation location = Fill(new AppearLocations.AppearLocation { appearLocation = spot, referencePart = MonsterPartEnum.All });
+		AppearLocations.AppearLocation location = Fill(new AppearLocations.AppearLocation { appearLocation = spot, referencePart = MonsterPartEnum.All }, authoring: Authoring.None);
 		location.transform = Go(spot + "Spot", position).transform;
 		return new AppearLocations.RoomAppearLocations { location = room, appearLocations = new[] { location } };
 	}
@@ -553,16 +493,6 @@ public class LabTests : GameTest
 		_monster.GetComponent<LabMonsterAnimationEvents>().ApplyMixResultOnMonsterEvent("");
 	}
 
-	static LabMix Mix(params LabFluidComponentType[] items)
-	{
-		LabMix mix = new LabMix();
-		foreach (LabFluidComponentType item in items)
-		{
-			mix.Add(item);
-		}
-		return mix;
-	}
-
 	static LabSaveData Saved()
 	{
 		return ApplicationDataManager.Instance.GetRoomSaveData<LabSaveData>();
@@ -607,11 +537,6 @@ public class LabTests : GameTest
 		throw new ArgumentException(field);
 	}
 
-	static void Near(Vector3 expected, Vector3 actual)
-	{
-		Assert.True(Vector3.Distance(expected, actual) < 0.05f, "expected " + expected + ", was " + actual);
-	}
-
 	// ---- tests ----
 
 	[Fact]
@@ -619,7 +544,7 @@ public class LabTests : GameTest
 	{
 		BuildLab();
 		Settle();
-		Near(new Vector3(-1f, 0f, 4f), _monster.transform.position);
+		Near(new Vector3(-1f, 0f, 4f), _monster.transform.position, 0.05f);
 		Swipe(-0.4f);
 		Assert.Equal(1, _cameraController.GetCurrentTargetIndex());
 		Assert.Equal(1, Tracking.CurrentScreen);
@@ -628,7 +553,7 @@ public class LabTests : GameTest
 		Settle();
 		Assert.True((bool)Get(SimplyTouch.Instance, "_isActive"));
 		Assert.Equal(10f, _camera.transform.position.x, 1);
-		Near(new Vector3(10f, 0f, 4f), _monster.transform.position);
+		Near(new Vector3(10f, 0f, 4f), _monster.transform.position, 0.05f);
 	}
 
 	[Theory]
@@ -838,7 +763,7 @@ public class LabTests : GameTest
 		Assert.Equal("Eye, Salt", Rail());
 		ShootableLiquidObject balloon = hanging.GetComponent<ShootableLiquidObject>();
 		Assert.True(balloon.canGrab);
-		Near(new Vector3(12f, 0f, 0f), balloon.transform.position);
+		Near(new Vector3(12f, 0f, 0f), balloon.transform.position, 0.05f);
 		Assert.NotSame(hanging, _lab.liquidTube.GetCurrentContrainerToFill());
 		Assert.Equal(1, Sent("User Created Potion Ball Location Name=Laboratory Potion Ingredient=Eye, Salt"));
 	}
@@ -927,7 +852,7 @@ public class LabTests : GameTest
 		Settle();
 		Assert.Equal(0, _lab.mixingController.GetPendingTransformations());
 		Assert.True(Saved().IsDoingThrowingTutorial());
-		Near(rest, balloon.transform.position);
+		Near(rest, balloon.transform.position, 0.05f);
 	}
 
 	[Fact]

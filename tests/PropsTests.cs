@@ -25,8 +25,7 @@ public class PropsTests : GameTest
 	private T Scene<T, THub>(Action<T, THub> fill = null, LevelType type = LevelType.Hub, float fade = 0.05f) where T : Room where THub : SceneAudioHub
 	{
 		EngineHost.RegisterResource("MysteryLockFilterManager", EngineHost.NewPrefab("MysteryLockFilterManager"));
-		_root = new GameObject("Scene");
-		_root.SetActive(false);
+		_root = Inactive("Scene");
 		_camera = Add<Camera>("Camera");
 		Add<SimplyTouch>("SimplyTouch");
 		_audio = Add<SimplyAudio>("SimplyAudio");
@@ -61,26 +60,12 @@ public class PropsTests : GameTest
 
 	private T Add<T>(string name, Transform parent = null) where T : Component
 	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent ?? _root.transform, false);
-		return go.AddComponent<T>();
-	}
-
-	private static void Near(Vector3 expected, Vector3 actual)
-	{
-		Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, was {actual}");
+		return Child(parent ?? _root.transform, name).AddComponent<T>();
 	}
 
 	private Vector2 At(Vector3 world)
 	{
 		return _camera.WorldToScreenPoint(world);
-	}
-
-	private static T Sound<T>(float length = 1f) where T : SABase
-	{
-		T sound = ScriptableObject.CreateInstance<T>();
-		sound.Clips = new[] { new AudioClip { length = length } };
-		return sound;
 	}
 
 	/// <summary>How many sources play one of the effect's clips now.</summary>
@@ -111,20 +96,6 @@ public class PropsTests : GameTest
 	private static int Following(MovementControllerRail movement)
 	{
 		return ((List<STTouch>)typeof(MovementControllerRail).GetField("_activeTouches", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(movement)).Count;
-	}
-
-	private static void Press(Vector2 at)
-	{
-		EngineHost.SetTouches(Finger(at, TouchPhase.Began));
-		EngineHost.Frame();
-	}
-
-	private static void Lift(Vector2 at)
-	{
-		EngineHost.SetTouches(Finger(at, TouchPhase.Ended));
-		EngineHost.Frame();
-		EngineHost.SetTouches();
-		EngineHost.Frame();
 	}
 
 	/// <summary>A tappable prop at (x, y, 5) with a unit box collider.</summary>
@@ -216,17 +187,11 @@ public class PropsTests : GameTest
 		Assert.False(animation.IsPlaying("Flap"));
 	}
 
-	private static AnimationCurve Ramp(float from = 0f, float to = 1f, float time = 1f)
-	{
-		float slope = (to - from) / time;
-		return new AnimationCurve(new Keyframe(0f, from, slope, slope), new Keyframe(time, to, slope, slope));
-	}
-
 	private SimpleLurkerManager Lurkers(MovementControllerRail walking)
 	{
 		SimpleLurkerManager manager = Add<SimpleLurkerManager>("Lurkers");
 		manager.playerMovement = walking;
-		manager.appearCurves = manager.disappearCurves = manager.spiderAppearCurves = manager.spiderDisappearCurves = new[] { Ramp() };
+		manager.appearCurves = manager.disappearCurves = manager.spiderAppearCurves = manager.spiderDisappearCurves = new[] { Linear() };
 		manager.showWaitTime = new Vector2(1f, 1f);
 		return manager;
 	}
@@ -291,7 +256,7 @@ public class PropsTests : GameTest
 			hub.general.lurkerRun = Sound<SALoop>();
 			walking = Player(out _);
 			walking.canMove = true;
-			walking.movementMagnitudeCurve = Ramp(1f, 1f);
+			walking.movementMagnitudeCurve = Constant(1f);
 			Add<RailManager>("Rails");
 			Rail rail = Add<Rail>("Rail");
 			Add<PlaygroundSplines.PlaygroundSpline>("Path", rail.transform).points = new List<Vector3> { new Vector3(-10f, 0f, 0f), new Vector3(-5f, 0f, 0f), new Vector3(5f, 0f, 0f), new Vector3(10f, 0f, 0f) };
@@ -329,11 +294,11 @@ public class PropsTests : GameTest
 			pair.eyesMaterial = new Material((Shader)null);
 			pair.blinkWaitVariation = new Vector2(60f, 60f);
 			pair.blinkHideTime = 0.2f;
-			pair.blinkHideCurve = Ramp(1f, 0f);
+			pair.blinkHideCurve = Linear(1f, 1f, 0f);
 			pair.blinkInTime = new Vector2(0.2f, 0.2f);
-			pair.blinkInCurve = Ramp();
+			pair.blinkInCurve = Linear();
 			pair.hideMotionTime = pair.revealMotionTime = 0.3f;
-			pair.hideCurve = pair.revealCurve = Ramp();
+			pair.hideCurve = pair.revealCurve = Linear();
 			pair.hideTime = new Vector2(1f, 1f);
 			BasementElevatorEyesSpawner spawner = Add<BasementElevatorEyesSpawner>("Spawner");
 			spawner.eyesPrefab = pair;
@@ -452,9 +417,9 @@ public class PropsTests : GameTest
 		KitchenDrawer drawer = Prop<KitchenDrawer>(x, y);
 		drawer.touchCollider = drawer.GetComponent<Collider>();
 		drawer.animationPivot = Add<Transform>("Pivot", drawer.transform);
-		drawer.openCurve = Ramp(0f, 90f, 0.5f);
-		drawer.closeCurve = Ramp(90f, 0f, 0.5f);
-		drawer.touchDistanceToAngleCurve = Ramp(0f, 90f);
+		drawer.openCurve = Linear(0.5f, 0f, 90f);
+		drawer.closeCurve = Linear(0.5f, 90f, 0f);
+		drawer.touchDistanceToAngleCurve = Linear(1f, 0f, 90f);
 		return drawer;
 	}
 
@@ -487,7 +452,7 @@ public class PropsTests : GameTest
 			fridge.doorType = DoorBase.DoorType.FRIDGEDOOR;
 			fridge.interactionColliders = new[] { fridge.GetComponent<Collider>() };
 			fridge.hingeTransform = Add<Transform>("Hinge", fridge.transform);
-			fridge.openingCurve = Ramp();
+			fridge.openingCurve = Linear();
 			drawer = Drawer(1f, -1f);
 		});
 
@@ -495,7 +460,7 @@ public class PropsTests : GameTest
 		Assert.Equal(1, Playing(sounds.cuttleryEffect));
 		Assert.True(cutlery.touchMoveCollider.enabled);
 		// The mover sits where the ray meets the front of the touch area.
-		Near(new Vector3(-2.7f, 0.9f, 4.5f), cutlery.touchMover.position);
+		Near(new Vector3(-2.7f, 0.9f, 4.5f), cutlery.touchMover.position, 1e-3f);
 		Lift(Vector2.zero);
 		Assert.False(cutlery.touchMoveCollider.enabled);
 
@@ -594,7 +559,7 @@ public class PropsTests : GameTest
 		Assert.True(flying.position.y > 0.5f);
 		EngineHost.RunSeconds(0.5f);
 		Assert.False(flying.gameObject.activeSelf);
-		Near(new Vector3(4f, 0f, 5f), flying.position);
+		Near(new Vector3(4f, 0f, 5f), flying.position, 1e-3f);
 		Assert.True(stewPot.splashParticles.isPlaying);
 	}
 
@@ -605,7 +570,7 @@ public class PropsTests : GameTest
 		moon.orbitDots1 = Add<MeshRenderer>("Dots", moon.transform).transform;
 		moon.orbitDots2 = Add<MeshRenderer>("Dots", moon.transform).transform;
 		moon.touchPS = Add<ParticleSystem>("Glow", moon.transform);
-		moon.touchScaleCurve = Ramp(1f, 1f);
+		moon.touchScaleCurve = Constant(1f);
 		return moon;
 	}
 
@@ -624,7 +589,7 @@ public class PropsTests : GameTest
 			moonCase.moons = new[] { Moon(-1f), Moon(1f) };
 			moonCase.skyMoonGroup = Add<Transform>("SkyMoons");
 			moonCase.skyMoonTurnObject = Add<Transform>("SkyMoon", moonCase.skyMoonGroup);
-			moonCase.moonRotCurve = Ramp();
+			moonCase.moonRotCurve = Linear();
 		});
 
 		Tap(At(moonCase.moons[1].transform.position));
@@ -659,7 +624,7 @@ public class PropsTests : GameTest
 			scope = Prop<TopFloorCorridorStarScope>(-2f);
 			scope.col = scope.GetComponent<Collider>();
 			scope.tiltTransform = Add<Transform>("Tube", scope.transform);
-			scope.tiltCurve = Ramp();
+			scope.tiltCurve = Linear();
 			scope.tiltRotX = new[] { 0f, 20f, 40f };
 			sky = Add<TopFloorCorridorStarConstellation>("Sky");
 			sky.touchPS = Add<ParticleSystem>("Twinkle");
@@ -760,7 +725,7 @@ public class PropsTests : GameTest
 		area.spline = Add<PlaygroundSplines.PlaygroundSpline>("Spline");
 		area.startTime = from;
 		area.endTime = to;
-		area.valueCurve = Ramp(value, value);
+		area.valueCurve = Constant(value);
 		return area;
 	}
 
@@ -784,7 +749,7 @@ public class PropsTests : GameTest
 		SlidingDoor window = Prop<SlidingDoor>(4f, 2f);
 		window.interactionColliders = new[] { window.GetComponent<Collider>() };
 		window.slidingTransform = Add<Transform>("Pane", window.transform);
-		window.openingCurve = Ramp();
+		window.openingCurve = Linear();
 		return window;
 	}
 
@@ -793,7 +758,7 @@ public class PropsTests : GameTest
 		Door door = Prop<Door>(x, 2f);
 		door.interactionColliders = new[] { door.GetComponent<Collider>() };
 		door.hingeTransform = Add<Transform>("Hinge", door.transform);
-		door.openingCurve = Ramp();
+		door.openingCurve = Linear();
 		return door;
 	}
 
@@ -887,7 +852,7 @@ public class PropsTests : GameTest
 			flash = Add<Flash>("Lightning");
 			flash.gameObject.AddComponent<MeshRenderer>().enabled = false;
 			flash.gradient = new Gradient();
-			flash.lightingAnimations = new[] { Ramp(0f, 1f, 0.5f) };
+			flash.lightingAnimations = new[] { Linear(0.5f) };
 			flash.interval = new Vector2(2f, 2f);
 		});
 		MeshRenderer mesh = flash.GetComponent<MeshRenderer>();
@@ -915,7 +880,7 @@ public class PropsTests : GameTest
 		door.interactionColliders = new Collider[0];
 		door.leftDoorTransform = Add<Transform>("Left", door.transform);
 		door.rightDoorTransform = Add<Transform>("Right", door.transform);
-		door.openingCurve = Ramp();
+		door.openingCurve = Linear();
 		return door;
 	}
 
@@ -950,10 +915,10 @@ public class PropsTests : GameTest
 			shaft.topPositionPivot = Add<Transform>("Top", shaft.transform);
 			shaft.topPositionPivot.localPosition = new Vector3(0f, 30f, 0f);
 			shaft.bottomPositionPivot = Add<Transform>("Bottom", shaft.transform);
-			shaft.boxToSpeed = shaft.normalEngineVolumeFromSpeed = shaft.boostEngineVolumeFromSpeed = Ramp();
-			shaft.normalEnginePitchFromSpeed = shaft.boostEnginePitchFromSpeed = Ramp(1f, 1f);
-			shaft.extraHeightCurve = shaft.limitVolumeCurve = shaft.limitPitchCurve = Ramp();
-			shaft.crashCameraShakeMagnitude = shaft.crashEffectVolume = Ramp(1f, 1f);
+			shaft.boxToSpeed = shaft.normalEngineVolumeFromSpeed = shaft.boostEngineVolumeFromSpeed = Linear();
+			shaft.normalEnginePitchFromSpeed = shaft.boostEnginePitchFromSpeed = Constant(1f);
+			shaft.extraHeightCurve = shaft.limitVolumeCurve = shaft.limitPitchCurve = Linear();
+			shaft.crashCameraShakeMagnitude = shaft.crashEffectVolume = Constant(1f);
 			shaft.debrisParticlesGroup = Add<Transform>("Debris");
 			shaft.debrisDustParticles = new[] { shaft.debrisParticlesGroup.gameObject.AddComponent<ParticleSystem>() };
 			shaft.pushParticlesSpawnTransforms = new[] { Add<Transform>("DebrisSpot") };
@@ -979,28 +944,28 @@ public class PropsTests : GameTest
 			box.springSpeed = 200f;
 			box.springDamping = 25f;
 			box.targetToAngle = new AnimationCurve(new Keyframe(0f, 0f, 4f / 3f, 4f / 3f), new Keyframe(60f, 80f, 4f / 3f, 0f));
-			box.leverVibrationStrenght = Ramp(0f, 0f);
+			box.leverVibrationStrenght = Constant(0f);
 			box.shakeTargetCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.25f, 30f), new Keyframe(0.5f, 0f));
 
 			room.startPos = startPos;
 			room.elevator = Add<Elevator>("Cabin");
-			room.elevator.shaking = new ElevatorShaking { elevatorSpeedToIntensity = Ramp(), shakingParts = new ElevatorShaking.ElevatorShakingPart[0] };
-			room.elevator.impact = new ElevatorImpact { elevatorPivot = room.elevator.transform, impactOffset = Ramp(), impactRotation = Ramp() };
+			room.elevator.shaking = new ElevatorShaking { elevatorSpeedToIntensity = Linear(), shakingParts = new ElevatorShaking.ElevatorShakingPart[0] };
+			room.elevator.impact = new ElevatorImpact { elevatorPivot = room.elevator.transform, impactOffset = Linear(), impactRotation = Linear() };
 			BasementCameraController view = Add<BasementCameraController>("View");
 			view.mainCamera = _camera;
 			view.targetTransform = Add<Transform>("CameraRig");
 			view.cameraPosition = Add<Transform>("CameraSpot");
-			view.velocityVerticleOffset = Ramp(0f, 0f);
+			view.velocityVerticleOffset = Constant(0f);
 			room.cameraController = view;
 			Add<ElevatorHinter>("Hinter");
 			ElevatorIndicator indicator = Add<ElevatorIndicator>("Indicator");
 			indicator.armPivot = Add<Transform>("Arm", indicator.transform);
 			indicator.elevatorIndicator = shaft.gameObject;
-			indicator.indicatorPosition = Ramp(1f, 0f);
-			indicator.shakeStrenght = Ramp(0f, 0f);
+			indicator.indicatorPosition = Linear(1f, 1f, 0f);
+			indicator.shakeStrenght = Constant(0f);
 			BasementElevatorAudioController audio = Add<BasementElevatorAudioController>("Audio");
 			audio.shaft = shaft;
-			audio.basementMusicVolume = audio.basementMusicLowpass = Ramp();
+			audio.basementMusicVolume = audio.basementMusicLowpass = Linear();
 			room.audioController = audio;
 		}, LevelType.Corridor);
 	}

@@ -406,14 +406,6 @@ public class StartupTests : GameTest
 		return false;
 	}
 
-	static GameObject Child(GameObject parent, string name, Vector3 localPosition)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = localPosition;
-		return go;
-	}
-
 	// The lobby as the engine loads it for these paths: a plain room with its audio hub, the scene
 	// GUI with overlay and back button, the level manager and the root Game.
 	void BuildLobbyOnLoad(TitleBoot boot)
@@ -427,8 +419,7 @@ public class StartupTests : GameTest
 			List<GameObject> roots = new List<GameObject>();
 			GameObject Root(string name)
 			{
-				GameObject go = new GameObject(name);
-				go.SetActive(false);
+				GameObject go = Inactive(name);
 				roots.Add(go);
 				return go;
 			}

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameTest;
 
 /// <summary>
 /// The top floor as its scene would hold it, shared by the top-floor test classes: the room, its
@@ -29,141 +29,6 @@ internal sealed class TopFloorScene
 		return magicObject is TopFloorCube cube ? cube.endingSequence : magicObject is TopFloorFruitPot pot ? pot.endingSequence : ((TopFloorTeaMachine)magicObject).endingSequence;
 	}
 
-	// ---- scene: serialized fields the inspector would hold ----
-
-	/// <summary>
-	/// Fills the serialized fields left empty, as a scene would: engine parts on child objects,
-	/// assets, curves (linear 0→1 over 1 s), one-element arrays and nested serializable classes.
-	/// References to the game's own behaviours are wired by the tests.
-	/// </summary>
-	static void Fill(object target, Transform owner, HashSet<object> seen = null, int depth = 0)
-	{
-		seen = seen ?? new HashSet<object>(ReferenceEqualityComparer.Instance);
-		if (target == null || !seen.Add(target) || depth > 6)
-		{
-			return;
-		}
-		for (Type t = target.GetType(); t != null && t.Assembly == typeof(Game).Assembly && t != typeof(SubComponent) && t != typeof(MasterBehaviour); t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
-				{
-					continue;
-				}
-				object value = f.GetValue(target);
-				if (value == null || (value is UnityEngine.Object o && o == null))
-				{
-					value = NewValue(f.FieldType, owner, f.Name);
-				}
-				if (value == null)
-				{
-					continue;
-				}
-				if (IsGameData(value.GetType()) || value is ScriptableObject)
-				{
-					Fill(value, owner, seen, depth + 1);
-				}
-				else if (value is Array array && (IsGameData(array.GetType().GetElementType()) || typeof(ScriptableObject).IsAssignableFrom(array.GetType().GetElementType())))
-				{
-					for (int i = 0; i < array.Length; i++)
-					{
-						object element = array.GetValue(i) ?? NewValue(array.GetType().GetElementType(), owner, f.Name);
-						Fill(element, owner, seen, depth + 1);
-						array.SetValue(element, i);
-					}
-				}
-				f.SetValue(target, value);
-			}
-		}
-	}
-
-	static bool IsGameData(Type type)
-	{
-		return type.Assembly == typeof(Game).Assembly && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsArray && (type.IsDefined(typeof(SerializableAttribute), false) || type.IsValueType) && !type.IsEnum;
-	}
-
-	static object NewValue(Type type, Transform owner, string name)
-	{
-		if (type == typeof(string))
-		{
-			return "";
-		}
-		if (type == typeof(AnimationCurve))
-		{
-			return new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-		}
-		if (type == typeof(Gradient))
-		{
-			return new Gradient();
-		}
-		if (type.IsArray)
-		{
-			// One element of each fillable kind; arrays of the game's behaviours are wired by the tests.
-			object element = type.GetElementType().IsValueType ? null : NewValue(type.GetElementType(), owner, name);
-			Array array = Array.CreateInstance(type.GetElementType(), element == null ? 0 : 1);
-			if (element != null)
-			{
-				array.SetValue(element, 0);
-			}
-			return array;
-		}
-		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-		{
-			return Activator.CreateInstance(type);
-		}
-		if (type == typeof(GameObject) || type == typeof(Transform))
-		{
-			// A drawn child with one drawn part below it, as scene pivots mostly hold their graphics.
-			GameObject child = Child(owner, name);
-			child.AddComponent<MeshRenderer>();
-			Child(child.transform, name + "End").transform.localPosition = Vector3.down;
-			child.transform.GetChild(0).gameObject.AddComponent<MeshRenderer>();
-			return type == typeof(GameObject) ? child : child.transform;
-		}
-		if (type == typeof(Collider))
-		{
-			return Child(owner, name).AddComponent<BoxCollider>();
-		}
-		if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(Transform).Assembly && !type.IsAbstract)
-		{
-			return Child(owner, name).AddComponent(type);
-		}
-		if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
-		{
-			ScriptableObject asset = ScriptableObject.CreateInstance(type);
-			if (asset is SABase sound)
-			{
-				sound.Clips = new[] { new AudioClip { length = 1 } };
-			}
-			return asset;
-		}
-		if (type == typeof(Material))
-		{
-			return new Material((Shader)null);
-		}
-		if (type == typeof(AudioClip))
-		{
-			return new AudioClip { length = 1 };
-		}
-		if (typeof(UnityEngine.Object).IsAssignableFrom(type) && type.Assembly == typeof(Transform).Assembly && type.GetConstructor(Type.EmptyTypes) != null)
-		{
-			return Activator.CreateInstance(type);
-		}
-		if (IsGameData(type) && type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
-		{
-			return Activator.CreateInstance(type);
-		}
-		return null;
-	}
-
-	static GameObject Child(Transform parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
-		return go;
-	}
-
 	readonly List<MonoBehaviour> _parts = new List<MonoBehaviour>();
 	GameObject _scene;
 
@@ -181,8 +46,7 @@ internal sealed class TopFloorScene
 	/// </summary>
 	void BuildRoom()
 	{
-		_scene = new GameObject("Scene");
-		_scene.SetActive(false);
+		_scene = Inactive("Scene");
 		Camera camera = _camera = Child(_scene.transform, "Main Camera").AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 0, -10);
 		Part<SimplyTouch>();
@@ -252,7 +116,7 @@ internal sealed class TopFloorScene
 			glass.touchCollider = glass.gameObject.AddComponent<BoxCollider>();
 			// A drawn glass, on a layer the plates look for.
 			glass.gameObject.layer = 13;
-			Fill(glass, glass.transform);
+			Fill(glass, glass.transform, Authoring.Dressed);
 			// The appear and drop curves run from the machine's head or the release point (1) down
 			// to the table (0); a held glass keeps its height.
 			glass.appearPositionCurve = glass.appearHeightCurve = glass.appearScaleCurve = glass.releaseCurve = glass.upsideDownOffsetCurve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0));
@@ -278,11 +142,11 @@ internal sealed class TopFloorScene
 		potObjects.sun = PotObject<TopFloorFruitPotAstronomicalBody>("Sun");
 		potObjects.moon = PotObject<TopFloorFruitPotAstronomicalBody>("Moon");
 		potObjects.cloud = PotObject<TopFloorFruitPotCloud>("Cloud");
-		Fill(_room, room);
+		Fill(_room, room, Authoring.Dressed);
 		Child(_room.particlesHub.fruitPotParticles.rainParticles, "Rain").AddComponent<ParticleSystem>();
 		_room.particlesHub.teaMachineParticles.waterStreamParticles = Part<TopFloorWaterStreamParticles>(room);
 		_room.particlesHub.teaMachineParticles.waterStreamParticles.gameObject.AddComponent<ParticleSystemRenderer>().trailMaterial = new Material((Shader)null);
-		Fill(_room.fruitPot, _room.fruitPot.transform);
+		Fill(_room.fruitPot, _room.fruitPot.transform, Authoring.Dressed);
 		TopFloorFruitPotPlant plant = _room.fruitPot.plant;
 		Child(plant.stem.parentTransform, "Segment0").transform.localPosition = Vector3.up;
 		Child(plant.stem.parentTransform, "Segment1");
@@ -314,7 +178,7 @@ internal sealed class TopFloorScene
 		_room.backgroundColor.colorSets = new[] { new topFloorBackgroundColor.colorSet(new Gradient(), new Gradient(), new Gradient(), new Gradient()) };
 		_room.window = Part<TopFloorWindow>(room);
 		_room.musicSequencer = Part<TopFloorMusicSequencer>(room);
-		Fill(_room.musicSequencer, room);
+		Fill(_room.musicSequencer, room, Authoring.Dressed);
 		_room.musicSequencer.corridorInstrument = _room.musicSequencer.topFloorInstruments[0];
 
 		TopFloorEndOfSequenceManager ending = _room.endOfSequenceManager = Part<TopFloorEndOfSequenceManager>(room);
@@ -354,11 +218,11 @@ internal sealed class TopFloorScene
 		Child(ritual.endRitualMagicObjectMaskTransform, "Mask");
 		ritual.mainObjectRenderer = Child(Child(ritual.transform, "MainPivot").transform, "Main").AddComponent<SkinnedMeshRenderer>();
 
-		Fill(_room.teaMachine, _room.teaMachine.transform);
+		Fill(_room.teaMachine, _room.teaMachine.transform, Authoring.Dressed);
 		_room.teaMachine.bouncyBall.shapes = Enum.GetValues(typeof(TopFloorTeaMachineBouncryBall.ShapeType)).Cast<TopFloorTeaMachineBouncryBall.ShapeType>()
 			.Select((shape, i) => new TopFloorTeaMachineBouncryBall.ShapeInfo { shapeType = shape, blendShapeIndex = i }).ToArray();
 		_room.teaMachine.insides.insideSections = new TopFloorTeaMachineSection[3];
-		Fill(_room.teaMachine, _room.teaMachine.transform);
+		Fill(_room.teaMachine, _room.teaMachine.transform, Authoring.Dressed);
 		// The top sits fully open, 3 units up, over three drawn sections hanging below it; each is
 		// shown at the angle it is twisted to.
 		TopFloorTeaMachine tea = _room.teaMachine;
@@ -373,8 +237,8 @@ internal sealed class TopFloorScene
 		}
 		tea.insides.rotationCurve = new AnimationCurve(new Keyframe(-1e5f, -1e5f, 1, 1), new Keyframe(1e5f, 1e5f, 1, 1));
 
-		Fill(_room.cube, _room.cube.transform);
-		Fill(_room.fruitPot, _room.fruitPot.transform);
+		Fill(_room.cube, _room.cube.transform, Authoring.Dressed);
+		Fill(_room.fruitPot, _room.fruitPot.transform, Authoring.Dressed);
 		foreach (TopFloorMagicObject magicObject in new TopFloorMagicObject[] { _room.cube, _room.fruitPot, _room.teaMachine })
 		{
 			EndingOf(magicObject).duration = 3;
@@ -397,11 +261,11 @@ internal sealed class TopFloorScene
 		_room.cameraController = Part<CameraController>(room);
 		((TopFloorInflateCube)cube.inflateCube.puzzleBase).totalInflationLevels = 3;
 		TopFloorUnfoldCube unfold = (TopFloorUnfoldCube)cube.unfoldCube.puzzleBase;
-		Fill(unfold, unfold.transform);
+		Fill(unfold, unfold.transform, Authoring.Dressed);
 		unfold.plateOffsetInfos[0].plateTarget = TopFloorPlateTarget.Player;
 		TopFloorKnockCube knock = (TopFloorKnockCube)cube.knockCube.puzzleBase;
 		knock.cubeFoodSpitSpline = Spline(knock.transform, Vector3.up);
-		Fill(knock, knock.transform);
+		Fill(knock, knock.transform, Authoring.Dressed);
 		knock.topBall.configurations = Enum.GetValues(typeof(TopFloorKnockCube.State)).Cast<TopFloorKnockCube.State>()
 			.Select(state => new TopFloorKnockCube.TopReceiverBall.BallConfiguration { state = state }).ToArray();
 		knock.cubeFoodPathInfos = _room.cubeFoodManager.foodInfos.Select(info => new TopFloorKnockCube.CubeFoodPathInfo
@@ -438,13 +302,6 @@ internal sealed class TopFloorScene
 		spline.points = new List<Vector3> { Vector3.zero, Vector3.up, end + Vector3.up, end };
 		spline.modes = new List<PlaygroundSplines.BezierControlPointMode> { default, default };
 		return spline;
-	}
-
-	static AnimationClip Clip(Animation animation, string name, float length = 1)
-	{
-		AnimationClip clip = new AnimationClip { name = name, length = length };
-		animation.AddClip(clip, name);
-		return clip;
 	}
 
 	TopFloorPlate PlateFor(TopFloorFoodBase.FoodTarget target)
@@ -492,7 +349,7 @@ internal sealed class TopFloorScene
 		traveller.transform.position = new Vector3(x, 0, 0);
 		traveller.gameObject.AddComponent<BoxCollider>();
 		traveller.plateTarget = plate;
-		Fill(traveller, traveller.transform);
+		Fill(traveller, traveller.transform, Authoring.Dressed);
 		traveller.monsterPatterns.patterns = new[] { TopFloorMagicObject.TopFloorMagicObjectType.Cube, TopFloorMagicObject.TopFloorMagicObjectType.FruitPot, TopFloorMagicObject.TopFloorMagicObjectType.TeaMachine }
 			.Select(type => new TopFloorMonsterPatterns.Pattern { magicObjectType = type, patternName = "_Pattern" + type }).ToArray();
 		return traveller;
@@ -507,16 +364,9 @@ internal sealed class TopFloorScene
 		HashSet<object> seen = new HashSet<object>(ReferenceEqualityComparer.Instance);
 		foreach (MonoBehaviour part in _parts)
 		{
-			Fill(part, part.transform, seen);
+			Fill(part, part.transform, Authoring.Dressed, seen);
 		}
-		_scene.SetActive(true);
-		GameObject root = new GameObject("Game");
-		root.SetActive(false);
-		Game game = root.AddComponent<Game>();
-		game.currentRoom = _room;
-		game.sceneGui = _sceneGui;
-		game.mainCamera = _camera;
-		root.SetActive(true);
+		Wake(_scene, _room, _camera, _sceneGui);
 		EngineHost.Frame();
 	}
 }
