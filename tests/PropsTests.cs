@@ -307,6 +307,8 @@ public class PropsTests : GameTest
 			Add<Transform>("Point", spawner.transform).position = new Vector3(1f, 0f, 5f);
 		});
 		eyes = UnityEngine.Object.FindObjectsOfType<BasementElevatorEyes>();
+		// Off the origin, where a disabled collider's empty bounds sit.
+		_camera.transform.position = new Vector3(0f, 0f, -1f);
 		Assert.Equal(2, eyes.Length);
 		BasementElevatorEyes left = eyes.Single(e => e.transform.position.x < 0f);
 		BasementElevatorEyes right = eyes.Single(e => e.transform.position.x > 0f);
@@ -318,6 +320,8 @@ public class PropsTests : GameTest
 		Assert.Equal(-1f, left.transform.localPosition.y, 3);
 		Assert.False(left.GetComponent<Collider>().enabled);
 		Assert.Equal(1f, right.eyes[0].localScale.y);
+		Tap(At(left.transform.position));
+		Assert.Equal(1, Playing(squelch));
 
 		EngineHost.RunSeconds(1.4f);
 		Assert.Equal(Vector3.zero, left.transform.localPosition);

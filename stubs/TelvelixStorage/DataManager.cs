@@ -23,7 +23,7 @@ namespace TelvelixStorage
 			}
 		}
 
-		// Null when there is no file (unless throwIfMissing); else a reader over the decompressed bytes.
+		// Null when there is no file, or one that can't be decompressed (unless throwIfMissing); else a reader over the decompressed bytes.
 		public static BinaryReader ReaderFromCompressedFile(string filepath, bool throwIfMissing)
 		{
 			if (!File.Exists(filepath))
@@ -34,7 +34,14 @@ namespace TelvelixStorage
 				}
 				return null;
 			}
-			return new BinaryReader(new MemoryStream(LZ4Pickler.Unpickle(File.ReadAllBytes(filepath))));
+			try
+			{
+				return new BinaryReader(new MemoryStream(LZ4Pickler.Unpickle(File.ReadAllBytes(filepath))));
+			}
+			catch (Exception) when (!throwIfMissing)
+			{
+				return null;
+			}
 		}
 	}
 }

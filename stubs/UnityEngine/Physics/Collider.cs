@@ -28,7 +28,13 @@ namespace UnityEngine
 			}
 		}
 
-		public virtual Bounds bounds
+		// Empty while the collider is disabled or its object inactive, as in the engine.
+		public Bounds bounds
+		{
+			get { return IsLive ? ShapeBounds : new Bounds(Vector3.zero, Vector3.zero); }
+		}
+
+		internal virtual Bounds ShapeBounds
 		{
 			get { return new Bounds(transform.position, Vector3.zero); }
 		}
@@ -175,7 +181,7 @@ namespace UnityEngine
 
 		public Vector3 size { get; set; } = Vector3.one;
 
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get { return LocalBoxBounds(center, size); }
 		}
@@ -226,7 +232,7 @@ namespace UnityEngine
 			get { return MathF.Abs(radius) * MaxAbs(transform.lossyScale); }
 		}
 
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get { return new Bounds(WorldCenter, Vector3.one * (2f * WorldRadius)); }
 		}
@@ -271,7 +277,7 @@ namespace UnityEngine
 	// Upright capsule of radius 0.5 and height 2; queries use its bounding box.
 	public class CapsuleCollider : Collider
 	{
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get { return LocalBoxBounds(Vector3.zero, new Vector3(1f, 2f, 1f)); }
 		}

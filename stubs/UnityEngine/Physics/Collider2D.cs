@@ -26,7 +26,13 @@ namespace UnityEngine
 			}
 		}
 
-		public virtual Bounds bounds
+		// Empty while the collider is disabled or its object inactive, as in the engine.
+		public Bounds bounds
+		{
+			get { return this != null && enabled && gameObject.activeInHierarchy ? ShapeBounds : new Bounds(Vector3.zero, Vector3.zero); }
+		}
+
+		internal virtual Bounds ShapeBounds
 		{
 			get { return new Bounds(transform.TransformPoint(offset), Vector3.zero); }
 		}
@@ -186,7 +192,7 @@ namespace UnityEngine
 	{
 		public Vector2 size { get; set; } = Vector2.one;
 
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get { return PointsBounds(Outline()); }
 		}
@@ -202,7 +208,7 @@ namespace UnityEngine
 	{
 		public Vector2 size { get; } = new Vector2(0.5f, 1f);
 
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get { return PointsBounds(LocalRectangle(size)); }
 		}
@@ -212,7 +218,7 @@ namespace UnityEngine
 	{
 		public Vector2[] points { get; set; } = new Vector2[0];
 
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get { return PointsBounds(Outline()); }
 		}
@@ -241,7 +247,7 @@ namespace UnityEngine
 			}
 		}
 
-		public override Bounds bounds
+		internal override Bounds ShapeBounds
 		{
 			get
 			{
