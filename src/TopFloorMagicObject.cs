@@ -77,7 +77,8 @@ public class TopFloorMagicObject : MasterBehaviour
 	#region Sequence
 
 	/// <summary>
-	/// Starts the first stage, with every stage back to None, and this object's puzzle music.
+	/// Starts the first stage, with every stage back to None, and this object's puzzle music; the
+	/// music takes a step as each stage starts.
 	/// </summary>
 	public void StartSequence()
 	{
@@ -91,6 +92,7 @@ public class TopFloorMagicObject : MasterBehaviour
 		_currentSequenceIndex = 0;
 		_isActive = true;
 		_sequence[0].SetState(TopFloorSequenceState.Active);
+		Game.Instance.topFloor.musicSequencer.NextPuzzleTrackSequence();
 		AdvanceCompletedSequences();
 	}
 
@@ -142,6 +144,7 @@ public class TopFloorMagicObject : MasterBehaviour
 			{
 				_currentSequenceIndex++;
 				_sequence[_currentSequenceIndex].SetState(TopFloorSequenceState.Active);
+				Game.Instance.topFloor.musicSequencer.NextPuzzleTrackSequence();
 			}
 		}
 	}

@@ -242,7 +242,8 @@ internal sealed class TopFloorScene
 		foreach (TopFloorMagicObject magicObject in new TopFloorMagicObject[] { _room.cube, _room.fruitPot, _room.teaMachine })
 		{
 			EndingOf(magicObject).duration = 3;
-			magicObject.puzzleMusicTrack.puzzleMusic = new[] { new TopFloorPuzzleMusic { trackType = TopFloorInstrumentType.Drums } };
+			// One instrument a step, Synth01 first: a step per stage, then one for the ending ritual.
+			magicObject.puzzleMusicTrack.puzzleMusic = Enumerable.Range(0, 7).Select(i => new TopFloorPuzzleMusic { trackType = (TopFloorInstrumentType)(1 << i) }).ToArray();
 		}
 		_room.musicSequencer.initialInstrumentsPlaying = TopFloorInstrumentType.Synth01;
 

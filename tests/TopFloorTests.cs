@@ -237,12 +237,14 @@ public class TopFloorTests : GameTest
 		EngineHost.RunSeconds(4, 0.1f);
 		TopFloorMagicObject tea = SelectOption(_room.teaMachine);
 		SkipToEnding(tea);
+		// The ending is the tea's sixth stage, on the sixth step of its music; the ritual takes the seventh.
+		Assert.Equal(TopFloorInstrumentType.Drums, _room.musicSequencer.currentInstrumentsPlaying);
 
 		bool musicStepped = false;
 		for (int i = 0; i < 250 && Selector.selectedMagicObject != null; i++)
 		{
 			EngineHost.Frame(0.1f);
-			musicStepped |= _room.musicSequencer.currentInstrumentsPlaying == TopFloorInstrumentType.Drums;
+			musicStepped |= _room.musicSequencer.currentInstrumentsPlaying == TopFloorInstrumentType.DrumsFiddly;
 		}
 
 		Assert.Null(Selector.selectedMagicObject);
