@@ -8,7 +8,7 @@ using UnityEngine.Audio;
 public class BasementSongSequencer : MasterBehaviour
 {
     /// <summary>
-    /// One mixer-routed layer; only the MusicPlayerAudioSource type gets its own AudioSource, so
+    /// One mixer-routed layer; only the Instrument type gets its own AudioSource, so
     /// the other types leave _source null.
     /// </summary>
     [System.Serializable]

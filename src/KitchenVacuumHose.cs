@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The vacuum's hose as a chain of points from the dragged end (hosePivot, _index 0) to the anchor it
-/// hangs from (jointAnchour, last _index); the points between sag under gravity and keep their
-/// spacing. Bulges (HosePoint) travel along the chain to show what passes through the hose.
+/// The vacuum's hose, seen through its bulges (HosePoint): they travel along pointCount places from
+/// the dragged end (hosePivot, index 0) to the anchor it hangs from (jointAnchour, last index) to show
+/// what passes through the hose.
 /// </summary>
 [Serializable]
 public class KitchenVacuumHose : SubComponent
@@ -94,47 +94,13 @@ public class KitchenVacuumHose : SubComponent
 	}
 
 	public int pointCount = 12;
-	/// <summary>
-	/// Hose length as a multiple of the distance between its ends at setup.
-	/// </summary>
-	public float slack = 1.2f;
 	public float bulgeScaleSpeed = 4f;
 
-	private const float DAMPING = 0.98f;
-	private const int CONSTRAINT_ITERATIONS = 8;
-
-	private KitchenVacuum _vacuum;
-	private Vector3[] _positions;
-	private Vector3[] _previousPositions;
-	private float _segmentLength;
 	private List<HosePoint> _points = new List<HosePoint>();
-
-	public override void Init()
-	{
-		_vacuum = master as KitchenVacuum;
-	}
-
-	public override void Setup()
-	{
-		Vector3 start = _vacuum.hosePivot.position;
-		Vector3 end = _vacuum.jointAnchour.position;
-
-		_positions = new Vector3[pointCount];
-		_previousPositions = new Vector3[pointCount];
-		for (int i = 0; i < pointCount; i++)
-		{
-			_positions[i] = Vector3.Lerp(start, end, i / (pointCount - 1f));
-			_previousPositions[i] = _positions[i];
-		}
-
-		_segmentLength = Vector3.Distance(start, end) * slack / (pointCount - 1);
-	}
 
 	public override void Tick()
 	{
 		float deltaTime = Time.deltaTime;
-		SimulateChain(deltaTime);
-
 		for (int i = _points.Count - 1; i >= 0; i--)
 		{
 			if (!_points[i].Tick(deltaTime))
@@ -154,55 +120,5 @@ public class KitchenVacuumHose : SubComponent
 		HosePoint point = new HosePoint(this, scaleTarget, targetIndex, startAtTarget);
 		_points.Add(point);
 		return point;
-	}
-
-	/// <summary>
-	/// Verlet step with both ends pinned, then spacing constraints pulling neighbours back to the
-	/// segment length.
-	/// </summary>
-	private void SimulateChain(float deltaTime)
-	{
-		int last = pointCount - 1;
-		Vector3 gravity = Physics2D.gravity;
-		gravity *= deltaTime * deltaTime;
-
-		for (int i = 1; i < last; i++)
-		{
-			Vector3 position = _positions[i];
-			_positions[i] += (position - _previousPositions[i]) * DAMPING + gravity;
-			_previousPositions[i] = position;
-		}
-
-		_positions[0] = _vacuum.hosePivot.position;
-		_positions[last] = _vacuum.jointAnchour.position;
-
-		for (int iteration = 0; iteration < CONSTRAINT_ITERATIONS; iteration++)
-		{
-			for (int i = 0; i < last; i++)
-			{
-				Vector3 delta = _positions[i + 1] - _positions[i];
-				float distance = delta.magnitude;
-				if (distance <= 0f)
-				{
-					continue;
-				}
-
-				Vector3 correction = delta * ((distance - _segmentLength) / distance);
-				// A pinned end does not move, so its neighbour takes the whole correction.
-				if (i == 0)
-				{
-					_positions[i + 1] -= correction;
-				}
-				else if (i + 1 == last)
-				{
-					_positions[i] += correction;
-				}
-				else
-				{
-					_positions[i] += correction * 0.5f;
-					_positions[i + 1] -= correction * 0.5f;
-				}
-			}
-		}
 	}
 }

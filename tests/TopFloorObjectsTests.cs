@@ -301,7 +301,6 @@ internal sealed class TopFloorScene
 	{
 		PlaygroundSplines.PlaygroundSpline spline = Part<PlaygroundSplines.PlaygroundSpline>(parent);
 		spline.points = new List<Vector3> { Vector3.zero, Vector3.up, end + Vector3.up, end };
-		spline.modes = new List<PlaygroundSplines.BezierControlPointMode> { default, default };
 		return spline;
 	}
 

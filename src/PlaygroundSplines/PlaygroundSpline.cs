@@ -12,11 +12,6 @@ namespace PlaygroundSplines
 	public class PlaygroundSpline : MonoBehaviour
 	{
 		public List<Vector3> points = new List<Vector3>();
-		// One per node, for editing; evaluation reads the handles as they are stored.
-		public List<BezierControlPointMode> modes = new List<BezierControlPointMode>();
-		// In Transform mode node i sits at nodeTransforms[i] and its two handles move with it.
-		public SplineMode mode;
-		public List<Transform> nodeTransforms = new List<Transform>();
 		// Added to every time passed in, so the whole spline can be scrolled.
 		public float timeOffset;
 
@@ -217,17 +212,7 @@ namespace PlaygroundSplines
 
 		private Vector3 ControlPoint(int index)
 		{
-			Vector3 point = points[index];
-			if (mode == SplineMode.Transform)
-			{
-				// Handles 3i-1 and 3i+1 belong to node 3i; a loop's closing node is node 0.
-				int node = (index + 1) / 3;
-				if (_loop && node == CurveCount)
-					node = 0;
-				if (node < nodeTransforms.Count && nodeTransforms[node] != null && node * 3 < points.Count)
-					point += transform.InverseTransformPoint(nodeTransforms[node].position) - points[node * 3];
-			}
-			return point;
+			return points[index];
 		}
 	}
 }
