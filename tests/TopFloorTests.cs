@@ -206,8 +206,16 @@ public class TopFloorTests : GameTest
 		Assert.True(cube.jumpCube.IsActive());
 		Assert.Equal(1, cube.GetCurrentSequenceIndex());
 
-		// Jump, then unfold: a tap rolls the standing cube over an edge and drops its bottom face.
-		Tap(ScreenOf(cube.jumpCube.puzzleBase.transform.position));
+		// Jump: the cube flies up out of the burst one (these curves give it no gravity); once it
+		// takes touches, a tap on it in the air stops it where it is.
+		TopFloorJumpCube jump = (TopFloorJumpCube)cube.jumpCube.puzzleBase;
+		EngineHost.RunSeconds(0.5f);
+		Tap(ScreenOf(jump.transform.position));
+		float height = jump.transform.position.y;
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(height, jump.transform.position.y);
+
+		// Unfold: a tap rolls the standing cube over an edge and drops its bottom face.
 		PressNextSequence();
 		Assert.True(cube.unfoldCube.IsActive());
 		TopFloorUnfoldCube unfold = (TopFloorUnfoldCube)cube.unfoldCube.puzzleBase;
@@ -216,13 +224,23 @@ public class TopFloorTests : GameTest
 		Assert.Null(bottom.parent);
 		Assert.All(unfold.facesTransform.Where(face => face != bottom), face => Assert.NotNull(face.parent));
 
-		// Rhythm and knock, each handed on to the next; the ending serves the cube food.
+		// Rhythm: a tap on the first beat launches its ball, and the next beat comes up to take it.
 		PressNextSequence();
 		Assert.True(cube.rythmCube.IsActive());
-		Tap(ScreenOf(((TopFloorRythmCube)cube.rythmCube.puzzleBase).cubeBeats[0].transform.position));
+		TopFloorRythmCube rythm = (TopFloorRythmCube)cube.rythmCube.puzzleBase;
+		Tap(ScreenOf(rythm.cubeBeats[0].transform.position));
+		EngineHost.RunSeconds(1);
+		Assert.True(rythm.cubeBeats[1].IsVisible());
+
+		// Knock: a knock while a message is coming in turns it away; the ball that grows with it stays down.
 		PressNextSequence();
 		Assert.True(cube.knockCube.IsActive());
-		Tap(ScreenOf(cube.knockCube.puzzleBase.transform.position));
+		TopFloorKnockCube knock = (TopFloorKnockCube)cube.knockCube.puzzleBase;
+		Tap(ScreenOf(knock.transform.position));
+		EngineHost.RunSeconds(0.5f);
+		Assert.Equal(Vector3.zero, knock.topBall.renderer.transform.localScale);
+
+		// The ending serves the cube food.
 		PressNextSequence();
 		Assert.True(cube.endingSequence.IsActive());
 		Assert.All(_room.cubeFoodManager.foodInfos, info => Assert.True(info.food.HasJumped()));
