@@ -29,7 +29,7 @@ namespace UnityEngine
 		// Empty while the collider is disabled or its object inactive, as in the engine.
 		public Bounds bounds
 		{
-			get { return this != null && enabled && gameObject.activeInHierarchy ? ShapeBounds : new Bounds(Vector3.zero, Vector3.zero); }
+			get { return IsLive ? ShapeBounds : new Bounds(Vector3.zero, Vector3.zero); }
 		}
 
 		internal virtual Bounds ShapeBounds
@@ -53,10 +53,15 @@ namespace UnityEngine
 			_colliders.Add(this);
 		}
 
+		internal bool IsLive
+		{
+			get { return this != null && enabled && gameObject.activeInHierarchy; }
+		}
+
 		internal static List<Collider2D> Live()
 		{
 			_colliders.RemoveAll(c => c == null);
-			return _colliders.FindAll(c => c.enabled && c.gameObject.activeInHierarchy);
+			return _colliders.FindAll(c => c.IsLive);
 		}
 
 		// Outline in world XY; the default is the bounds rectangle.
