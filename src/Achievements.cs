@@ -47,13 +47,17 @@ public static class Achievements
     {
         var achievementsTypes = Enum.GetValues(typeof (AchievementsList)) as AchievementsList[];
         var achievementsList = CharacterData.Instance.achievementDataList;
-        // Entries are only added when the stored count differs from the enum; they are added
-        // without clearing, so a partial list grows past the enum count.
+        // Entries are only added when the stored count differs from the enum; only entries
+        // missing from the stored list are added.
         if (achievementsList.Count() != achievementsTypes.Length)
         {
             for (int i = 0; i < achievementsTypes.Length; i++)
             {
                 var achievementEnum = achievementsTypes[i];
+                if (CharacterData.Instance.GetAchievementData(achievementEnum) != null)
+                {
+                    continue;
+                }
                 achievementsList.Add(new AchievementData()
                 {
                     achievementID = achievementEnum.ToString(),
@@ -62,10 +66,9 @@ public static class Achievements
                     isActiveInLobby = false
                 });
             }
-            // Only set when the list was rebuilt; if it already matched, SetAchievementCompleted
-            // does nothing.
-            _isInitialized = true;
         }
+        // Set whether or not the list needed new entries.
+        _isInitialized = true;
     }
 
     public static void SetAchievementCompleted(AchievementsList achievement)
