@@ -83,7 +83,7 @@ public class AudioManager
 
     public static SASource PlayLoop(SALoop effect, SASource source, Vector3 pos)
     {
-        return PlayLoop(effect, source, GetPan(pos.x));
+        return PlayLoop(effect, source, GetPan(pos, Camera.main));
     }
 
     public static SASource PlayLoop(SALoop effect, SASource source, STTouch touch)
