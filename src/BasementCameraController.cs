@@ -64,19 +64,19 @@ public class BasementCameraController : CameraController
         }
 
         var shaftVelocityNormalized = Game.Instance.basementElevator.shaft.GetCurrentVelocityNormalized();
-        _verticalPositionOffsetTarget += velocityVerticleOffset.Evaluate(shaftVelocityNormalized);
+        float verticalTarget = _verticalPositionOffsetTarget + velocityVerticleOffset.Evaluate(shaftVelocityNormalized);
 
         if (_activeTouches.Count == 0)
         {
             // With no touch held, the camera returns at a fixed rate, slightly slower from below
             // neutral. While touched, it follows an exponential approach instead.
             float returnToNeutralSpeed = _verticalPositionOffset < 0f ? 4f : 5f;
-            _verticalPositionOffset = Mathf.MoveTowards(_verticalPositionOffset, _verticalPositionOffsetTarget, returnToNeutralSpeed * Time.deltaTime);
+            _verticalPositionOffset = Mathf.MoveTowards(_verticalPositionOffset, verticalTarget, returnToNeutralSpeed * Time.deltaTime);
         }
 
         else
         {
-            _verticalPositionOffset = Mathf.Lerp(_verticalPositionOffset, _verticalPositionOffsetTarget, Time.deltaTime * 14f);
+            _verticalPositionOffset = Mathf.Lerp(_verticalPositionOffset, verticalTarget, Time.deltaTime * 14f);
         }
         
         _activeCameraTarget.transform.position = _activeCameraTarget.targetPosition = cameraPosition.position + new Vector3(0f, -_verticalPositionOffset, 0f);
