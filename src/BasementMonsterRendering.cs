@@ -252,14 +252,12 @@ public class BasementMonsterRendering : MonsterSubComponent<BasementMonster>
 					_shadowColorLerpT = 1;
 				}
 
-				// Multiplies the stored value itself rather than lerping, so it keeps shrinking
-				// over the first second. With a value of 0.5, after 0.5 s it becomes 0.25 and the
-				// later steps compound on that.
-				_shadowLightValue = _shadowLightValue * _shadowColorLerpT;
+				// The applied value lerps from 0 to the stored value over the first second. With a
+				// value of 0.5, after 0.5 s it is 0.25 and it reaches 0.5 at 1 s.
 			}
 
 			shadowMaterial.SetFloat(_shadowHueOffsetID, _shadowHueOffset);
-			shadowMaterial.SetFloat(_shadowLightValueID, _shadowLightValue);
+			shadowMaterial.SetFloat(_shadowLightValueID, Mathf.Lerp(0, _shadowLightValue, _shadowColorLerpT));
 		}
 	}
 
