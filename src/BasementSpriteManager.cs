@@ -159,6 +159,7 @@ public class BasementSpriteManager : MasterBehaviour
             touchSpriteForegroundSquare.spriteBodyRef.sharedMaterial = dancerMaterial;
             touchSpriteForegroundSquare.spriteFaceRef.sharedMaterial = dancerMaterial;
 
+            foregroundSquareTouchSprites[i] = touchSpriteForegroundSquare;
             spriteList.Add(foregroundSquarePrefabInstantiated);
         }
 
