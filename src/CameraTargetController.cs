@@ -147,6 +147,7 @@ public class CameraTargetController : CameraController
     private void TouchStart(STTouch touch)
     {
         _touchInitPosX = touch.Position[_cameraDirectionIndex];
+        _touchMagnitudeX = 0f;
     }
 
     private void TouchUpdate(STTouch touch)
