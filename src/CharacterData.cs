@@ -83,9 +83,10 @@ public class CharacterData : ISaveable {
 
 		//Read achievement data
 		achievementDataList.Clear();
-		// Counts are capped to known totals; if a save holds more entries, the surplus stays
-		// unread and shifts every later read.
-		int achievementsCount = Mathf.Min(reader.ReadInt32(), Achievements.TOTAL_ACHIEVEMENTS_COUNT);
+		// Counts are capped to known totals; if a save holds more entries, the surplus is
+		// read and discarded so every later read stays aligned.
+		int achievementsTotal = reader.ReadInt32();
+		int achievementsCount = Mathf.Min(achievementsTotal, Achievements.TOTAL_ACHIEVEMENTS_COUNT);
 		for(int i = 0; i < achievementsCount; i++) {			
 			AchievementData data = new AchievementData();
 			data = ReadAchievementData(reader);
@@ -94,10 +95,16 @@ public class CharacterData : ISaveable {
 				achievementDataList.Add(data);
 			}
 		}
+		for (int i = achievementsCount; i < achievementsTotal; i++) {
+			reader.ReadString();
+			reader.ReadBoolean();
+			reader.ReadBoolean();
+		}
 
 		//Read puzzle data
 		puzzleDataList.Clear();
-		int puzzleCount = Mathf.Min(reader.ReadInt32(), Achievements.TOTAL_PUZZLES_COUNT);
+		int puzzleTotal = reader.ReadInt32();
+		int puzzleCount = Mathf.Min(puzzleTotal, Achievements.TOTAL_PUZZLES_COUNT);
 		for (int i = 0; i < puzzleCount; i++) {
 			PuzzleData data = new PuzzleData();
 			data = ReadPuzzleData(reader);
@@ -106,10 +113,15 @@ public class CharacterData : ISaveable {
 				puzzleDataList.Add(data);
 			}
 		}
+		for (int i = puzzleCount; i < puzzleTotal; i++) {
+			reader.ReadString();
+			reader.ReadInt32();
+		}
 
 		//Read blob data
 		blobUsageData.Clear();
-		int blobCount = Mathf.Min(reader.ReadInt32(), Achievements.TOTAL_BLOB_TYPE_COUNT);
+		int blobTotal = reader.ReadInt32();
+		int blobCount = Mathf.Min(blobTotal, Achievements.TOTAL_BLOB_TYPE_COUNT);
 		for (int i = 0; i < blobCount; i++) {
 			BlobUsageData data = new BlobUsageData();
 			data = ReadBlobUsageData(reader);
@@ -117,6 +129,11 @@ public class CharacterData : ISaveable {
 			if (data != null) {
 				blobUsageData.Add(data);
 			}
+		}
+		for (int i = blobCount; i < blobTotal; i++) {
+			reader.ReadString();
+			reader.ReadBoolean();
+			reader.ReadBoolean();
 		}
 	}
 
