@@ -66,7 +66,7 @@ public class Flash : SingleBehaviour<Flash>
             // The countdown runs only between flashes.
             _nextThunderTimer -= Time.deltaTime;
             if (_nextThunderTimer < 0)
-                Animate();
+                Animate(Color.white);
         }
     }
 
