@@ -217,7 +217,7 @@ public static class ImGUI
 
         protected override GameObject InstantiateGameObject()
         {
-            _dropdown = DebugGUI.Instance.Dropdown(_label, _options, OnValueChanged, _selectedValue);
+            _dropdown = DebugGUI.Instance.Dropdown(_label, _options, OnValueChanged, _selectedValue, GetPanel(_panelID));
             return _dropdown.gameObject;
         }
 
