@@ -26,10 +26,10 @@ public class InstrumentNoteSequence : ScriptableObject
 			break;
 		case NoteSequenceBehaviour.PingPong:
 			// PingPong turns at both ends without playing an end twice; with a single note it
-			// steps out of range on the next call.
+			// stays on that note.
 			if(!_pingPongBack)
 			{
-				_currentNote ++;
+				_currentNote = Mathf.Min(_currentNote + 1, noteSequences.Length - 1);
 				if(_currentNote == noteSequences.Length - 1)
 				{
 					_pingPongBack = true;
@@ -37,7 +37,7 @@ public class InstrumentNoteSequence : ScriptableObject
 			}
 			else
 			{
-				_currentNote --;
+				_currentNote = Mathf.Max(_currentNote - 1, 0);
 				if(_currentNote == 0)
 				{
 					_pingPongBack = false;
