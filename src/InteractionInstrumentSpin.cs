@@ -306,8 +306,12 @@ public class InteractionInstrumentSpin : InteractionInstrument {
 				// Target follows the eased angle so a new touch resumes from where it is now.
 				_angleTarget = _angle;
 			}
+			else
+			{
+				_angle = Mathf.Lerp(_angle, _angleTarget, smoothing * Time.deltaTime);
+			}
 
-			return Quaternion.AngleAxis(_angleTarget, rotationAxis);
+			return Quaternion.AngleAxis(_angle, rotationAxis);
 		}
 
 		public float GetNormalizedRotationValue()
