@@ -213,9 +213,8 @@ public class InteractionInstrumentTopHead : InteractionInstrument {
 			if(applyAxisConstraints)
 			{
 				_touchRepositioning = ClampMinMax(_touchRepositioning, boneController.localLookRotation);
-				// This takes the local offset, not the world one, so under constraints the world
-				// sum is replaced by the constrained local value.
-				_touchRepositioningWorld = ClampMinMax(_touchRepositioning, Quaternion.identity);
+				// The world sum is clamped to the unrotated constraint bounds.
+				_touchRepositioningWorld = ClampMinMax(_touchRepositioningWorld, Quaternion.identity);
 			}
 
 			Vector3 hSpotCenter = new Vector3(_touchRepositioning.x * horizontalMoveMultiplier, _touchRepositioning.y);
