@@ -85,9 +85,10 @@ public class JiggleBone : MonoBehaviour {
 			// Scale moves 10 units per second and rotation 10 degrees per second toward rest.
 			Vector3 scale = Vector3.MoveTowards( transform.localScale, _originalScale, Time.deltaTime * 10f );
 			transform.localScale = scale;
-			// This rotation is only compared and never applied, so the stop check follows the rest
-			// rotation only when the bone is already there.
+			// This rotation is applied and then compared, so the stop check waits until the bone
+			// has reached the rest rotation.
 			Quaternion rotation = Quaternion.RotateTowards( transform.localRotation, _originalRotation, Time.deltaTime * 10f );
+			transform.localRotation = rotation;
 
 			if ( scale == _originalScale && rotation == _originalRotation )
 				this.enabled = false;
