@@ -401,12 +401,16 @@ public class KitchenBigMonsterPhysics : KitchenBigMonsterSubComponent
 
                 float distance = Vector2.Distance(searchedPhysics._position, _position);
 
+                // Coincident nodes have no direction to push along, so they are skipped.
+                if (distance < Vector3.kEpsilon)
+                    continue;
+
                 if (distance < BOID_CARE_DISTANCE)
                 {
                     var dir = (searchedPhysics._position - _position).normalized;
 
-                    // The weight rises sharply as neighbours get closer: at distance 0 it is
-                    // 1/log(1), which is infinite, and at the care distance it is 1/ln2 ≈ 1.44.
+                    // The weight rises sharply as neighbours get closer: near distance 0 it tends
+                    // toward 1/log(1), which is infinite, and at the care distance it is 1/ln2 ≈ 1.44.
                     var magnitude = 1 / Mathf.Log((distance / BOID_CARE_DISTANCE) + 1);
 
                     vector += (Vector2)dir * magnitude;

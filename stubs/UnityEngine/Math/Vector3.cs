@@ -6,6 +6,8 @@ namespace UnityEngine
 {
 	public struct Vector3 : IEquatable<Vector3>
 	{
+		public const float kEpsilon = 1e-5f;
+
 		public float x;
 		public float y;
 		public float z;
