@@ -375,7 +375,7 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 			// Tentacles are fanned around the node: each new one adds 360/5 = 72 degrees to a
 			// random per-node base offset, so the 1st is at offset+0 and the 3rd at offset+144.
 			// Past five tentacles the angles repeat.
-			Quaternion rotation = Quaternion.AngleAxis(90f, Vector3.up) * transform.rotation * Quaternion.AngleAxis(_tentacleOffset + Mathf.LerpAngle(0f, 360f, ((float)tentacles.Count - 1f) / 5f), Vector3.right);
+			Quaternion rotation = Quaternion.AngleAxis(90f, Vector3.up) * transform.rotation * Quaternion.AngleAxis(_tentacleOffset + Mathf.LerpUnclamped(0f, 360f, ((float)tentacles.Count - 1f) / 5f), Vector3.right);
 			transform.SetPositionAndRotation(position, rotation);
 			transform.localScale = Vector3.one;
 			_activeTentacle = tentacle;
