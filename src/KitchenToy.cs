@@ -135,7 +135,7 @@ using UnityEngine;
 					this._touchScale = ((!flag) ? this._toyManager.onTouchPressScaleCurve : this._toyManager.onTouchPressWhenGrabbedScaleCurve).Evaluate(this._touchAnimationTime, 1f);
 					localScale += this._touchScale;
 				}
-				else if (this._touchReleaseAnimationTime > 0f)
+				else if (this._touchReleaseAnimationTime >= 0f)
 				{
 					this._touchReleaseAnimationTime += Time.deltaTime;
 					// Release scales the last touch offset by a curve, so the curve should end
@@ -243,10 +243,7 @@ using UnityEngine;
 		{
 			this._joints.Add(joint);
 			joint.connectedBody = this._rigidbody;
-			if (!this.connectedNodes.Contains(node))
-			{
-				this.connectedNodes.Add(node);
-			}
+			this.connectedNodes.Add(node);
 			if (!this.connectedTentacles.Contains(tentacle))
 			{
 				this.connectedTentacles.Add(tentacle);
@@ -270,7 +267,7 @@ using UnityEngine;
 				this.connectedTentacles.RemoveAt(num);
 				// connectedNodes, connectedTentacles and _joints are kept index-aligned, so one
 				// index removes the same grab from all three; ConnectToJoint only keeps this if a
-				// tentacle and its node are never added twice.
+				// tentacle is never added twice.
 				this.connectedNodes.RemoveAt(num);
 				UnityEngine.Object.Destroy(this._joints[num]);
 				this._joints.RemoveAt(num);
