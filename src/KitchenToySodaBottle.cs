@@ -158,7 +158,7 @@ public class KitchenToySodaBottle : KitchenToy {
       // The circle centre sits one unit behind the nozzle with radius one, so it reaches back to
       // the nozzle and covers the spray zone.
       Vector3 pushBackPosition = shootOutTransform.position + -transform.up * PUSH_BACK_DISTANCE;
-      int numbHit = Physics2D.OverlapCircleNonAlloc (pushBackPosition, PUSH_BACK_DISTANCE, _pushBackHits, avoidMask);
+      int numbHit = Physics2D.OverlapCircleNonAlloc (pushBackPosition, PUSH_BACK_DISTANCE, _pushBackHits, pushBackMask);
 
       for (int i = 0; i < numbHit; i++) {
         Collider2D collider = _pushBackHits[i];
