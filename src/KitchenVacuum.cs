@@ -396,7 +396,7 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 				if (hitDetected || distanceAngle < 90)
                 {
 					Vector2 pointNormalized2 = v.normalized;
-					int obstacleCount2 = collider2D.Raycast(vector, this._hits, v.magnitude, blowCollisionMask.value);
+					int obstacleCount2 = collider2D.Raycast(-pointNormalized2, this._hits, v.magnitude, blowCollisionMask.value);
 					// The curve is read at 1 minus the distance from the target point, so closer
 					// objects read further along the curve.
 					float forceAmount2 = this.vacuumForce * GetObjectsBetweenModifier(obstacleCount2) * GetVacuumSpeedModifier() * GetCloggingForceFactor() * vacuumForceDistanceDecrease.Evaluate(1 - v.magnitude);
