@@ -329,7 +329,7 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 			// If failed to find it, select a random reaction
 			if (hit == Int32.MinValue)
 			{
-				hit = Mathf.RoundToInt(hitAnimations[(int) (rand.NextDouble() * hitAnimations.Length)].value.value(rand, 0));
+				hit = Mathf.RoundToInt(hitAnimations[rand != null ? (int) (rand.NextDouble() * hitAnimations.Length) : Random.Range(0, hitAnimations.Length)].value.value(rand, 0));
 			}
 
 			SetHitAnimationVariable(hit);
@@ -348,7 +348,7 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 		
 		if (reactionInt == Int32.MinValue)
 		{
-			reactionInt = Mathf.RoundToInt(reactionAnimations[(int) (rand.NextDouble() * reactionAnimations.Length)].value.value(rand, 0));
+			reactionInt = Mathf.RoundToInt(reactionAnimations[rand != null ? (int) (rand.NextDouble() * reactionAnimations.Length) : Random.Range(0, reactionAnimations.Length)].value.value(rand, 0));
 		}
 		
 		for (int i = 0; i < reactionAnimations.Length; ++i)
