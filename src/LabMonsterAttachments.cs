@@ -49,8 +49,8 @@ public class LabMonsterAttachments : MonsterSubComponent<LabMonster>
 		foreach (var fur in _furs)
 		{
 			fur.accessoryScale = value;
-			// The clamp upper bound is the array length, one past the last index.
-			fur.currentAccessory = Mathf.Clamp(meshIndex, 0, fur.accessories.Length);
+			// The clamp upper bound is the last valid index of the accessories array.
+			fur.currentAccessory = Mathf.Clamp(meshIndex, 0, fur.accessories.Length - 1);
 			fur.Furify();
 		}
 	}
