@@ -315,7 +315,10 @@ public class LevelManager : SingleBehaviour<LevelManager>
 		{
 			if (_currentLevel.levelType != LevelType.StartScreen)
 			{
-                LoadLevelWithTransition(_currentLevel.connectedPreviousLevel, Vector3.zero, false);
+                if (_currentLevel.connectedPreviousLevel != null)
+                {
+                    LoadLevelWithTransition(_currentLevel.connectedPreviousLevel, Vector3.zero, false);
+                }
 			}
             else if (!MelreDor.Facade.IsParentalLockVisible() && !MelreDor.Facade.IsModalOpen())
 			{

@@ -342,6 +342,20 @@ public class StartupTests : GameTest
 		Assert.False(EngineHost.QuitRequested);
 	}
 
+	[Fact]
+	public void EscapeInALevelWithNoPreviousLevelStaysThere()
+	{
+		TitleBoot boot = LoadTitle();
+		BuildLobbyOnLoad(boot);
+		boot.lobbyLevel.connectedPreviousLevel = null;
+		GoToLobby(boot);
+		PressEscape();
+		EngineHost.RunSeconds(1f, Dt);
+		Assert.False(_lobbyManager.IsPreparingToLoadLevel());
+		Assert.Same(boot.lobbyLevel, _lobbyManager.GetCurrentLevel());
+		Assert.False(EngineHost.QuitRequested);
+	}
+
 	// ---- helpers ----
 
 	static TitleBoot LoadTitle()
