@@ -44,6 +44,8 @@ public class MonsterFurCovering : MonoBehaviour
 
 	private GameObject _furGO;
 
+	private Mesh _furMesh;
+
 	public NoFurAreaInfo[] noFurAreas;
 
 	private void Awake()
@@ -211,6 +213,15 @@ public class MonsterFurCovering : MonoBehaviour
 		Mesh mesh4 = new Mesh();
 		// Merged into one submesh with the given transforms applied; lightmap data is not used.
 		mesh4.CombineMeshes(list.ToArray(), true, true, false);
+		for (int num3 = 0; num3 < list.Count; num3++)
+		{
+			Destroy(list[num3].mesh);
+		}
+		if (_furMesh != null)
+		{
+			Destroy(_furMesh);
+		}
+		_furMesh = mesh4;
 		if (_furGO == null)
 		{
 			_furGO = new GameObject("Fur GameObject");
