@@ -162,8 +162,9 @@ public class MonsterLookAt : MonsterSubComponent<Monster>
 
 			// Atan2 over x and z gives degrees around the vertical axis; 90 degrees becomes an
 			// amount of 1 below.
-			float horizontalAngle = Mathf.Rad2Deg * Mathf.Atan2( difference.x - forward.x, difference.z - forward.z );
-			float verticalAngle = Mathf.Rad2Deg * Mathf.Atan2( difference.y - forward.y, difference.z - forward.z );
+			Vector3 localDifference = monster.transform.InverseTransformDirection( difference );
+			float horizontalAngle = Mathf.Rad2Deg * Mathf.Atan2( localDifference.x, localDifference.z );
+			float verticalAngle = Mathf.Rad2Deg * Mathf.Atan2( localDifference.y, new Vector2( localDifference.x, localDifference.z ).magnitude );
 
 			targetTurnAmountHorizontal = horizontalAngle / 90.0f;
 			// Negated so the sign fits the pitch the joint curves expect.
