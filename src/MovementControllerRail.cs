@@ -98,12 +98,12 @@ public class MovementControllerRail : MovementController
         Vector2 movement = Vector2.zero;
         Vector2 firstStepMovement = Vector2.zero;
 
-        if (_firstStepMoveDirection != FirstStepMoveDirection.None && !SingleBehaviour<LevelManager>.Instance.IsLoadingScene() && _firstStepCurrentTime < firstStepMovementTime)
+        if (_firstStepMoveDirection != FirstStepMoveDirection.None && !SingleBehaviour<LevelManager>.Instance.IsLoadingScene() && _firstStepCurrentTime < 1f)
         {
             // The first step runs for firstStepMovementTime seconds, and the curve is sampled on
             // the advanced time.
             _firstStepCurrentTime += Time.deltaTime / firstStepMovementTime;
-            if (_firstStepCurrentTime > firstStepMovementTime)
+            if (_firstStepCurrentTime > 1f)
             {
                 _firstStepMoveDirection = FirstStepMoveDirection.None;
                 _firstStepCurrentTime = 1f;
@@ -244,7 +244,7 @@ public class MovementControllerRail : MovementController
         _movementMagnitude = Mathf.Lerp(_movementMagnitude, 0f, 2f * Time.deltaTime);
 
         // Momentum at 2 or more reaches the end of the curve's time range.
-        float magnitudeFactor = movementMagnitudeCurve.Evaluate(Mathf.Clamp01(_movementMagnitude / 2f) / AnimationCurveExtensions.Duration(movementMagnitudeCurve));
+        float magnitudeFactor = movementMagnitudeCurve.Evaluate(Mathf.Clamp01(_movementMagnitude / 2f) * AnimationCurveExtensions.Duration(movementMagnitudeCurve));
         // Looking up slows movement to 20% at most, and looking down slows it to 60% at most.
         float lookUpDampening = Mathf.Clamp(1f - lookUpAmount, 0.2f, 1f);
         float lookDownDampening = Mathf.Clamp(1f - lookDownAmount, 0.6f, 1f);
