@@ -469,7 +469,7 @@ public class MusicPlayer : SingleBehaviour<MusicPlayer>
     {
       MusicLoop loop = _currentMusicLoops[i];
       
-      if (loop.source.isPlaying)
+      if (loop.source.isPlaying || loop.source.clip != null)
       {
         loop.source.Stop();
         // Clearing clip and source.clip marks this loop and its source as free for reuse.
