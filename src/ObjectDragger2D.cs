@@ -78,6 +78,7 @@ public class ObjectDragger2D : ObjectDragger
 		_touchOffset = worldPosition - touchPosition;
 		_joint.autoConfigureConnectedAnchor = false;
 		_joint.connectedAnchor = Vector3.zero;
+		_joint.connectedBody = _targetRigidbody;
 
 		_targetJoint = _targetRigidbody.GetComponent<TargetJoint2D>();
 		if (_targetJoint != null)
