@@ -85,6 +85,7 @@ public class ParticleAudioController : AudioController
                                 {
                                     AudioManager.PlayEffect(particleGroup[i].playOnTriggersEffect);
                                     particleEvent.hasTriggered = false;
+                                    break;
                                 }
                             }
                         }
