@@ -19,7 +19,7 @@ public class RailCameraPoint : MonoBehaviour
             if (railTime == -1 || transform.hasChanged)
             {
                 float newTime = spline.ClosestTimeFromPoint(position);
-                if (transform.hasChanged && Mathf.Abs(newTime - railTime) > 0.05f)
+                if (railTime != -1 && transform.hasChanged && Mathf.Abs(newTime - railTime) > 0.05f)
                 {
                 }
                 else
