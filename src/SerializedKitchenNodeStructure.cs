@@ -94,7 +94,7 @@ public class SerializedKitchenNodeStructure : ScriptableObject {
 			KitchenNodeStructureNodeInfo info = nodeStructure.nodes[i];
 			int index = IndexOf(kitchenNodes, info);
 			// Matching is by personality and features only. The shape is then forced to match.
-			if(index < 0) continue; // Couldn't find the needed type
+			if(index < 0) { allNodes.Add(null); continue; } // Couldn't find the needed type
 
 			KitchenNodeMonster nodeMonster = kitchenNodes[index];
 			kitchenNodes.RemoveAt(index);
@@ -107,7 +107,7 @@ public class SerializedKitchenNodeStructure : ScriptableObject {
 		for(int i = 0; i < nodeStructure.toys.Length; i++) {
 			KitchenNodeStructureToyInfo info = nodeStructure.toys[i];
 			KitchenToy toy = kitchen.toyDispenser.GetToy(info.toyShape);
-			if(toy == null) continue; // Toy Box is empty
+			if(toy == null) { allToys.Add(null); continue; } // Toy Box is empty
 
 			toy.transform.SetPositionAndRotation(info.position, info.rotation);
 			allToys.Add(toy);
@@ -115,15 +115,17 @@ public class SerializedKitchenNodeStructure : ScriptableObject {
 
 		for(int i = 0; i < nodeStructure.nodes.Length; i++) {
 			KitchenNodeStructureNodeInfo info = nodeStructure.nodes[i];
-			// This assumes every saved node and toy was restored. A skipped toy or node shifts the
-			// indices, since allToys.Count stands in for the saved toy count.
+			// A skipped toy or node keeps a null entry, so allToys.Count equals the saved toy count
+			// and the saved indices still line up.
 			KitchenNodeMonster nodeMonster = allNodes[info.index - allToys.Count];
+			if(nodeMonster == null) continue;
 			for(int j = 0; j < info.tentacleConnections.Length; j++) {
 				KitchenNodeStructureItem connectedInfo = info.tentacleConnections[j];
 				if(connectedInfo.index < allToys.Count) {
-					nodeMonster.LoadTentacleTo(allToys[connectedInfo.index]);
+					if(allToys[connectedInfo.index] != null) nodeMonster.LoadTentacleTo(allToys[connectedInfo.index]);
 				} else {
-					nodeMonster.LoadTentacleTo(allNodes[connectedInfo.index - allToys.Count].GetToy());
+					KitchenNodeMonster connectedNode = allNodes[connectedInfo.index - allToys.Count];
+					if(connectedNode != null) nodeMonster.LoadTentacleTo(connectedNode.GetToy());
 				}
 			}
 		}

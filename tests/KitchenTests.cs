@@ -398,6 +398,17 @@ public class KitchenTests : GameTest
 	}
 
 	[Fact]
+	public void J32_ALayoutWhoseToyIsNotInTheBoxStillPlacesItsBlobs()
+	{
+		Saved layout = Layout(V(1, 1));
+		layout.nodeStructure.toys[0].toyShape = ToyShapeEnum.Ukelele;
+		VisitKitchen(layout);
+		Near(V(1, 1), Node(Shape.Sphere).transform.position);
+		Near(V(2, 1), Node(Shape.Heavy).transform.position);
+		Assert.Null(Node(Shape.Heavy).tentacles.FirstOrDefault()?.GetGrabbedToy());
+	}
+
+	[Fact]
 	public void J32_ALobbyVisitDropsTheSavedFieldForTheNextStartingLayout()
 	{
 		Saved[] layouts = { Layout(V(1, 1)), Layout(V(-1, -1)) };
