@@ -71,7 +71,11 @@ public class ShadowManager : SingleBehaviour< ShadowManager >
 		shadow.Setup( go, bounds );
 		if ( shadowType != ShadowShapeEnum.None )
 		{
-			shadow.SetMesh( GetShadowMesh( shadowType ) );
+			Mesh shapeMesh = GetShadowMesh( shadowType );
+			if ( shapeMesh != null )
+			{
+				shadow.SetMesh( shapeMesh );
+			}
 		}
 
         // Has no effect with stencil shadows, because LockShadowPlane ignores it unless forced.
