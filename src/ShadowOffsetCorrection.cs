@@ -25,7 +25,7 @@ public class ShadowOffsetCorrection : MasterBehaviour
 
 	        // Keeps the initial local offset applied on top of the parent's current world
 	        // rotation.
-	        trans.rotation = _initRot * myRot;
+	        trans.rotation = myRot * _initRot;
 		}
 	}
 }
