@@ -80,7 +80,7 @@ public class SimpleLurkerManager : SingleBehaviour<SimpleLurkerManager>
         // Only one press per callback is checked against the lurkers.
         var press = SimplyTouch.FilterTouch(touches, STTouchState.Press);
 
-        if (press != null)
+        if (press != null && _simpleLurkers != null)
         {
             for (int i = 0; i < _simpleLurkers.Count; i++)
             {

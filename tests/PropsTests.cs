@@ -247,6 +247,13 @@ public class PropsTests : GameTest
 	}
 
 	[Fact]
+	public void J17_APressBeforeAnyLurkerIsThereIsLetThrough()
+	{
+		Scene<Corridor, SceneAudioHub>((room, hub) => Lurkers(Player(out _)));
+		Tap(new Vector2(100f, 100f));
+	}
+
+	[Fact]
 	public void J17_AWatchedLurkerHidesOnceThePlayerWalksAndReturnsWhenHeStops()
 	{
 		SimpleLurker lurker = null;
