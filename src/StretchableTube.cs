@@ -138,7 +138,7 @@ public class StretchableTube : MasterBehaviour
             {
                 // Blends from the position captured at setup toward the one that follows its
                 // start, weighted along the chain.
-                idealPosition = Vector3.Slerp(st.originalPos, idealPosition, translationWeightLerp.Evaluate(ratio));
+                idealPosition = Vector3.Lerp(st.originalPos, idealPosition, translationWeightLerp.Evaluate(ratio));
             }
 
             // Clamps to minYPlane's height. With no plane, _minY is negative infinity and nothing
