@@ -29,9 +29,9 @@ public class TitleSceneHangingLight : MonoBehaviour
 	{
 		for(int i=0;i<shadows.Length;i++)
 		{
-			// eulerAngles.z is reported in 0..360. Lerp clamps the ratio, so angles at or beyond
-			// ceilingLightAngleRef give the y translation.
-			float ceilingLightAngle = ceilingLight.eulerAngles.z;
+			// eulerAngles.z is reported in 0..360 and is mapped to -180..180. Lerp clamps the
+			// ratio, so angles at or beyond ceilingLightAngleRef give the y translation.
+			float ceilingLightAngle = Mathf.DeltaAngle(0f, ceilingLight.eulerAngles.z);
 
 			float posOffset = Mathf.Lerp(shadowsTranslate[i].x, shadowsTranslate[i].y, ceilingLightAngle / ceilingLightAngleRef);
 			shadows[i].transform.position = shadowsPosIni[i] + Vector3.right * posOffset;
