@@ -590,6 +590,10 @@ public class TopFloorConsumableEndSequence : SubComponent
     private void TriggerParticles()
     {
         // Needs an eating pivot, so StartConsumptionRitual must have run.
+        if (eatingParticles == null)
+        {
+            return;
+        }
         eatingParticles.transform.position = _eatingPivot.transform.position + _eatingPivot.transform.up * eatingParticlesOffset;
         eatingParticles.Play();
     }
