@@ -140,7 +140,7 @@ public class TopFloorFruit : TopFloorFoodBase{
 
             Quaternion rot = Quaternion.LerpUnclamped(_jumpOffStartRotation, _jumpOffEndRotation, jumpOffPlantRotationLerpCurve.Evaluate(_jumpOffPlantAnimationTime));
 
-            trans.rotation = rot;
+            trans.rotation = _jumpOffAccumRotation * rot;
             // Uses the ratio of elapsed time to duration as the lerp factor; if the duration is 0
             // this ratio is not finite.
             trans.localScale = Vector3.Lerp(trans.localScale, _originalScale, _jumpOffPlantAnimationTime / _jumpOffPlantAnimationDuration);
