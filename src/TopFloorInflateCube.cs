@@ -219,7 +219,7 @@ public class TopFloorInflateCube : TopFloorCubePuzzleBase
                 {
                     // Drops a level each time the shrinking offset goes below that level's scale
                     // value.
-                    if (deltaInflatedScale.x < overallScaleCurve.Evaluate(_inflationLevel))
+                    if (deltaInflatedScale.x < overallScaleCurve.Evaluate(_inflationLevel / (float) totalInflationLevels))
                         _inflationLevel--;
                 }
 
