@@ -861,7 +861,10 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 		for (int i = 0; i < cubeFoodPathInfos.Length; i++)
 		{
 			CubeFoodPathInfo pathInfo = cubeFoodPathInfos[i];
-			pathInfo.foodBase.transform.rotation = pathInfo.originalFoodRotation;
+			if (pathInfo.foodBase != null)
+			{
+				pathInfo.foodBase.transform.rotation = pathInfo.originalFoodRotation;
+			}
 		}
 
 		_appearAnimationTime = -1;
