@@ -68,11 +68,11 @@ public class TopFloorMagicObjectTouchController : TopFloorMagicObjectSubComponen
 
         averagedTouchPosition = Vector3.zero;
 
-        // This loops over the delegate's parameter (all touches this frame), not the held-touch
-        // field, which the parameter shadows.
-        for (int i = 0; i < touches.Count; i++)
+        // This loops over the held-touch field, not the delegate's parameter (all touches this
+        // frame), which shadows it.
+        for (int i = 0; i < this.touches.Count; i++)
         {
-            Ray touchRay = touches[i].ToRay();
+            Ray touchRay = this.touches[i].ToRay();
             float distanceToPlane;
             // If the ray misses the plane the returned distance is used as is.
             _interactionPlane.Raycast(touchRay, out distanceToPlane);
@@ -82,9 +82,9 @@ public class TopFloorMagicObjectTouchController : TopFloorMagicObjectSubComponen
         }
 
         // Guards the division when no touches exist, leaving the average at zero.
-        if (touches.Count > 0)
+        if (this.touches.Count > 0)
         {
-            averagedTouchPosition /= (float)touches.Count;
+            averagedTouchPosition /= (float)this.touches.Count;
         }
     }
 
