@@ -124,10 +124,14 @@ public class TopFloorMonster : Monster, ITopFloorOrbitable
         var magicObjectSelector = RootBehaviour<Game>.Instance.topFloor.magicObjectSelector;
         head.SetTargetToLookAt(magicObjectSelector.graphicsPivot);
 
-        // Eyes are only recalled if they were sent out.
+        // Eyes are only recalled if they were sent out; they stop the animator once back in.
         if (_eyesOut)
         {
             eyes.StopEating();
+        }
+        else
+        {
+            monsterAnimator.StopEating();
         }
     }
 

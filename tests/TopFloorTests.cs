@@ -248,12 +248,15 @@ public class TopFloorTests : GameTest
 
 	// ---- J51 ----
 
-	[Fact]
-	public void J51_AfterTheTeaTheTravellersCelebrateAndTheSelectorComesBackToAnUnfinishedObject()
+	[Theory]
+	[InlineData(TopFloorMonsterEatingOption.SendOutEyes)]
+	[InlineData(TopFloorMonsterEatingOption.SendOutHat)]
+	public void J51_AfterTheTeaTheTravellersCelebrateAndTheSelectorComesBackToAnUnfinishedObject(TopFloorMonsterEatingOption eating)
 	{
 		StartTopFloor();
 		EngineHost.RunSeconds(4, 0.1f);
 		TopFloorMagicObject tea = SelectOption(_room.teaMachine);
+		TopFloorScene.EndingOf(tea).eatingOption = eating;
 		SkipToEnding(tea);
 		// The ending is the tea's sixth stage, on the sixth step of its music; the ritual takes the seventh.
 		Assert.Equal(TopFloorInstrumentType.Drums, _room.musicSequencer.currentInstrumentsPlaying);
