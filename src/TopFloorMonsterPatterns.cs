@@ -190,12 +190,12 @@ public class TopFloorMonsterPatterns : MonsterSubComponent<TopFloorMonster>
             if (_isVisible)
             {
                 // A visible pattern blinks; a hidden one plays the appear animation instead.
-                _patternBlinkAnimationTime = animate ? 0.0f : patterns.patternBlinkAnimationDuration; // start pattern blink
+                _patternBlinkAnimationTime = animate ? 0.0f : patterns.startAnimatingDelay + patterns.patternBlinkAnimationDuration; // start pattern blink
             }
             else
             {
                 // First time on, Run the appearing animation
-                _patternAppearAnimationTime = animate ? 0.0f : patterns.patternAppearAnimationDuration; // start pattern appear
+                _patternAppearAnimationTime = animate ? 0.0f : patterns.startAnimatingDelay + patterns.patternAppearAnimationDuration; // start pattern appear
             }
 
             _isVisible = true;
