@@ -198,9 +198,10 @@ public class TopFloorOrbitManager : MasterBehaviour
         Ray ray = new Ray(prevOrbitPos, dirToClamped);
 
         //fast move raycasting
-        if (col.Raycast(ray, out hit, dirToClamped.magnitude) || closest == newOrbitPosition)
+        bool rayHit = col.Raycast(ray, out hit, dirToClamped.magnitude);
+        if (rayHit || closest == newOrbitPosition)
         {
-            clampedPosition = hit.point + (hit.normal) * movingOrbitObject.objectRadius;
+            clampedPosition = rayHit ? hit.point + (hit.normal) * movingOrbitObject.objectRadius : prevOrbitPos;
             collided = true;
         }
         else if (Vector3.Distance(closest, clampedPosition) <= movingOrbitObject.objectRadius)
