@@ -137,6 +137,7 @@ public class TopFloorTeaMachinePouringTea : TopFloorTeaMachineSequenciableSubCom
         _hasWalked = false;
         _hasPouredTea = false;
         _walkAnimationTime = -1f;
+        _activeTime = 0;
     }
 
 
