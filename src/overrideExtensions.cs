@@ -42,12 +42,11 @@ public class QuaternionAnimationCurve {
 
 	/// <summary>
 	/// An infinite t is mapped to twice the duration in its sign's direction, so the curve's wrap
-	/// mode decides the value; if the duration has not been computed yet the cached -1 is used,
-	/// which flips the side.
+	/// mode decides the value; the duration is computed first if it is not cached yet.
 	/// </summary>
 	public Quaternion Evaluate( float t, float sign = 1.0f ) {
 		if ( t == float.PositiveInfinity || t == float.NegativeInfinity )
-			t = Mathf.Sign( t ) * _duration * 2f;
+			t = Mathf.Sign( t ) * GetDuration() * 2f;
 
 		// The sign flips only the axes marked for it, letting one curve drive mirrored motion.
 		var signX = alternateSignX ? sign : 1.0f;
