@@ -98,10 +98,9 @@ public class BowlSpinOnTapDrag : SimpleAnimationInteractible
             }
 
             //# SOUND
-            float volume = ratio;
             // The returned source is reused so the loop keeps one voice instead of starting a new
             // one each frame.
-            _soundSource = AudioManager.PlayLoop(soundLoop, _soundSource, spinTransform.position, 0.6f * volume, volume);
+            _soundSource = AudioManager.PlayLoop(soundLoop, _soundSource, spinTransform.position, 0.6f * ratio, ratio);
         }
         else
         {

@@ -38,15 +38,15 @@ public class KitchenAudioController : AudioController
         // The transition amount drives the highpass cutoff directly; at an amount of 1 the cutoff
         // passed is 0.1.
         float timeLerp = levelManager.GetTransitionAmount();
-        float reverbValue = 0;
+        float highpassValue = 0;
 
         if (levelManager.IsPreparingToLoadLevel())
         {
-            reverbValue = Mathf.Lerp(reverbValue, _currentLevelData.musicHighpassFrequencyOnTransition, timeLerp);
+            highpassValue = Mathf.Lerp(highpassValue, _currentLevelData.musicHighpassFrequencyOnTransition, timeLerp);
         }
         else
         {
-            reverbValue = Mathf.Lerp(_currentLevelData.musicHighpassFrequencyOnTransition, _currentLevelData.musicHighpassFrequency, timeLerp);
+            highpassValue = Mathf.Lerp(_currentLevelData.musicHighpassFrequencyOnTransition, _currentLevelData.musicHighpassFrequency, timeLerp);
         }
 
         musicPlayer.SetHighpassCutoff(timeLerp * 0.1f);

@@ -208,7 +208,7 @@ public class KitchenBigMonsterEyes : KitchenBigMonsterSubComponent
          if (_lastTouchedEye != eyeBeingUsed)
          {
             _lastTouchedEye = eyeBeingUsed;
-            _emitStreamParticles = Time.time;
+            _streamParticlesStartTime = Time.time;
             var main = RootBehaviour<Game>.Instance.kitchenRoom.bigMonsterFlowStreamParticles.main;
             main.startColor = nodeInfo.nodePrefab.color;
 
@@ -218,7 +218,7 @@ public class KitchenBigMonsterEyes : KitchenBigMonsterSubComponent
 
          // Circular particles start only after the stream has run for 0.5 s. Once the countdown is
          // set from the curve to a value below zero, emitting stops for good.
-         if ((Time.time - _emitStreamParticles > EYE_RADIUS) && (_emitCircularParticleTime >= 0))
+         if ((Time.time - _streamParticlesStartTime > EYE_RADIUS) && (_emitCircularParticleTime >= 0))
          {
             _emitCircularParticleTime -= Time.deltaTime;
             if (_emitCircularParticleTime < 0)
@@ -232,12 +232,12 @@ public class KitchenBigMonsterEyes : KitchenBigMonsterSubComponent
       {
          _lastTouchedEye = null;
          // The stream keeps playing for up to 0.5 s after the last switch to a new part.
-         if (Time.time - _emitStreamParticles > EYE_RADIUS)
+         if (Time.time - _streamParticlesStartTime > EYE_RADIUS)
             RootBehaviour<Game>.Instance.kitchenRoom.bigMonsterFlowStreamParticles.Stop();
       }
    }
 
-   float _emitStreamParticles;
+   float _streamParticlesStartTime;
    KitchenBigMonsterEye _lastTouchedEye;
    float _emitCircularParticleTime;
 
@@ -363,11 +363,10 @@ public class KitchenBigMonsterEyes : KitchenBigMonsterSubComponent
             _pokeTouches.Remove(touch);
             _onReleaseOffset = _segment.extraOffset;
             _offset = _onReleaseOffset;
-            var close = _segment.originalPosition;
             // Release velocity is the last frame's segment velocity plus a kick toward the rest
             // position, rotated 2 to 10 degrees in a random direction about z. The result is a
             // slightly curved spring-back.
-            _releaseVelocity = (_segment.position - _segment.prevPosition) / Time.deltaTime + Quaternion.AngleAxis(UnityEngine.Random.Range(2f, 10f) * Utils.RandomSign(), Vector3.forward) * (close - _segment.pivot.position);
+            _releaseVelocity = (_segment.position - _segment.prevPosition) / Time.deltaTime + Quaternion.AngleAxis(UnityEngine.Random.Range(2f, 10f) * Utils.RandomSign(), Vector3.forward) * (_segment.originalPosition - _segment.pivot.position);
          }
       }
 

@@ -125,10 +125,10 @@ public class KitchenBigMonsterLowerPartAnimator : SubComponent
             AnimatedVacuum av = this.vacuums[i];
 
             // get idle time 
-            var deltaPosition = ( av.vacuum._rigidbody.position - av.vacuumIdlePosition ).sqrMagnitude; 
+            var sqrDistanceFromIdle = ( av.vacuum._rigidbody.position - av.vacuumIdlePosition ).sqrMagnitude; 
             // An arm counts as idle only after 10 s with no touch, while within 1 unit of its
             // start (squared distance below 1) and slower than 1 unit/s.
-            if ( Time.time - this._touchController.lastTouchTime > 10f && deltaPosition < 1 && av.vacuum._rigidbody.velocity.magnitude < 1f )
+            if ( Time.time - this._touchController.lastTouchTime > 10f && sqrDistanceFromIdle < 1 && av.vacuum._rigidbody.velocity.magnitude < 1f )
             {
                 av.vacuumIdleTime += Time.deltaTime;
             }
@@ -189,8 +189,8 @@ public class KitchenBigMonsterLowerPartAnimator : SubComponent
                     // Blends from the pose captured at the switch toward the animated pose, shaped
                     // by intoAnimation.
                     Vector3 pos = Vector3.Lerp(animatedTransform.startAnimationPos , animatedTransform.animatedTransform.position, this.intoAnimation.Evaluate(av.animationWeight));
-                    Quaternion quaternion = Quaternion.Lerp( animatedTransform.startAnimationRotation , animatedTransform.animatedTransform.rotation ,this.intoAnimation.Evaluate(av.animationWeight));
-                    animatedTransform.proceduralTransform.SetPositionAndRotation(pos, quaternion);
+                    Quaternion rotation = Quaternion.Lerp( animatedTransform.startAnimationRotation , animatedTransform.animatedTransform.rotation ,this.intoAnimation.Evaluate(av.animationWeight));
+                    animatedTransform.proceduralTransform.SetPositionAndRotation(pos, rotation);
                 }
             }
         }

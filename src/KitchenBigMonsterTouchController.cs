@@ -105,13 +105,13 @@ public class KitchenBigMonsterTouchController : KitchenBigMonsterSubComponent
         float velY = (touch.Position.y - touch.PrevPosition.y) * DPIFactor / Time.deltaTime;
         float velX = (touch.Position.x - touch.PrevPosition.x) * DPIFactor / Time.deltaTime;
 
-        bool Weird()
+        bool IsFastUpwardSwipe()
         {
             return velY > 300 && velX < velY * 2;
         }
 
         // A mostly vertical swipe, or a fast one going upward on screen, steps the camera back.
-        if (touch.VerticallySlided && !touch.HorizontallySlided || Weird())
+        if (touch.VerticallySlided && !touch.HorizontallySlided || IsFastUpwardSwipe())
         {
             RootBehaviour<Game>.Instance.kitchenRoom.cameraController.Previous();
         }

@@ -12,8 +12,8 @@ public class KitchenHoseRope : MasterBehaviour {
     public JiggleBone       endJiggleBone;
     [NonSerialized]
     public Vector3          originPos;
-    private Vector3         _originalEndPos;
-    private Vector3         _originalStartPos;
+    private Vector3         _originalTopPos;
+    private Vector3         _originalBottomPos;
 
     public Transform        targetTransform;
 
@@ -52,8 +52,8 @@ public class KitchenHoseRope : MasterBehaviour {
         }
         
         originPos         = _verletPoints[0].origPos;
-        _originalEndPos   = originPos;
-        _originalStartPos = _verletPoints[_verletPoints.Length - 1].origPos;
+        _originalTopPos   = originPos;
+        _originalBottomPos = _verletPoints[_verletPoints.Length - 1].origPos;
         
         float len = 0;
         // One edge per adjacent pair, with rest lengths taken from the setup positions.
@@ -85,7 +85,7 @@ public class KitchenHoseRope : MasterBehaviour {
         Transform t = _verletPoints[0].trans.parent;
         // Eases the top anchor back toward its origin. With a 0.02 s fixed step, each call closes
         // 4% of the gap.
-        t.position = Vector3.Lerp(t.position, _originalEndPos, Time.fixedDeltaTime * 2);
+        t.position = Vector3.Lerp(t.position, _originalTopPos, Time.fixedDeltaTime * 2);
 
         var verletPointsEnd = _verletPoints[_verletPoints.Length - 1];
         
@@ -96,10 +96,10 @@ public class KitchenHoseRope : MasterBehaviour {
         // The top anchor follows the end. Vertical offset is the absolute value times 0.3, so it
         // never goes below origin, and horizontal is scaled by 0.7. An end 2 units below start
         // raises the top by 0.6.
-        Vector3 p = pos - _originalStartPos;
+        Vector3 p = pos - _originalBottomPos;
         p.y = Mathf.Max(0, Mathf.Abs(p.y) * 0.3f);
         p.x *= 0.7f;
-        _verletPoints[0].trans.parent.position = _originalEndPos + p;
+        _verletPoints[0].trans.parent.position = _originalTopPos + p;
 
         _verletPoints[_verletPoints.Length - 1].trans.rotation = rot;
         _verletPoints[_verletPoints.Length - 1].MoveTo(pos);

@@ -261,8 +261,8 @@ public class KitchenMonsterAnimator : KitchenMonsterSubComponent
         // The position curve is sampled a little later per monster: (_nodeIndex % 4) / 4 * 0.1
         // gives offsets of 0, 0.025, 0.05 or 0.075 seconds. A factor of 0 puts the pivot back at
         // its original pose.
-        var rotation = factor * Game.Instance.kitchenRoom.nodesManager.faceOffsetBobbingCurve.Evaluate(Time.time + (_nodeIndex % 4f) / 4f * 0.1f);
-        facePivot.localPosition = _originalLocalPosition + facePivot.InverseTransformDirection(Vector3.up) * rotation;
+        var bobOffset = factor * Game.Instance.kitchenRoom.nodesManager.faceOffsetBobbingCurve.Evaluate(Time.time + (_nodeIndex % 4f) / 4f * 0.1f);
+        facePivot.localPosition = _originalLocalPosition + facePivot.InverseTransformDirection(Vector3.up) * bobOffset;
     }
 
     public void ApplyNewFace(GameObject facePrefab)
@@ -289,14 +289,14 @@ public class KitchenMonsterAnimator : KitchenMonsterSubComponent
 
         for (int i = 0; i < renderers.Length; i++)
         {
-            var somerenderer = renderers[i];
-            if (somerenderer.sharedMaterial != alwaysRenderMaterial && 
-                !somerenderer.name.Contains(eyeKey))
+            var faceRenderer = renderers[i];
+            if (faceRenderer.sharedMaterial != alwaysRenderMaterial && 
+                !faceRenderer.name.Contains(eyeKey))
             {
                 _culledRenderers.Add(new CulledRenderer()
                 {
-                    renderer = somerenderer,
-                    transform = somerenderer.transform,
+                    renderer = faceRenderer,
+                    transform = faceRenderer.transform,
                     enabled = true,
                 });
             }
@@ -328,15 +328,15 @@ public class KitchenMonsterAnimator : KitchenMonsterSubComponent
 
         if (monster.hasLineEyes)
         {
-            var lineEye = faceRoot.FindMatchingRecursively("l_eye_pupilClosed_GEO");
-            var rineEye = faceRoot.FindMatchingRecursively("r_eye_pupilClosed_GEO");
+            var leftLineEye = faceRoot.FindMatchingRecursively("l_eye_pupilClosed_GEO");
+            var rightLineEye = faceRoot.FindMatchingRecursively("r_eye_pupilClosed_GEO");
 
             // Line eyes reuse the open-pupil objects, which are already registered for look-at,
             // but swap in the closed-pupil mesh and material.
-            l_eye_pupilOpen.GetComponent<MeshFilter>().sharedMesh = lineEye.GetComponent<MeshFilter>().sharedMesh;
-            r_eye_pupilOpen.GetComponent<MeshFilter>().sharedMesh = rineEye.GetComponent<MeshFilter>().sharedMesh;
-            l_eye_pupilOpen.GetComponent<MeshRenderer>().sharedMaterial= lineEye.GetComponent<MeshRenderer>().sharedMaterial;
-            r_eye_pupilOpen.GetComponent<MeshRenderer>().sharedMaterial = rineEye.GetComponent<MeshRenderer>().sharedMaterial;
+            l_eye_pupilOpen.GetComponent<MeshFilter>().sharedMesh = leftLineEye.GetComponent<MeshFilter>().sharedMesh;
+            r_eye_pupilOpen.GetComponent<MeshFilter>().sharedMesh = rightLineEye.GetComponent<MeshFilter>().sharedMesh;
+            l_eye_pupilOpen.GetComponent<MeshRenderer>().sharedMaterial= leftLineEye.GetComponent<MeshRenderer>().sharedMaterial;
+            r_eye_pupilOpen.GetComponent<MeshRenderer>().sharedMaterial = rightLineEye.GetComponent<MeshRenderer>().sharedMaterial;
         }
 
         // Every state runs as a coroutine on the monster, and every switch stops all of the

@@ -136,7 +136,7 @@ public class KitchenMonsterBody : KitchenMonsterSubComponent
 		adjustedPos.z = Mathf.Lerp(adjustedPos.z, globalPos.z, 0.75f);
 		// Heavy blobs ignore spring and force offsets entirely and sit on their rest position.
 		_transform.position = Vector3.Lerp(adjustedPos, globalPos, monster.nodeShape == NodeShapeEnum.Heavy ? 1 : 0);
-		_floorDirection = (Vector3) Vector2.Lerp(_floorDirection, _floorDirectionTarget, Time.deltaTime * 30f);
+		_floorDirection = Vector2.Lerp(_floorDirection, _floorDirectionTarget, Time.deltaTime * 30f);
 		// The w value of the shader position is this squish amount; it goes to 0 only when the
 		// floor direction is exactly zero.
 		_squishFactor = Mathf.Lerp(_squishFactor, _floorDirection.sqrMagnitude > 0f ? 1f : 0f, Time.deltaTime * 10f);
@@ -177,11 +177,11 @@ public class KitchenMonsterBody : KitchenMonsterSubComponent
 		if (monster.IsAtBigMonster())
 		{
 			var light = (Vector4)Vector3.Normalize(new Vector3(4.344f, 10.779f, -2.1f) - _prevPos);
-			var toSum = -0.03f;
-			var fromSum = -1.52f;
+			var toDepth = -0.03f;
+			var fromDepth = -1.52f;
             // Maps depth from -1.52 to -0.03 onto a light strength of 0.1 to 1; it is not clamped,
             // so depths outside that range overshoot.
-            light.w = Mathf.Lerp(0.1f, 1f, (adjustedPos.z - fromSum) / (toSum - fromSum));
+            light.w = Mathf.Lerp(0.1f, 1f, (adjustedPos.z - fromDepth) / (toDepth - fromDepth));
 			_material.SetVector(_lightDirectionID, light);
 		}
 		else
@@ -199,27 +199,27 @@ public class KitchenMonsterBody : KitchenMonsterSubComponent
 		// highlight animation
 		if (!monster.IsAtBigMonster() && highlightRenderer != null && monster.group.monsterNodes != null)
 		{
-			float target2 = monster.group.ShouldHaveHighlight(monster) ? 1 : 0;
-			if (target2 != _highlightTarget)
+			float newHighlightTarget = monster.group.ShouldHaveHighlight(monster) ? 1 : 0;
+			if (newHighlightTarget != _highlightTarget)
 			{
-				_highlightTarget = target2;
+				_highlightTarget = newHighlightTarget;
 				// The per-monster material instance is used only during a fade; at rest the shared
 				// material is restored.
 				highlightRenderer.material = _highlightMaterialInstance;
 				highlightRenderer.enabled = true;
 			}
-			float animationTimeStep2 = Mathf.Lerp(_highlightLerp, _highlightTarget, Time.deltaTime * 15f);
+			float nextHighlightLerp = Mathf.Lerp(_highlightLerp, _highlightTarget, Time.deltaTime * 15f);
 			
 			// Fires once when the fade crosses 0.99 or 0.01, snapping to the end state and
 			// switching back to the shared material.
-			if (_highlightTarget == 1 && _highlightLerp < 0.99f && animationTimeStep2 >= 0.99f ||
-			    _highlightTarget == 0 && _highlightLerp > 0.01f && animationTimeStep2 <= 0.01f)
+			if (_highlightTarget == 1 && _highlightLerp < 0.99f && nextHighlightLerp >= 0.99f ||
+			    _highlightTarget == 0 && _highlightLerp > 0.01f && nextHighlightLerp <= 0.01f)
 			{
 				highlightRenderer.material = _highlightMaterial;
 				highlightRenderer.enabled = _highlightTarget == 1;
 				_highlightLerp = _highlightTarget;
 			}
-			_highlightLerp = animationTimeStep2;
+			_highlightLerp = nextHighlightLerp;
 			
 			if (_highlightLerp != _highlightTarget)
 			{
@@ -235,18 +235,18 @@ public class KitchenMonsterBody : KitchenMonsterSubComponent
 		if (_shapeChangeLoopAnimationTime >= 0)
 		{
             _shapeChangeLoopAnimationTime += Time.deltaTime;
-            Vector3 originalScale = this._originalLocalScale;
-			float animationTimeStep3 = _nodesManager.shapeChangeLoopSizeCurve.Evaluate(_nodesManager.shapeChangeLoopSizeTimeSpeedCurve.Evaluate(_shapeChangeLoopAnimationTime));
+            Vector3 loopScale = this._originalLocalScale;
+			float loopScaleOffset = _nodesManager.shapeChangeLoopSizeCurve.Evaluate(_nodesManager.shapeChangeLoopSizeTimeSpeedCurve.Evaluate(_shapeChangeLoopAnimationTime));
             // Loop pulse plus the overall curve; the overall time stays -1 until stop, so the
             // curve is sampled at -1 while looping.
-            animationTimeStep3 += _nodesManager.shapeChangeOverallSizeCurve.Evaluate(_shapeChangeAnimationTime);
-            originalScale.x += animationTimeStep3;
-            originalScale.y += animationTimeStep3;
+            loopScaleOffset += _nodesManager.shapeChangeOverallSizeCurve.Evaluate(_shapeChangeAnimationTime);
+            loopScale.x += loopScaleOffset;
+            loopScale.y += loopScaleOffset;
             // The last loop offset is kept so the stop animation can ease it out instead of
             // jumping.
-            _shapeChangeScale.x = animationTimeStep3;
-            _shapeChangeScale.y = animationTimeStep3;
-            this._transform.localScale = originalScale;
+            _shapeChangeScale.x = loopScaleOffset;
+            _shapeChangeScale.y = loopScaleOffset;
+            this._transform.localScale = loopScale;
         }
 		if (_shapeChangeAnimationTime >= 0)
 		{
@@ -254,14 +254,14 @@ public class KitchenMonsterBody : KitchenMonsterSubComponent
 			Vector3 localScale = this._originalLocalScale;
 			// The leftover loop scale fades to zero over the first quarter of the stop animation.
 			localScale += this._shapeChangeScale * Mathf.Lerp(1f, 0f, this._shapeChangeAnimationTime / (this._shapeChangeAnimationDuration * 0.25f));
-			float animationTimeStep4 = this._nodesManager.onShapeChangeSizeCurve.Evaluate(this._shapeChangeAnimationTime);
-			localScale.y += animationTimeStep4;
+			float shapeChangeGrowth = this._nodesManager.onShapeChangeSizeCurve.Evaluate(this._shapeChangeAnimationTime);
+			localScale.y += shapeChangeGrowth;
 			if (monster.nodeShape == NodeShapeEnum.Heavy)
 			{
 				// Heavy blobs widen half as much as they grow tall.
-				animationTimeStep4 *= 0.5f;
+				shapeChangeGrowth *= 0.5f;
 			}
-			localScale.x += animationTimeStep4;
+			localScale.x += shapeChangeGrowth;
 			this._transform.localScale = localScale;
 			// Ending sets the time to -1, which disables this branch until StopShapeChange runs
 			// again.

@@ -52,8 +52,8 @@ public class KitchenMonsterEye
         bool changed = false;
         if (haveTarget)
         {
-            Vector3 idle = new Vector3(Mathf.Cos(worldAngle), Mathf.Sin(worldAngle));
-            Vector3 currentOffset = eyePivot.InverseTransformDirection(idle);
+            Vector3 lookDir = new Vector3(Mathf.Cos(worldAngle), Mathf.Sin(worldAngle));
+            Vector3 currentOffset = eyePivot.InverseTransformDirection(lookDir);
             // Frame-rate dependent easing; if deltaTime * speed reaches 1 the offset snaps to the
             // target direction.
             _currentLocalOffset = Vector3.Lerp(_currentLocalOffset, currentOffset, Time.deltaTime * speed);
@@ -79,8 +79,8 @@ public class KitchenMonsterEye
         bool changed = false;
         if (haveTarget)
         {
-            Vector3 idle = new Vector3(Mathf.Cos(localAngle), Mathf.Sin(localAngle));
-            _currentLocalOffset = Vector3.Lerp(_currentLocalOffset, idle, Time.deltaTime * speed);
+            Vector3 lookDir = new Vector3(Mathf.Cos(localAngle), Mathf.Sin(localAngle));
+            _currentLocalOffset = Vector3.Lerp(_currentLocalOffset, lookDir, Time.deltaTime * speed);
             changed = true;
         }
         else if (_currentLocalOffset.magnitude > 0.01f)

@@ -266,8 +266,8 @@ public class KitchenMonsterTentacle : MasterBehaviour, IReusable
                 }
                 else
                 {
-                    float distance = Vector3.SqrMagnitude(lerpedTarget.position - trueStartPos);
-                    if (distance > 2f * 2f) _lastSeenTarget = null;
+                    float sqrDistance = Vector3.SqrMagnitude(lerpedTarget.position - trueStartPos);
+                    if (sqrDistance > 2f * 2f) _lastSeenTarget = null;
                 }
             }
         }
@@ -434,7 +434,6 @@ public class KitchenMonsterTentacle : MasterBehaviour, IReusable
 
                 lookRot = Quaternion.LookRotation(relativeTargetPos,
                     Vector3.up);
-                float backupLerp = iSegment.segmentLerp;
 
                 Quaternion iRelativeTargetRotation = iSegment.relativeTransform.rotation;
                 Quaternion currentRelativeRotation = iRelativeTargetRotation * iSegment.localRot;
@@ -446,7 +445,7 @@ public class KitchenMonsterTentacle : MasterBehaviour, IReusable
                 if (i < _segments.Length - 1)
                 {
                     currentRelativeRotation = Quaternion.Slerp(currentRelativeRotation, lookRot,
-                        dt * reachLerpSpeedCurve.Evaluate(backupLerp) * moveSpeed);
+                        dt * reachLerpSpeedCurve.Evaluate(iSegment.segmentLerp) * moveSpeed);
                 }
 
                 // Stores the rotation relative to the reference, so a later segment moves along

@@ -63,8 +63,7 @@ public class KitchenNodeMonsterGroup
 	{
 		for (int i = 0; i < monsterNodes.Count; i++)
 		{
-			KitchenNodeMonster kitchenNodeMonster = monsterNodes[i];
-			if (kitchenNodeMonster == node)
+			if (monsterNodes[i] == node)
 			{
 				return true;
 			}
@@ -366,18 +365,18 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 			KitchenMonsterTentacle tentacle = _tentaclesManager.GetTentacle();
 			tentacle.node = this;
 			tentacle.SetMaterial(_tentaclesManager.GetSharedMaterial(nodeShape));
-			Transform transform = tentacle.transform;
+			Transform tentacleTransform = tentacle.transform;
 			tentacles.Add(tentacle);
 			Transform parent = body.targetRenderer.transform.parent;
-			transform.transform.parent = parent;
+			tentacleTransform.transform.parent = parent;
 			Vector3 position = parent.position;
 			position.z -= 0.1f;
 			// Tentacles are fanned around the node: each new one adds 360/5 = 72 degrees to a
 			// random per-node base offset, so the 1st is at offset+0 and the 3rd at offset+144.
 			// Past five tentacles the angles repeat.
-			Quaternion rotation = Quaternion.AngleAxis(90f, Vector3.up) * transform.rotation * Quaternion.AngleAxis(_tentacleOffset + Mathf.LerpUnclamped(0f, 360f, ((float)tentacles.Count - 1f) / 5f), Vector3.right);
-			transform.SetPositionAndRotation(position, rotation);
-			transform.localScale = Vector3.one;
+			Quaternion rotation = Quaternion.AngleAxis(90f, Vector3.up) * tentacleTransform.rotation * Quaternion.AngleAxis(_tentacleOffset + Mathf.LerpUnclamped(0f, 360f, (tentacles.Count - 1f) / 5f), Vector3.right);
+			tentacleTransform.SetPositionAndRotation(position, rotation);
+			tentacleTransform.localScale = Vector3.one;
 			_activeTentacle = tentacle;
 		}
 	}
@@ -404,10 +403,10 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 
 	public KitchenMonsterTentacle GetTentacle(KitchenToy toy)
 	{
-		Transform transform = toy.transform;
+		Transform toyTransform = toy.transform;
 		for (int i = 0; i < tentacles.Count; i++)
 		{
-			if (tentacles[i].IsGrabbingObject(transform))
+			if (tentacles[i].IsGrabbingObject(toyTransform))
 			{
 				return tentacles[i];
 			}
@@ -430,9 +429,8 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 		// Outside a group this always reports false, which prevents a target from being set.
 		if (group != null)
 		{
-			bool flag = false;
-			flag = flag || dragger.IsDragging();
-			return toy.HasTouch() || flag;
+			bool isDragging = dragger.IsDragging();
+			return toy.HasTouch() || isDragging;
 		}
 		return false;
 	}
@@ -460,20 +458,20 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 		if (ShouldUpdateGrabInfo())
 		{
 			Vector3 position = trans.position;
-			int num = Physics2D.OverlapCircle(position, 1.5f, _contactFilter, _nearbyObjects);
-			float num2 = float.MaxValue;
-			KitchenToy kitchenToy = null;
-			for (int i = 0; i < num; i++)
+			int nearbyCount = Physics2D.OverlapCircle(position, 1.5f, _contactFilter, _nearbyObjects);
+			float bestSqrDistance = float.MaxValue;
+			KitchenToy bestToy = null;
+			for (int i = 0; i < nearbyCount; i++)
 			{
-				Collider2D collider2D = _nearbyObjects[i];
-				Vector3 position2 = collider2D.transform.position;
-				Vector3 vector = position2 - position;
-				float num3 = Vector2.SqrMagnitude(vector);
+				Collider2D nearbyCollider = _nearbyObjects[i];
+				Vector3 nearbyPosition = nearbyCollider.transform.position;
+				Vector3 offset = nearbyPosition - position;
+				float sqrDistance = Vector2.SqrMagnitude(offset);
 				if (IsGrabbingObject(_nearbyObjects[i].transform))
 				{
 					continue;
 				}
-				KitchenToy toy = _toyManager.GetToy(collider2D);
+				KitchenToy toy = _toyManager.GetToy(nearbyCollider);
 				if (!IsValidToy(toy))
 				{
 					continue;
@@ -484,32 +482,32 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 				// 1.0 becomes -1.0 and is picked.
 				if (toy.HasTouch() || toy == _targetToy && _toyHasTouch)
 				{
-					num3 *= -1f;
+					sqrDistance *= -1f;
 				}
 				else
 				{
 					// The Max only keeps untouched candidates non-negative; a squared magnitude is
 					// already non-negative, so this never changes the value.
-					num3 = Mathf.Max(0f, num3);
+					sqrDistance = Mathf.Max(0f, sqrDistance);
 				}
-				if (num3 < num2)
+				if (sqrDistance < bestSqrDistance)
 				{
-					kitchenToy = toy;
-					num2 = num3;
+					bestToy = toy;
+					bestSqrDistance = sqrDistance;
 				}
 			}
-			Transform transform = null;
-			Collider2D collider = null;
+			Transform targetTransform = null;
+			Collider2D targetCollider = null;
 			bool isNode = false;
-			if (kitchenToy != null)
+			if (bestToy != null)
 			{
 				// When the chosen toy is no longer touched and this tentacle fully holds the same
 				// toy it was targeting, the link is committed through the node manager; otherwise
 				// the target is simply dropped.
-				if (!IsTouchingToy(kitchenToy))
+				if (!IsTouchingToy(bestToy))
 				{
-					transform = null;
-					if (_activeTentacle.IsGrabbingObjectFully() && _targetToy != null && _targetToy == kitchenToy)
+					targetTransform = null;
+					if (_activeTentacle.IsGrabbingObjectFully() && _targetToy != null && _targetToy == bestToy)
 					{
 						ConnectNodeToToy(_targetToy);
 					}
@@ -517,26 +515,26 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 				}
 				else
 				{
-					_toyHasTouch = kitchenToy.HasTouch();
-					_targetToy = kitchenToy;
-					transform = _targetToy.transform;
-					collider = _targetToy._collider;
+					_toyHasTouch = bestToy.HasTouch();
+					_targetToy = bestToy;
+					targetTransform = _targetToy.transform;
+					targetCollider = _targetToy._collider;
 					isNode = _targetToy.IsNode();
 					_targetToy.GrabTick(_toy);
 					_toy.GrabTick(_targetToy);
 				}
 			}
 			float magnetWeight = ((group != null && group.HasTouch()) ? 0.5f : 0f);
-			_activeTentacle.Reach(collider, isNode, magnetWeight);
+			_activeTentacle.Reach(targetCollider, isNode, magnetWeight);
 			// Suction ends either when Suction stopped being called this frame while a time was
 			// running, or when the time reached the curve duration. A full-duration suction also
 			// detaches every joint and removes the node from the manager.
-			bool flag = _suctionInfo.suctionTime >= _suctionDuration;
-			if ((!_isSuctioning && _suctionInfo.suctionTime > 0f) || flag)
+			bool suctionCompleted = _suctionInfo.suctionTime >= _suctionDuration;
+			if ((!_isSuctioning && _suctionInfo.suctionTime > 0f) || suctionCompleted)
 			{
 				OnSuctionEnd();
 				_suctionInfo.suctionTime = -1f;
-				if (flag)
+				if (suctionCompleted)
 				{
 					DoubleTap();
 					_nodeManager.Remove(this);
@@ -549,42 +547,42 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 			{
 				// Starting at 1 means only tentacles stretched past a pulling factor of 1 are
 				// candidates; the most stretched one is tracked.
-				float num4 = 1f;
-				KitchenMonsterTentacle kitchenMonsterTentacle = null;
+				float maxPullingFactor = 1f;
+				KitchenMonsterTentacle mostPulledTentacle = null;
 				for (int j = 0; j < tentacles.Count; j++)
 				{
-					KitchenMonsterTentacle kitchenMonsterTentacle2 = tentacles[j];
-					if (!kitchenMonsterTentacle2.IsPulled())
+					KitchenMonsterTentacle tentacle = tentacles[j];
+					if (!tentacle.IsPulled())
 					{
 						continue;
 					}
-					float num5 = kitchenMonsterTentacle2.PullingFactor();
-					if (num5 > num4)
+					float pullingFactor = tentacle.PullingFactor();
+					if (pullingFactor > maxPullingFactor)
 					{
-						num4 = num5;
-						kitchenMonsterTentacle = kitchenMonsterTentacle2;
+						maxPullingFactor = pullingFactor;
+						mostPulledTentacle = tentacle;
 					}
 				}
-				if (kitchenMonsterTentacle != null)
+				if (mostPulledTentacle != null)
 				{
 					// Switching to a different strongest tentacle restores the stiffness of the
 					// one that was being softened.
-					if (kitchenMonsterTentacle != _pulledTentacle && _pulledTentacle != null)
+					if (mostPulledTentacle != _pulledTentacle && _pulledTentacle != null)
 					{
 						_pulledTentacle.HardenJoint();
 					}
-					_pulledTentacle = kitchenMonsterTentacle;
+					_pulledTentacle = mostPulledTentacle;
 					// Above a factor of 1.3 the pull timer grows; once it passes _pullDuration
 					// (0.5 s) the grabbed toy is released and the local is cleared so no pull
 					// events follow this frame. _pullingTime is not reset here, so the next
 					// over-threshold frame on another tentacle may release it at once.
-					if (num4 > 1.3f)
+					if (maxPullingFactor > 1.3f)
 					{
 						_pullingTime += Time.deltaTime;
 						if (_pullingTime > _pullDuration)
 						{
-							kitchenMonsterTentacle.GetGrabbedToy().ReleaseFromJoint(this, kitchenMonsterTentacle, true);
-							kitchenMonsterTentacle = null;
+							mostPulledTentacle.GetGrabbedToy().ReleaseFromJoint(this, mostPulledTentacle, true);
+							mostPulledTentacle = null;
 						}
 					}
 					else
@@ -593,10 +591,10 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 					}
 					// Not clamped, so the value can slightly exceed 1 on the releasing frame.
 					_pulledInfo.normalizedPulledTime = _pullingTime / _pullDuration;
-					_pulledInfo.pulledStrength = num4;
-					if (kitchenMonsterTentacle != null)
+					_pulledInfo.pulledStrength = maxPullingFactor;
+					if (mostPulledTentacle != null)
 					{
-						_pulledInfo.pulledToy = kitchenMonsterTentacle.GetGrabbedToy();
+						_pulledInfo.pulledToy = mostPulledTentacle.GetGrabbedToy();
 						if (!_pulledInfo.isPulling)
 						{
 							_pulledInfo.isPulling = true;
@@ -608,7 +606,7 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 							OnPullUpdate();
 							voice.PulledApart(_pulledInfo);
 						}
-						kitchenMonsterTentacle.SoftenJoint(Time.deltaTime);
+						mostPulledTentacle.SoftenJoint(Time.deltaTime);
 					}
 				}
 				else
@@ -655,8 +653,7 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 		}
 		for (int i = 0; i < tentacles.Count; i++)
 		{
-			KitchenMonsterTentacle kitchenMonsterTentacle = tentacles[i];
-			if (kitchenMonsterTentacle.HasTouch())
+			if (tentacles[i].HasTouch())
 			{
 				return true;
 			}
@@ -734,15 +731,15 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 			collision.GetContacts(_collisionContacts);
 			for (int i = 0; i < _collisionContacts.Length; i++)
 			{
-				ContactPoint2D contactPoint2D = _collisionContacts[i];
-				_stickyParticles.Emit(contactPoint2D.point + contactPoint2D.normal * 0.1f, contactPoint2D.normal, collision.transform, collision.gameObject.layer, force);
+				ContactPoint2D contact = _collisionContacts[i];
+				_stickyParticles.Emit(contact.point + contact.normal * 0.1f, contact.normal, collision.transform, collision.gameObject.layer, force);
 				ParticleSystem.EmitParams emitParams = default(ParticleSystem.EmitParams);
-				int num = UnityEngine.Random.Range(4, 6);
-				for (int j = 0; j < num; j++)
+				int splatCount = UnityEngine.Random.Range(4, 6);
+				for (int j = 0; j < splatCount; j++)
 				{
-					emitParams.position = contactPoint2D.point + new Vector2(UnityEngine.Random.Range(-0.2f, 0.2f), UnityEngine.Random.Range(-0.2f, 0.2f));
-					float num2 = Mathf.Min(collision.relativeVelocity.sqrMagnitude * 0.02f, 5f);
-					emitParams.velocity = contactPoint2D.normal * num2 + new Vector2(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-2f, 2f));
+					emitParams.position = contact.point + new Vector2(UnityEngine.Random.Range(-0.2f, 0.2f), UnityEngine.Random.Range(-0.2f, 0.2f));
+					float splatSpeed = Mathf.Min(collision.relativeVelocity.sqrMagnitude * 0.02f, 5f);
+					emitParams.velocity = contact.normal * splatSpeed + new Vector2(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-2f, 2f));
 					_splatParticleSystem.Emit(emitParams, 1);
 				}
 			}
@@ -979,32 +976,30 @@ public class KitchenNodeMonster : Monster, IInterestedInTouch, IDraggable, IDrag
 		{
 			return;
 		}
-		SAEffect sAEffect;
+		SAEffect impactEffect;
 		float magnitude = collision.relativeVelocity.magnitude;
 		// velocityToSoundThresholds must hold at least two ascending entries: index 0 separates
 		// light from medium impacts and index 1 separates medium from heavy. The comparison uses
 		// plain speed, not squared.
 		if (magnitude > velocityToSoundThresholds[1])
 		{
-			sAEffect = AudioHub.kitchen.slimeBabyImpactHeavy;
+			impactEffect = AudioHub.kitchen.slimeBabyImpactHeavy;
 		}
 		else if (magnitude > velocityToSoundThresholds[0])
 		{
-			sAEffect = AudioHub.kitchen.slimeBabyImpactMedium;
+			impactEffect = AudioHub.kitchen.slimeBabyImpactMedium;
 		}
 		else
 		{
-			sAEffect = AudioHub.kitchen.slimeBabyImpactLight;
+			impactEffect = AudioHub.kitchen.slimeBabyImpactLight;
 		}
-		if (sAEffect != null)
+		if (impactEffect != null)
 		{
 			// When the curve returns zero or less at this speed, the sound is skipped.
-			float num = velocityToSound.Evaluate(magnitude) * sAEffect.GetVolume() * 2f;
-			if (num > 0f)
+			float volume = velocityToSound.Evaluate(magnitude) * impactEffect.GetVolume() * 2f;
+			if (volume > 0f)
 			{
-				SAEffect effect = sAEffect;
-				float volume = num;
-				AudioManager.PlayEffect(effect, 0f, volume, Utils.ComputeNotePitch(nodeNoteID));
+				AudioManager.PlayEffect(impactEffect, 0f, volume, Utils.ComputeNotePitch(nodeNoteID));
 			}
 		}
 	}

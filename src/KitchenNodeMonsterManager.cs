@@ -122,20 +122,20 @@ public class KitchenNodeMonsterManager : MasterBehaviour {
 						List<KitchenNodeMonster> connectedNodes = connectedNode.tentacles[j].GetConnectedNodes();
 						if(connectedNodes != null)
 							for(int k = 0; k < connectedNodes.Count; k++) {
-								KitchenNodeMonster connectedNode2 = connectedNodes[k];
+								KitchenNodeMonster linkedNode = connectedNodes[k];
 								// HasNodeBeenVisitedAlready marks the node as it returns false, so
 								// a node reached along two paths joins the queue only once.
-								if(connectedNode2 != connectedNode && !HasNodeBeenVisitedAlready(connectedNode2, ref visitedNodes, group, groupCount)) {
-									queue.Add(connectedNode2);
+								if(linkedNode != connectedNode && !HasNodeBeenVisitedAlready(linkedNode, ref visitedNodes, group, groupCount)) {
+									queue.Add(linkedNode);
 								}
 							}
 
 						// Handle normal connection
-						KitchenNodeMonster connectedNode3 = connectedNode.tentacles[j].GetConnectedNode();
+						KitchenNodeMonster grabbedNode = connectedNode.tentacles[j].GetConnectedNode();
 						// Unlike the lists above, this result is not null-checked and is not
 						// compared against the node itself.
-						if(!HasNodeBeenVisitedAlready(connectedNode3, ref visitedNodes, group, groupCount)) {
-							queue.Add(connectedNode3);
+						if(!HasNodeBeenVisitedAlready(grabbedNode, ref visitedNodes, group, groupCount)) {
+							queue.Add(grabbedNode);
 						}
 					}
 
@@ -143,9 +143,9 @@ public class KitchenNodeMonsterManager : MasterBehaviour {
 					List<KitchenMonsterTentacle> grabbingTentacles = connectedNode.GetGrabbingTentacles();
 					if(grabbingTentacles != null)
 						for(int i2 = 0; i2 < grabbingTentacles.Count; i2++) {
-							KitchenNodeMonster connectedNode2 = grabbingTentacles[i2].node;
-							if(connectedNode2 != connectedNode && !HasNodeBeenVisitedAlready(connectedNode2, ref visitedNodes, group, groupCount)) {
-								queue.Add(connectedNode2);
+							KitchenNodeMonster grabbingNode = grabbingTentacles[i2].node;
+							if(grabbingNode != connectedNode && !HasNodeBeenVisitedAlready(grabbingNode, ref visitedNodes, group, groupCount)) {
+								queue.Add(grabbingNode);
 							}
 						}
 
@@ -208,7 +208,7 @@ public class KitchenNodeMonsterManager : MasterBehaviour {
 			// toy counts as well.
 			_countedToys.Clear();
 
-			float bestFrequency = 0;
+			float liftingWeight = 0;
 			for(int j = 0; j < group.monsterNodes.Count; j++) {
 				KitchenNodeMonster node = group.monsterNodes[j];
 
@@ -219,7 +219,7 @@ public class KitchenNodeMonsterManager : MasterBehaviour {
 					// Toys with gravityScale 0 or lower put no load on the group, so their mass is
 					// left out.
 					if(toy._rigidbody.gravityScale > 0) {
-						bestFrequency += toy._rigidbody.mass;
+						liftingWeight += toy._rigidbody.mass;
 					}
 				}
 				for(int k = 0; k < node.tentacles.Count; k++) {
@@ -229,14 +229,14 @@ public class KitchenNodeMonsterManager : MasterBehaviour {
 						if(!_countedToys.Contains(instanceID)) {
 							_countedToys.Add(instanceID);
 							if(toy._rigidbody.gravityScale > 0) {
-								bestFrequency += toy._rigidbody.mass;
+								liftingWeight += toy._rigidbody.mass;
 							}
 						}
 					}
 				}
 			}
 
-			group.liftingWeight = bestFrequency;
+			group.liftingWeight = liftingWeight;
 		}
 	}
 

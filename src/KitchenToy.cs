@@ -95,14 +95,14 @@ using UnityEngine;
 				this._shadow = ShadowManager.DoShadowFor(base.gameObject, size, 0.01f, ShadowShapeEnum.None);
 				if (this.graphicsPivot != null)
 				{
-					Renderer component = this.graphicsPivot.GetComponent<Renderer>();
+					Renderer pivotRenderer = this.graphicsPivot.GetComponent<Renderer>();
 					this._shadow.FollowRendererBounds(new Renderer[]
 					{
-						component
+						pivotRenderer
 					});
 					// The shadow follows the pivot renderer with half height and unit depth; a
 					// renderer with zero depth would divide by zero here.
-					this._shadow.SetRendererBoundsScaleCorrection(new Vector3(1f, 0.5f, 1f / component.bounds.size.z));
+					this._shadow.SetRendererBoundsScaleCorrection(new Vector3(1f, 0.5f, 1f / pivotRenderer.bounds.size.z));
 				}
 			}
 		}
@@ -129,10 +129,10 @@ using UnityEngine;
 				if (this._touchAnimationTime >= 0f)
 				{
 					this._touchAnimationTime += Time.deltaTime;
-					bool flag = this.connectedTentacles.Count > 0;
+					bool isHeld = this.connectedTentacles.Count > 0;
 					// The touch curve depends on whether a tentacle holds the toy; the evaluated
 					// scale is kept so the release animation can fade from it.
-					this._touchScale = ((!flag) ? this._toyManager.onTouchPressScaleCurve : this._toyManager.onTouchPressWhenGrabbedScaleCurve).Evaluate(this._touchAnimationTime, 1f);
+					this._touchScale = ((!isHeld) ? this._toyManager.onTouchPressScaleCurve : this._toyManager.onTouchPressWhenGrabbedScaleCurve).Evaluate(this._touchAnimationTime, 1f);
 					localScale += this._touchScale;
 				}
 				else if (this._touchReleaseAnimationTime >= 0f)
@@ -178,17 +178,17 @@ using UnityEngine;
 				this.graphicsPivot.localScale = localScale;
 				if (this.canDance)
 				{
-					bool flag2 = this.connectedTentacles.Count > 0;
+					bool isHeld = this.connectedTentacles.Count > 0;
 					// Bobbing eases in over roughly a tenth of a second while grabbed and back out
 					// when free; the sign follows whether the tentacle indicator and the graphics
 					// face the same way, so the wobble does not flip when held upside down.
-					this._bobbingWeight = Mathf.Lerp(this._bobbingWeight, (!flag2) ? 0f : 1f, Time.deltaTime * 10f);
-					float num = 1f;
-					if (flag2)
+					this._bobbingWeight = Mathf.Lerp(this._bobbingWeight, (!isHeld) ? 0f : 1f, Time.deltaTime * 10f);
+					float bobbingSign = 1f;
+					if (isHeld)
 					{
-						num = Mathf.Sign(Vector3.Dot(this.connectedTentacles[0].grabbedIndicator.transform.up, this.graphicsPivot.transform.up));
+						bobbingSign = Mathf.Sign(Vector3.Dot(this.connectedTentacles[0].grabbedIndicator.transform.up, this.graphicsPivot.transform.up));
 					}
-					this._bobbingLerpedSign = Mathf.Lerp(this._bobbingLerpedSign, num, Time.deltaTime * 10f);
+					this._bobbingLerpedSign = Mathf.Lerp(this._bobbingLerpedSign, bobbingSign, Time.deltaTime * 10f);
 					this.graphicsPivot.localRotation = this._originalGraphicsLocalRotation * Quaternion.AngleAxis(this._bobbingLerpedSign * this._bobbingWeight * this._toyManager.bobbingRotationCurve.Evaluate(Time.time), Vector3.forward);
 				}
 			}
@@ -222,21 +222,21 @@ using UnityEngine;
 
 		private Vector3 GetRendererBounds()
 		{
-			Renderer[] componentsInChildren = base.GetComponentsInChildren<Renderer>();
-			Bounds bounds = componentsInChildren[0].bounds;
-			for (int i = 1; i < componentsInChildren.Length; i++)
+			Renderer[] renderers = base.GetComponentsInChildren<Renderer>();
+			Bounds bounds = renderers[0].bounds;
+			for (int i = 1; i < renderers.Length; i++)
 			{
-				bounds.Encapsulate(componentsInChildren[i].bounds);
+				bounds.Encapsulate(renderers[i].bounds);
 			}
 			// Bounds are padded by half; tiny results fall back to a fixed size, and depth is
 			// always 0.5. Throws if no child renderer exists.
-			Vector3 vector = bounds.size * 1.5f;
-			if (vector.sqrMagnitude <= 0.1f)
+			Vector3 size = bounds.size * 1.5f;
+			if (size.sqrMagnitude <= 0.1f)
 			{
-				vector = new Vector3(0.8f, 0.8f, 0.2f);
+				size = new Vector3(0.8f, 0.8f, 0.2f);
 			}
-			vector.z = 0.5f;
-			return vector;
+			size.z = 0.5f;
+			return size;
 		}
 
 		public void ConnectToJoint(Joint2D joint, KitchenNodeMonster node, KitchenMonsterTentacle tentacle)
@@ -252,31 +252,31 @@ using UnityEngine;
 
 		public void ReleaseFromJoint(KitchenNodeMonster node, KitchenMonsterTentacle tentacle, bool pulled = false)
 		{
-			int num = -1;
+			int tentacleIndex = -1;
 			for (int i = 0; i < this.connectedTentacles.Count; i++)
 			{
 				if (this.connectedTentacles[i] == tentacle)
 				{
-					num = i;
+					tentacleIndex = i;
 					break;
 				}
 			}
-			if (num > -1)
+			if (tentacleIndex > -1)
 			{
 				tentacle.ReleaseToy();
-				this.connectedTentacles.RemoveAt(num);
+				this.connectedTentacles.RemoveAt(tentacleIndex);
 				// connectedNodes, connectedTentacles and _joints are kept index-aligned, so one
 				// index removes the same grab from all three; ConnectToJoint only keeps this if a
 				// tentacle is never added twice.
-				this.connectedNodes.RemoveAt(num);
-				UnityEngine.Object.Destroy(this._joints[num]);
-				this._joints.RemoveAt(num);
+				this.connectedNodes.RemoveAt(tentacleIndex);
+				UnityEngine.Object.Destroy(this._joints[tentacleIndex]);
+				this._joints.RemoveAt(tentacleIndex);
 				// For 0.2 seconds after a release IsGrabbable returns false, which keeps a
 				// tentacle from regrabbing the toy in the same moment it lets go.
 				this._releaseTimer = 0.2f;
 				// The old group is captured before reassignment so the nodes manager can recompute
 				// the group this toy is leaving.
-				KitchenNodeMonsterGroup kitchenNodeMonsterGroup = this.group;
+				KitchenNodeMonsterGroup previousGroup = this.group;
 				// A toy that is itself the monster node keeps the node's group; any other toy
 				// drops out of its group once one tentacle lets go.
 				if (node.gameObject == base.gameObject)
@@ -287,7 +287,7 @@ using UnityEngine;
 				{
 					this.group = null;
 				}
-				RootBehaviour<Game>.Instance.kitchenRoom.nodesManager.UpdateGroup(kitchenNodeMonsterGroup);
+				RootBehaviour<Game>.Instance.kitchenRoom.nodesManager.UpdateGroup(previousGroup);
 			}
 			if (pulled)
 			{
@@ -301,21 +301,21 @@ using UnityEngine;
 			{
 				// Starting at Vector2.up gives the escape direction an upward bias and keeps it
 				// non-zero when no joint offsets exist or they cancel out.
-				Vector2 to = Vector2.up;
-				Vector2 vector = trans.position;
+				Vector2 escapeDirection = Vector2.up;
+				Vector2 toyPosition = trans.position;
 				for (int i = 0; i < this._joints.Count; i++)
 				{
-					Joint2D joint2D = this._joints[i];
-					if (joint2D != null)
+					Joint2D joint = this._joints[i];
+					if (joint != null)
 					{
-						Vector2 v = vector - (Vector2)joint2D.transform.position;
-						to += v;
-						Rigidbody2D component = joint2D.GetComponent<Rigidbody2D>();
-						if (!ReferenceEquals(component, null))
+						Vector2 offset = toyPosition - (Vector2)joint.transform.position;
+						escapeDirection += offset;
+						Rigidbody2D jointBody = joint.GetComponent<Rigidbody2D>();
+						if (!ReferenceEquals(jointBody, null))
 						{
 							// Each grabbing body gets an impulse toward the toy's far side, 100
 							// times its offset; for an offset of (1, 0) that is (-100, 0).
-							component.AddForceAtPosition(-v * 100f, vector, ForceMode2D.Impulse);
+							jointBody.AddForceAtPosition(-offset * 100f, toyPosition, ForceMode2D.Impulse);
 						}
 						UnityEngine.Object.Destroy(this._joints[i]);
 					}
@@ -331,13 +331,13 @@ using UnityEngine;
 				this.connectedTentacles.Clear();
 				// The toy itself is flung along the summed offsets at 10 to 20 units per second,
 				// spinning in the direction of the horizontal push.
-				Vector2 a = to.normalized * UnityEngine.Random.Range(10f, 20f);
-				this._rigidbody.velocity += a;
-				this._rigidbody.angularVelocity += Mathf.Sign(a.x) * UnityEngine.Random.Range(10f, 20f);
+				Vector2 escapeVelocity = escapeDirection.normalized * UnityEngine.Random.Range(10f, 20f);
+				this._rigidbody.velocity += escapeVelocity;
+				this._rigidbody.angularVelocity += Mathf.Sign(escapeVelocity.x) * UnityEngine.Random.Range(10f, 20f);
 				this._releaseTimer = 0.2f;
-				KitchenNodeMonsterGroup kitchenNodeMonsterGroup = this.group;
+				KitchenNodeMonsterGroup previousGroup = this.group;
 				this.group = null;
-				RootBehaviour<Game>.Instance.kitchenRoom.nodesManager.UpdateGroup(kitchenNodeMonsterGroup);
+				RootBehaviour<Game>.Instance.kitchenRoom.nodesManager.UpdateGroup(previousGroup);
 			}
 		}
 
@@ -430,14 +430,14 @@ using UnityEngine;
 				{
 					this._touchReleaseAnimationTime = 0f;
 					this._touchAnimationTime = -1f;
-					float num = -1f;
+					float pitch = -1f;
 					if (this.toyShape == ToyShapeEnum.Ukelele)
 					{
-						num = Utils.ComputeNotePitch(UnityEngine.Random.Range(0, 4));
+						pitch = Utils.ComputeNotePitch(UnityEngine.Random.Range(0, 4));
 					}
 					if (this.releaseSoundEffect != null)
 					{
-						this.PlayEffect(this.releaseSoundEffect, -1f, num);
+						this.PlayEffect(this.releaseSoundEffect, -1f, pitch);
 					}
 				}
 				for (int i = 0; i < this.connectedTentacles.Count; i++)
@@ -572,8 +572,8 @@ using UnityEngine;
 			}
 			for (int i = 0; i < this.connectedTentacles.Count; i++)
 			{
-				KitchenMonsterTentacle kitchenMonsterTentacle = this.connectedTentacles[i];
-				if (kitchenMonsterTentacle != tentacle && kitchenMonsterTentacle.IsNodePulled())
+				KitchenMonsterTentacle connectedTentacle = this.connectedTentacles[i];
+				if (connectedTentacle != tentacle && connectedTentacle.IsNodePulled())
 				{
 					return true;
 				}
@@ -585,10 +585,10 @@ using UnityEngine;
 		{
 			// OnGrabStart fires only when the grabbing toy changes, while the grab timer restarts
 			// only when the grab had fully ended in Tick.
-			bool flag = this._grabbingToy != toy;
+			bool grabbingToyChanged = this._grabbingToy != toy;
 			this._grabbingToy = toy;
 			this._isGrabbingTarget = true;
-			if (flag)
+			if (grabbingToyChanged)
 			{
 				this.OnGrabStart();
 			}
@@ -670,11 +670,10 @@ using UnityEngine;
 			}
 			for (int i = 0; i < this.group.monsterNodes.Count; i++)
 			{
-				KitchenNodeMonster kitchenNodeMonster = this.group.monsterNodes[i];
-				for (int j = 0; j < kitchenNodeMonster.tentacles.Count; j++)
+				KitchenNodeMonster groupNode = this.group.monsterNodes[i];
+				for (int j = 0; j < groupNode.tentacles.Count; j++)
 				{
-					KitchenMonsterTentacle kitchenMonsterTentacle = kitchenNodeMonster.tentacles[j];
-					KitchenToy grabbedToy = kitchenMonsterTentacle.GetGrabbedToy();
+					KitchenToy grabbedToy = groupNode.tentacles[j].GetGrabbedToy();
 					if (grabbedToy != null)
 					{
 						grabbedToy.OnToyImpact(false);
@@ -686,12 +685,12 @@ using UnityEngine;
 		private void PlaySwoosh()
 		{
 			SAEffect swooshEffect = AudioHub.kitchen.swooshEffect;
-			float a = Utils.ComputeNotePitch(0);
-			float b = Utils.ComputeNotePitch(4);
+			float lowPitch = Utils.ComputeNotePitch(0);
+			float highPitch = Utils.ComputeNotePitch(4);
 			Vector2 velocity = this._rigidbody.velocity;
 			// Lerp clamps its parameter, so only horizontal speeds between 0 and 1 change the
 			// pitch; any larger speed plays the higher note.
-			float pitch = Mathf.Lerp(a, b, velocity.x);
+			float pitch = Mathf.Lerp(lowPitch, highPitch, velocity.x);
 			this.PlayEffect(swooshEffect, -1f, pitch);
 		}
 
@@ -709,16 +708,16 @@ using UnityEngine;
 			{
 				return;
 			}
-			SAEffect sAEffect = this.collisionSoundEffect;
-			if (sAEffect != null)
+			SAEffect collisionEffect = this.collisionSoundEffect;
+			if (collisionEffect != null)
 			{
-				float num = this._toyManager.soundToVelocityCurve.Evaluate(collision.relativeVelocity.magnitude) * sAEffect.GetVolume();
+				float volume = this._toyManager.soundToVelocityCurve.Evaluate(collision.relativeVelocity.magnitude) * collisionEffect.GetVolume();
 				// Collision sounds are spaced at least 0.1 seconds apart per toy, and a curve
 				// value of zero or less is silent.
-				if (num > 0f && Time.time - this._lastSoundEffectTriggerTime > 0.1f)
+				if (volume > 0f && Time.time - this._lastSoundEffectTriggerTime > 0.1f)
 				{
 					this._lastSoundEffectTriggerTime = Time.time;
-					this._toyManager.PlayLimitedCollisionEffect(sAEffect, num, base.transform);
+					this._toyManager.PlayLimitedCollisionEffect(collisionEffect, volume, base.transform);
 				}
 			}
 		}
@@ -849,8 +848,8 @@ using UnityEngine;
 			{
 				this._fuseTime += Time.deltaTime;
 				// Shake grows linearly from 0 to 0.2 over the one second fuse.
-				this.graphicsPivot.localPosition = this._graphicsOrigLocalPos + UnityEngine.Random.insideUnitSphere * Mathf.Lerp(0f, 0.2f, this._fuseTime / 1f);
-				if (this._fuseTime > 1f)
+				this.graphicsPivot.localPosition = this._graphicsOrigLocalPos + UnityEngine.Random.insideUnitSphere * Mathf.Lerp(0f, 0.2f, this._fuseTime / KitchenToyCracker.FUSE_TIME);
+				if (this._fuseTime > KitchenToyCracker.FUSE_TIME)
 				{
 					this.BlowUp();
 					// The fuse is cleared after BlowUp; BlowUp recycles the toy, and OnRecycle
@@ -898,21 +897,20 @@ using UnityEngine;
 			// Joints are dropped first so no tentacle keeps holding a toy that is about to be
 			// recycled.
 			this.DisconnectFromJoints();
-			// The radius and force literals match EXPLOSION_RADIUS and EXPLOSION_FORCE.
-			this._overlappResults = Physics2D.OverlapCircleAll(base.transform.position, 2f, this.explosionLayers);
+			this._overlappResults = Physics2D.OverlapCircleAll(base.transform.position, KitchenToyCracker.EXPLOSION_RADIUS, this.explosionLayers);
 			for (int i = 0; i < this._overlappResults.Length; i++)
 			{
-				Collider2D collider2D = this._overlappResults[i];
-				if (collider2D.attachedRigidbody != null && collider2D.attachedRigidbody != this._rigidbody)
+				Collider2D nearbyCollider = this._overlappResults[i];
+				if (nearbyCollider.attachedRigidbody != null && nearbyCollider.attachedRigidbody != this._rigidbody)
 				{
-					Vector3 a = (collider2D.transform.position - base.transform.position).normalized * KitchenToyCracker.EXPLOSION_FORCE;
-					collider2D.attachedRigidbody.AddForceAtPosition(a, base.transform.position, ForceMode2D.Impulse);
-					KitchenToy component = collider2D.attachedRigidbody.GetComponent<KitchenToy>();
+					Vector3 pushForce = (nearbyCollider.transform.position - base.transform.position).normalized * KitchenToyCracker.EXPLOSION_FORCE;
+					nearbyCollider.attachedRigidbody.AddForceAtPosition(pushForce, base.transform.position, ForceMode2D.Impulse);
+					KitchenToy hitToy = nearbyCollider.attachedRigidbody.GetComponent<KitchenToy>();
 					// Toys in the cracker's own group are pushed but not triggered; others light
 					// their fuse, so crackers can chain.
-					if (component != null && component != this && (component.group == null || component.group != this.group))
+					if (hitToy != null && hitToy != this && (hitToy.group == null || hitToy.group != this.group))
 					{
-						component.OnToyImpact(false);
+						hitToy.OnToyImpact(false);
 					}
 				}
 			}

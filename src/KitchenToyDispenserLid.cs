@@ -36,7 +36,7 @@ public class KitchenToyDispenserLid : SubComponent {
     // ===================================================================== VARIABLES PRIVATE
     private STTouch         _activeTouch;
     private Vector3         _touchStartPos;
-    private float           _currentTouchTest;
+    private float           _touchRampTime;
     private float           _springVelocity;
 
     // ===================================================================== VARIABLES NON-SERIALIZED
@@ -160,8 +160,7 @@ public class KitchenToyDispenserLid : SubComponent {
             _currentRotation = Mathf.Lerp(_currentRotation, 0, Time.deltaTime * 5);
         }
 
-        Quaternion targetRotation1 = Quaternion.Euler(0, 0, _currentRotation);
-        kitchenLidPivot.localRotation = targetRotation1;
+        kitchenLidPivot.localRotation = Quaternion.Euler(0, 0, _currentRotation);
 
         // ==================================== sound 
         float speed = Mathf.Abs(oldRotation - _currentRotation);
@@ -204,11 +203,11 @@ public class KitchenToyDispenserLid : SubComponent {
         float y = Mathf.Clamp01(deltaY * 0.375f);
 
         float deltaLength = Mathf.Max(x, y);
-        _currentTouchTest += Time.deltaTime;
+        _touchRampTime += Time.deltaTime;
 
         // Progress ramps in over MIN_OPEN_TIME. For example, at 0.4 s a full drag gives progress
         // 0.5, and past 0.8 s the lerp clamps at the full drag value.
-        float progress = Mathf.Lerp(0, deltaLength, _currentTouchTest / MIN_OPEN_TIME);
+        float progress = Mathf.Lerp(0, deltaLength, _touchRampTime / MIN_OPEN_TIME);
         AnimationCurve curve = _haveBeenOpened ? openCloseAnimation : openAnimation;
         float targetAngle = Mathf.Lerp(0, MAX_TARGET_ROTATION, curve.Evaluate(progress));
         
@@ -230,7 +229,7 @@ public class KitchenToyDispenserLid : SubComponent {
         // The start position is captured here, and the ramp timer resets, so each new touch ramps
         // in again.
         _touchStartPos      = _activeTouch.ScreenPositionAtZ(0);
-        _currentTouchTest   = 0;
+        _touchRampTime      = 0;
         lidStatus           = LidStatus.Touch;
     }
 

@@ -146,7 +146,7 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 
 	private float GetObjectsBetweenModifier(int numberOfObjectesBetween)
 	{
-		return Mathf.Pow(0.5f, (float)numberOfObjectesBetween);
+		return Mathf.Pow(0.5f, numberOfObjectesBetween);
 	}
 
 	public override void Init()
@@ -179,9 +179,9 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 	public override void LateSetup()
 	{
 		this._rigidbody.isKinematic = false;
-		float d = (vacuumDirection == VacuumStates.Blow) ? 1f : 0f;
-		this._rigidbody.MovePosition(this._rigidbody.position + new Vector2(d, -1));
-		this._rigidbody.rotation = d * 45f;
+		float blowFactor = (vacuumDirection == VacuumStates.Blow) ? 1f : 0f;
+		this._rigidbody.MovePosition(this._rigidbody.position + new Vector2(blowFactor, -1));
+		this._rigidbody.rotation = blowFactor * 45f;
 	}
 
 	public override void Tick()
@@ -236,18 +236,18 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 
 	private void OrientMuzzle()
 	{
-		Vector3 v = this.jointAnchour.position - base.transform.position;
-		base.transform.rotation = Quaternion.FromToRotation(Vector3.up, v);
-		Quaternion quaternion = this.nozzle3DPivot.parent.rotation;
-		float num = 20f;
+		Vector3 toAnchor = this.jointAnchour.position - base.transform.position;
+		base.transform.rotation = Quaternion.FromToRotation(Vector3.up, toAnchor);
+		Quaternion targetRotation = this.nozzle3DPivot.parent.rotation;
+		float turnSpeed = 20f;
 		if (_cloggingCollider != null)
 		{
-			Vector3 normalized = this._cloggingCollider.transform.position - nozzle3DPivot.position;
-			normalized.z += 1;
-			quaternion = Quaternion.Lerp(quaternion, Quaternion.LookRotation(normalized, Vector3.Cross(normalized, Vector3.right)), 0.35f);
-			num = 30f;
+			Vector3 toClogged = this._cloggingCollider.transform.position - nozzle3DPivot.position;
+			toClogged.z += 1;
+			targetRotation = Quaternion.Lerp(targetRotation, Quaternion.LookRotation(toClogged, Vector3.Cross(toClogged, Vector3.right)), 0.35f);
+			turnSpeed = 30f;
 		}
-		this.nozzle3DPivot.rotation = Quaternion.Lerp(nozzle3DPivot.rotation, quaternion, Time.deltaTime * num);
+		this.nozzle3DPivot.rotation = Quaternion.Lerp(nozzle3DPivot.rotation, targetRotation, Time.deltaTime * turnSpeed);
 	}
 
 	private void SetVacuumSpeed()
@@ -292,31 +292,31 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 	{
 		// The overlap circle has radius half the range and sits half the range ahead of the tip,
 		// so it spans from the tip out to vacuumDistance along forward.
-		float num = vacuumDistance / 2;
+		float halfRange = vacuumDistance / 2;
 		Vector3 position = this.nozzleTip.position;
 		Vector3 forward = nozzleTip.forward;
-		Vector3 pointVector = position + forward * num;
-		this._stickyParticles.AttractParticles(position + forward, nozzleTip, num * 2);
-		int count = Physics2D.OverlapCircle(pointVector, num, _vacuumContactFilter, _vacuumColliders);
+		Vector3 pointVector = position + forward * halfRange;
+		this._stickyParticles.AttractParticles(position + forward, nozzleTip, halfRange * 2);
+		int count = Physics2D.OverlapCircle(pointVector, halfRange, _vacuumContactFilter, _vacuumColliders);
 		for (int i = 0; i < count; i++)
 		{
-			Collider2D collider2D = this._vacuumColliders[i];
-			IKitchenVacuumable component = collider2D.GetComponent<IKitchenVacuumable>();
+			Collider2D nearbyCollider = this._vacuumColliders[i];
+			IKitchenVacuumable vacuumable = nearbyCollider.GetComponent<IKitchenVacuumable>();
 			// Skips the hose itself, the ignored collider and anything that reports it cannot be
 			// vacuumed right now.
-			if (collider2D != null && collider2D.gameObject == base.gameObject 
-                || (collider2D == this.ignoredCollider || (component != null && !component.Vacuumable())))
+			if (nearbyCollider != null && nearbyCollider.gameObject == base.gameObject 
+                || (nearbyCollider == this.ignoredCollider || (vacuumable != null && !vacuumable.Vacuumable())))
 			{
 				continue;
 			}
-			Rigidbody2D attachedRigidbody = collider2D.attachedRigidbody;
-			Vector3 position2 = collider2D.transform.position;
-			Vector2 pointNormalized = (position - position2).normalized;
+			Rigidbody2D attachedRigidbody = nearbyCollider.attachedRigidbody;
+			Vector3 colliderPosition = nearbyCollider.transform.position;
+			Vector2 pointNormalized = (position - colliderPosition).normalized;
 			// Distance is measured to the collider's rough surface, so it can be negative when the
 			// tip is inside its bounds.
-			float distance = Vector2.Distance(position, position2) - collider2D.bounds.extents.magnitude;
+			float distance = Vector2.Distance(position, colliderPosition) - nearbyCollider.bounds.extents.magnitude;
 			float angle = Vector2.Angle(pointNormalized, -forward);
-			int obstacleCount = collider2D.Raycast(pointNormalized, this._hits, distance, this.vacuumMask.value);
+			int obstacleCount = nearbyCollider.Raycast(pointNormalized, this._hits, distance, this.vacuumMask.value);
 			// Each object between halves the force: 0 gives 1, 1 gives 0.5, 2 gives 0.25; the
 			// result is further scaled by ramp-up, clogging and the distance and angle curves.
 			float forceAmount = this.vacuumForce * GetObjectsBetweenModifier(obstacleCount) * this.GetVacuumSpeedModifier() * GetCloggingForceFactor() * this.vacuumForceDistanceDecrease.Evaluate(distance) * vacuumForceAngleDecrease.Evaluate(angle);
@@ -328,7 +328,7 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 					// everything else just gets pulled.
 					if (this.IsVacuumOn() && distance < this.cloggingDistance && !this.IsClogged())
 					{
-						this.CloggObject(collider2D);
+						this.CloggObject(nearbyCollider);
 					}
 					else
 					{
@@ -340,11 +340,11 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 
 	private void HandleBlow()
 	{
-		float num = vacuumDistance;
+		float range = vacuumDistance;
 		Vector3 position = this.nozzleTip.position;
 		Vector3 forward = nozzleTip.forward;
-		Vector3 pointVector = position + forward * num;
-		this._stickyParticles.WobbleParticles(position, num);
+		Vector3 pointVector = position + forward * range;
+		this._stickyParticles.WobbleParticles(position, range);
 		// Below 0.01 of ramp-up the area effectors are switched off entirely.
 		this._blowAreaActive = (this.GetVacuumSpeedModifier() > 0.01f);
 		// The blow area weakens with the tip's height: y = 0 gives 1, y = 3 gives 0.5, y = 6 or
@@ -359,57 +359,57 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 			blowAreaEffector.forceVariation = Mathf.Lerp(0f, this.blowAreaStrength, this.GetVacuumSpeedModifier()) * this.GetCloggingForceFactor() * this._blowAreaDistanceFactor;
 			blowAreaEffector.gameObject.SetActive(_blowAreaActive);
 		}
-		Vector3 vector;
+		Vector3 blowTarget;
 		bool hitDetected = false;
 		// The blow target is where the air stream first hits something, or the end of the range if
 		// nothing is hit.
 		RaycastHit2D rayCastHit = Physics2D.Raycast(position, forward, vacuumDistance, blowCollisionMask.value);
 		if (rayCastHit.collider != null)
 		{
-			vector = rayCastHit.point;
+			blowTarget = rayCastHit.point;
 			hitDetected = true;
 		}
 		else
 		{
-			vector = position + forward * vacuumDistance;
+			blowTarget = position + forward * vacuumDistance;
 		}
-		int count = Physics2D.OverlapCircle(pointVector, num, this._vacuumContactFilter, this._vacuumColliders);
+		int count = Physics2D.OverlapCircle(pointVector, range, this._vacuumContactFilter, this._vacuumColliders);
 		for (int j = 0; j < count; j++)
 		{
-			Collider2D collider2D = this._vacuumColliders[j];
-			if (collider2D != null && collider2D.gameObject == base.gameObject || collider2D == this.ignoredCollider)
+			Collider2D nearbyCollider = this._vacuumColliders[j];
+			if (nearbyCollider != null && nearbyCollider.gameObject == base.gameObject || nearbyCollider == this.ignoredCollider)
 			{
 				continue;
 			}
-			Rigidbody2D attachedRigidbody = collider2D.attachedRigidbody;
+			Rigidbody2D attachedRigidbody = nearbyCollider.attachedRigidbody;
 			if (attachedRigidbody != null)
 			{
-				Vector3 position2 = collider2D.transform.position;
-				Vector2 normalized = (position - position2).normalized;
-				var oppositeDirection = -normalized;
-				float distance = Vector2.Distance(position, position2) - collider2D.bounds.extents.magnitude;
-				Vector3 v = position2 - vector;
-				float distanceAngle = Vector2.Angle(v, forward);
+				Vector3 colliderPosition = nearbyCollider.transform.position;
+				Vector2 toNozzle = (position - colliderPosition).normalized;
+				var oppositeDirection = -toNozzle;
+				float distance = Vector2.Distance(position, colliderPosition) - nearbyCollider.bounds.extents.magnitude;
+				Vector3 fromTarget = colliderPosition - blowTarget;
+				float distanceAngle = Vector2.Angle(fromTarget, forward);
 				// Objects past the target point, or any object when the stream hits something, are
 				// pushed from the target point; the rest, behind it, are pulled in toward the
 				// nozzle like suction.
 				if (hitDetected || distanceAngle < 90)
                 {
-					Vector2 pointNormalized2 = v.normalized;
-					int obstacleCount2 = collider2D.Raycast(-pointNormalized2, this._hits, v.magnitude, blowCollisionMask.value);
+					Vector2 pushDirection = fromTarget.normalized;
+					int obstacleCount = nearbyCollider.Raycast(-pushDirection, this._hits, fromTarget.magnitude, blowCollisionMask.value);
 					// The curve is read at 1 minus the distance from the target point, so closer
 					// objects read further along the curve.
-					float forceAmount2 = this.vacuumForce * GetObjectsBetweenModifier(obstacleCount2) * GetVacuumSpeedModifier() * GetCloggingForceFactor() * vacuumForceDistanceDecrease.Evaluate(1 - v.magnitude);
-					attachedRigidbody.AddForceAtPosition(pointNormalized2 * forceAmount2, vector);
-					Debug.DrawRay(position2, pointNormalized2 * forceAmount2 / this.vacuumForce, Color.red);
+					float forceAmount = this.vacuumForce * GetObjectsBetweenModifier(obstacleCount) * GetVacuumSpeedModifier() * GetCloggingForceFactor() * vacuumForceDistanceDecrease.Evaluate(1 - fromTarget.magnitude);
+					attachedRigidbody.AddForceAtPosition(pushDirection * forceAmount, blowTarget);
+					Debug.DrawRay(colliderPosition, pushDirection * forceAmount / this.vacuumForce, Color.red);
 				}
 				else
 				{
-					float angle = Vector3.Angle(normalized, -forward);
-					int obstacleCount3 = collider2D.Raycast(normalized, this._hits, distance, this.blowCollisionMask.value);
-					float forceAmount3 = this.vacuumForce * GetObjectsBetweenModifier(obstacleCount3) * this.GetVacuumSpeedModifier() * GetCloggingForceFactor() * vacuumForceDistanceDecrease.Evaluate(distance) * vacuumForceAngleDecrease.Evaluate(angle);
-					attachedRigidbody.AddForceAtPosition(oppositeDirection * forceAmount3, position);
-					Debug.DrawRay(position2, oppositeDirection, Color.blue);
+					float angle = Vector3.Angle(toNozzle, -forward);
+					int obstacleCount = nearbyCollider.Raycast(toNozzle, this._hits, distance, this.blowCollisionMask.value);
+					float forceAmount = this.vacuumForce * GetObjectsBetweenModifier(obstacleCount) * this.GetVacuumSpeedModifier() * GetCloggingForceFactor() * vacuumForceDistanceDecrease.Evaluate(distance) * vacuumForceAngleDecrease.Evaluate(angle);
+					attachedRigidbody.AddForceAtPosition(oppositeDirection * forceAmount, position);
+					Debug.DrawRay(colliderPosition, oppositeDirection, Color.blue);
 				}
 			}
 		}
@@ -444,18 +444,18 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 						_hosePoint.velocity = 10;
 						_hosePoint.scaleTarget = 0;
 						_hosePoint = null;
-						KitchenNodeMonster kitchenNodeMonster = _bigMonster.Get();
-						if (kitchenNodeMonster != null)
+						KitchenNodeMonster storedNode = _bigMonster.Get();
+						if (storedNode != null)
 						{
 							// Spawns the creature 1.2 times its bounding radius in front of the
 							// tip so it starts clear of the nozzle.
-							Vector3 boundingSphereRadiusPos = this.nozzleTip.position + this.nozzleTip.forward * kitchenNodeMonster._collider.bounds.extents.magnitude * 1.2f;
-							kitchenNodeMonster.ResetAtPosition(boundingSphereRadiusPos, false);
-							kitchenNodeMonster.EnablePhysics();
+							Vector3 spawnPosition = this.nozzleTip.position + this.nozzleTip.forward * storedNode._collider.bounds.extents.magnitude * 1.2f;
+							storedNode.ResetAtPosition(spawnPosition, false);
+							storedNode.EnablePhysics();
 							// The shot reuses the clog release path: the creature is set as the
 							// clogged collider so UnCloggObject fires it out with impulse and
 							// recoil.
-							_cloggingCollider = kitchenNodeMonster._collider;
+							_cloggingCollider = storedNode._collider;
 							this._cloggingTime = 0f;
 							PlayBlowingInSound(_cloggingCollider);
 							UnCloggObject();
@@ -493,10 +493,10 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 			_hosePoint.velocity = 0;
 		}
 		this._cloggingCollider = cloggedCollider;
-		KitchenToy component = this._cloggingCollider.gameObject.GetComponent<KitchenToy>();
-		if (component != null)
+		KitchenToy toy = this._cloggingCollider.gameObject.GetComponent<KitchenToy>();
+		if (toy != null)
 		{
-			component.EnableColliders(false);
+			toy.EnableColliders(false);
 		}
 		else
 		{
@@ -509,12 +509,12 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 		this._cloggingTime = 0f;
 		this._cloggingStartPosition = cloggedCollider.transform.position;
 		this._cloggingStartRotation = cloggedCollider.transform.rotation;
-		GameObject gameObject = cloggedCollider.gameObject;
+		GameObject cloggedObject = cloggedCollider.gameObject;
 		// Objects without their own ISuctionable get a generic suction effect from the renderer.
-		this._iSuctionable = gameObject.GetComponent<ISuctionable>();
+		this._iSuctionable = cloggedObject.GetComponent<ISuctionable>();
 		if (this._iSuctionable == null)
 		{
-			this._iSuctionable = this.vaccumSuctionRenderer.OnSuctionStart(gameObject);
+			this._iSuctionable = this.vaccumSuctionRenderer.OnSuctionStart(cloggedObject);
 		}
 	}
 
@@ -530,10 +530,10 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 			if (this._iSuctionable == this.vaccumSuctionRenderer || !hasSuctionedObject)
 			{
 				this.vaccumSuctionRenderer.OnSuctionEnd();
-				KitchenToy component = this._cloggingCollider.gameObject.GetComponent<KitchenToy>();
-				if (component != null)
+				KitchenToy toy = this._cloggingCollider.gameObject.GetComponent<KitchenToy>();
+				if (toy != null)
 				{
-					component.EnableColliders(true);
+					toy.EnableColliders(true);
 				}
 				else
 				{
@@ -546,9 +546,9 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 			// launched.
 			if (this._cloggingCollider.enabled)
 			{
-				Vector3 position2 = this._cloggingCollider.transform.position;
-				position2.z = 0f;
-				this._cloggingCollider.transform.position = position2;
+				Vector3 releasePosition = this._cloggingCollider.transform.position;
+				releasePosition.z = 0f;
+				this._cloggingCollider.transform.position = releasePosition;
 				this._cloggingCollider.attachedRigidbody.AddForce(nozzleTip.forward * this.shootOutStrength, ForceMode2D.Impulse);
 				if (_isVacuumOn)
 				{
@@ -577,11 +577,11 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 		{
 			this._cloggingTime += Time.deltaTime;
 			// The clogged object slides to the tip over 0.2 s, then stays locked to it.
-			float num = this._cloggingTime / 0.2f;
+			float slideProgress = this._cloggingTime / 0.2f;
 			Vector3 position = this.nozzleTip.position;
-			this._cloggingCollider.transform.position = ((num >= 1f) ? position : Vector3.Lerp(this._cloggingStartPosition, position, num));
-			Quaternion b = Quaternion.LookRotation(this.nozzleTip.up, this.nozzleTip.forward);
-			this._cloggingCollider.transform.rotation = ((num >= 1f) ? b : Quaternion.Lerp(this._cloggingStartRotation, b, num));
+			this._cloggingCollider.transform.position = ((slideProgress >= 1f) ? position : Vector3.Lerp(this._cloggingStartPosition, position, slideProgress));
+			Quaternion tipRotation = Quaternion.LookRotation(this.nozzleTip.up, this.nozzleTip.forward);
+			this._cloggingCollider.transform.rotation = ((slideProgress >= 1f) ? tipRotation : Quaternion.Lerp(this._cloggingStartRotation, tipRotation, slideProgress));
 		}
 	}
 
@@ -678,8 +678,8 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 			{
                 // The blow loop follows the bulge curve, so it swells while a creature is pushed
                 // out.
-                float volumeModifier2 = blowOutAnimationCurve.Evaluate(_blowOutAnimationTime);
-				this._loop = AudioManager.PlayLoop(AudioHub.kitchen.birthHoseBlowLoop, this._loop, 0f, this.GetVacuumSpeedModifier() * volumeModifier2);
+                float volumeModifier = blowOutAnimationCurve.Evaluate(_blowOutAnimationTime);
+				this._loop = AudioManager.PlayLoop(AudioHub.kitchen.birthHoseBlowLoop, this._loop, 0f, this.GetVacuumSpeedModifier() * volumeModifier);
                 return;
 			}
 		}
@@ -688,61 +688,61 @@ public class KitchenVacuum : MasterBehaviour, IDraggable, IDraggableExtraControl
 	private void PlaySuckingInSound(Collider2D cloggingCollider)
 	{
 		// Sound index: Light 0, Sphere 1, Heavy 2; anything else uses 0.
-		int number = 0;
-		KitchenNodeMonster component = cloggingCollider.GetComponent<KitchenNodeMonster>();
-		if (component != null)
+		int soundIndex = 0;
+		KitchenNodeMonster node = cloggingCollider.GetComponent<KitchenNodeMonster>();
+		if (node != null)
 		{
-			if (component.nodeShape == NodeShapeEnum.Light)
+			if (node.nodeShape == NodeShapeEnum.Light)
 			{
-				number = 0;
+				soundIndex = 0;
 			}
 			else
 			{
-				if (component.nodeShape == NodeShapeEnum.Sphere)
+				if (node.nodeShape == NodeShapeEnum.Sphere)
 				{
-					number = 1;
+					soundIndex = 1;
 				}
 				else
 				{
-					if (component.nodeShape == NodeShapeEnum.Heavy)
+					if (node.nodeShape == NodeShapeEnum.Heavy)
 					{
-						number = 2;
+						soundIndex = 2;
 					}
 				}
 			}
 		}
-        AudioManager.PlayEffect(AudioHub.kitchen.vacuumHoseAbsorb[number]);
+        AudioManager.PlayEffect(AudioHub.kitchen.vacuumHoseAbsorb[soundIndex]);
 	}
 
 	private void PlayBlowingInSound(Collider2D cloggingCollider)
 	{
-		int number = 0;
-		KitchenNodeMonster component = cloggingCollider.GetComponent<KitchenNodeMonster>();
-		if (component != null)
+		int soundIndex = 0;
+		KitchenNodeMonster node = cloggingCollider.GetComponent<KitchenNodeMonster>();
+		if (node != null)
 		{
-			if (component.nodeShape == NodeShapeEnum.Light)
+			if (node.nodeShape == NodeShapeEnum.Light)
 			{
-                number = 0;
+                soundIndex = 0;
                 Achievements.CheckBlobUsage(Achievements.BlobType.R, false, true);
 			}
 			else
 			{
-				if (component.nodeShape == NodeShapeEnum.Sphere)
+				if (node.nodeShape == NodeShapeEnum.Sphere)
 				{
-                    number = 1;
+                    soundIndex = 1;
                     Achievements.CheckBlobUsage(Achievements.BlobType.M, false, true);
 				}
 				else
 				{
-					if (component.nodeShape == NodeShapeEnum.Heavy)
+					if (node.nodeShape == NodeShapeEnum.Heavy)
 					{
-                        number = 2;
+                        soundIndex = 2;
                         Achievements.CheckBlobUsage(Achievements.BlobType.L, false, true);
 					}
 				}
 			}
 		}
-        AudioManager.PlayEffect(AudioHub.kitchen.birthHoseShootOut[number]);
+        AudioManager.PlayEffect(AudioHub.kitchen.birthHoseShootOut[soundIndex]);
 	}
 
     public void OnCollisionEnter2D (Collision2D collision)

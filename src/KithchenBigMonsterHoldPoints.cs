@@ -149,7 +149,7 @@ public class KithchenBigMonsterHoldPoints : KitchenBigMonsterSubComponent
         Vector3 result = Vector3.zero;
         for (int i = 0; i < this._holdPoints.Length; i++)
         {
-            result += (_holdPoints[i].DeltaOffset()/(float)this._holdPoints.Length);
+            result += (_holdPoints[i].DeltaOffset()/this._holdPoints.Length);
         }
         return result;
     }
@@ -159,7 +159,7 @@ public class KithchenBigMonsterHoldPoints : KitchenBigMonsterSubComponent
         Vector3 result = Vector3.zero;
         for (int i = 0; i < this._holdPoints.Length; i++)
         {
-            result += (_holdPoints[i].CurentOffset()/(float)this._holdPoints.Length);
+            result += (_holdPoints[i].CurentOffset()/this._holdPoints.Length);
         }
         return result;
     }
