@@ -1,5 +1,4 @@
 using System;
-using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = System.Random;
@@ -143,8 +142,8 @@ public class Flask : LiquidContainer
             }
             // The curve is sampled by seconds since emptying began; its output is then mapped to a
             // disappear offset from 0 to 4.
-            var sinus = emptyAnimationCurve.Evaluate(Time.time - _emptyingStartTime);
-            liquidRenderer.material.SetFloat(_disappearOffsetID, Mathf.LerpUnclamped(0f,4f, sinus));
+            var emptyProgress = emptyAnimationCurve.Evaluate(Time.time - _emptyingStartTime);
+            liquidRenderer.material.SetFloat(_disappearOffsetID, Mathf.LerpUnclamped(0f,4f, emptyProgress));
         }
         else
         {
@@ -285,8 +284,7 @@ public class Flask : LiquidContainer
         var renderModification = _currentLabMixResultTarget.renderingModification;
         if (renderModification.applyColorSet)
         {
-            var colorSet = Mathf.RoundToInt(renderModification.colorSetChange.value(renderSeed, renderModification.colorSetChangeStrength));
-            _mixResultRenderInfo.colorSet = colorSet;
+            _mixResultRenderInfo.colorSet = Mathf.RoundToInt(renderModification.colorSetChange.value(renderSeed, renderModification.colorSetChangeStrength));
         }
         else
         {

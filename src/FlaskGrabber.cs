@@ -22,13 +22,13 @@ public class FlaskGrabber : MonoBehaviour
 
     void LateUpdate()
     {
-        var pos1 = transform.position;
-        pos1.y = _tableY;
+        var ropeStart = transform.position;
+        ropeStart.y = _tableY;
         // Rope runs from the grabber, projected onto the table height, to the world-space anchor
         // of the connected flask.
-        var pos2 = _springJoint.connectedBody.transform.TransformPoint(_springJoint.connectedAnchor);
-        rope.position = Vector3.Lerp(pos1, pos2, 0.5f);
-        var dirVector = pos2 - pos1;
+        var ropeEnd = _springJoint.connectedBody.transform.TransformPoint(_springJoint.connectedAnchor);
+        rope.position = Vector3.Lerp(ropeStart, ropeEnd, 0.5f);
+        var dirVector = ropeEnd - ropeStart;
         rope.rotation = Quaternion.LookRotation(Quaternion.AngleAxis(90f, Vector3.forward) * dirVector, dirVector);
         var length = dirVector.magnitude;
 

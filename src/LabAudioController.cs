@@ -33,15 +33,15 @@ public class LabAudioController : AudioController
         base.Tick();
 
         float timeLerp = levelManager.GetTransitionAmount();
-        float reverbValue = 0;
+        float highpassValue = 0;
 
         if (levelManager.IsPreparingToLoadLevel())
         {
-            reverbValue = Mathf.Lerp(reverbValue, _currentLevelData.musicHighpassFrequencyOnTransition, timeLerp);
+            highpassValue = Mathf.Lerp(highpassValue, _currentLevelData.musicHighpassFrequencyOnTransition, timeLerp);
         }
         else
         {
-            reverbValue = Mathf.Lerp(_currentLevelData.musicHighpassFrequencyOnTransition, _currentLevelData.musicHighpassFrequency, timeLerp);
+            highpassValue = Mathf.Lerp(_currentLevelData.musicHighpassFrequencyOnTransition, _currentLevelData.musicHighpassFrequency, timeLerp);
         }
 
         musicPlayer.SetHighpassCutoff(timeLerp * 0.1f);

@@ -346,22 +346,22 @@ public class LabIngredient : MasterBehaviour, IReusable, IDraggable
     {
         // Pitch comes from horizontal speed mapped through velocityToSound, scaled by the
         // salt-throw pitch for every type. Below 0.4 no throw sound plays.
-        var throwSpeed = velocityToSound.Evaluate(Mathf.Abs(_rigidbody.velocity.x)) * AudioHub.lab.ingredientSkullSaltThrow.GetPitch();
+        var throwPitch = velocityToSound.Evaluate(Mathf.Abs(_rigidbody.velocity.x)) * AudioHub.lab.ingredientSkullSaltThrow.GetPitch();
 
-        if (throwSpeed > 0.4f)
+        if (throwPitch > 0.4f)
         {
             switch (mixItem.componentType)
             {
                 case LabFluidComponentType.Salt:
-                    AudioManager.PlayEffect(AudioHub.lab.ingredientSkullSaltThrow, pitch: throwSpeed);
+                    AudioManager.PlayEffect(AudioHub.lab.ingredientSkullSaltThrow, pitch: throwPitch);
                     break;
 
                 case LabFluidComponentType.Flower:
-                    AudioManager.PlayEffect(AudioHub.lab.ingredientFlowerThrow, pitch: throwSpeed);
+                    AudioManager.PlayEffect(AudioHub.lab.ingredientFlowerThrow, pitch: throwPitch);
                     break;
 
                 case LabFluidComponentType.Eye:
-                    AudioManager.PlayEffect(AudioHub.lab.ingredientFlowerThrow, pitch: throwSpeed);
+                    AudioManager.PlayEffect(AudioHub.lab.ingredientFlowerThrow, pitch: throwPitch);
                     break;
             }
         }

@@ -36,7 +36,7 @@ public class LabMix
 		// values. With 4 values, flags 1 then 4 give 0*1 + 2*4 = 8. Each component must be a
 		// single power-of-two flag.
 		int componentsCount = Enum.GetValues(typeof(LabFluidComponentType)).Length;//different items possible
-		int j = 1;
+		int placeValue = 1;
 		// Both values are rebuilt from the whole list because removing the oldest entry changes
 		// every digit.
 		bitMask = 0;
@@ -45,8 +45,8 @@ public class LabMix
 		{
 			int componentBit = (int)mix[i];
 			bitMask |= componentBit;
-			id += j * (int)Mathf.Log((float)componentBit, 2);
-			j *= componentsCount;
+			id += placeValue * (int)Mathf.Log(componentBit, 2);
+			placeValue *= componentsCount;
 		}
 	}
 

@@ -114,7 +114,7 @@ public class LabMixingController : MasterBehaviour
 				"Potion Ingredient", _monsterMixResultToChangeTo.ToString()
 			});
 		
-		if (_monsterMixResultToChangeTo.mix.Count == 5 && _monsterMixResultToChangeTo.AreAllIngredients(LabFluidComponentType.Flower))
+		if (_monsterMixResultToChangeTo.mix.Count == LabMix.MAX_MIX_COUNT && _monsterMixResultToChangeTo.AreAllIngredients(LabFluidComponentType.Flower))
 		{
 			Achievements.SetAchievementCompleted(Achievements.AchievementsList.francisTiny);
 		}
@@ -123,9 +123,9 @@ public class LabMixingController : MasterBehaviour
 		// second.
 		if (_monsterMixResultToChangeTo.mix.Count >= 4)
 		{
-			int m = _monsterMixResultToChangeTo.bitMask;
-			if ((m & _allIngredientsMix1) == _allIngredientsMix1 &&
-			    (m & _allIngredientsMix2) != 0)
+			int mixMask = _monsterMixResultToChangeTo.bitMask;
+			if ((mixMask & _allIngredientsMix1) == _allIngredientsMix1 &&
+			    (mixMask & _allIngredientsMix2) != 0)
 			{
 				Achievements.SetAchievementCompleted(Achievements.AchievementsList.potionFive);
 			}
@@ -334,14 +334,14 @@ public class LabMixingController : MasterBehaviour
 		
 		for (int i = 0; i < _fluidDatas.Count; i++)
 		{
-			var flag = (int) _fluidDatas[i].labFluidComponentType;
-			var result = mix.bitMask & flag;
+			var fluidBitMask = (int) _fluidDatas[i].labFluidComponentType;
+			var matchedBits = mix.bitMask & fluidBitMask;
 
 			// A fluid counts only if every bit of its type is in the mix. Its strength is the
 			// total amount of the components it covers.
-			if (result == flag)
+			if (matchedBits == fluidBitMask)
 			{
-				var strength = GetStrength(mix, flag);
+				var strength = GetStrength(mix, fluidBitMask);
 
 				mixResult.MixFrom(_fluidDatas[i].labMixResult, strength);
 			}
@@ -352,17 +352,17 @@ public class LabMixingController : MasterBehaviour
 	//----------------------------------------------------------------------------------------
 	private float GetStrength(LabMix mix, int fluidBitMask)
 	{
-		var fluidDatas = Enum.GetValues(typeof(LabFluidComponentType)) as LabFluidComponentType[];
+		var componentTypes = Enum.GetValues(typeof(LabFluidComponentType)) as LabFluidComponentType[];
 		float value = 0.0f;
 
-		for (int i = 0; i < fluidDatas.Length; i++)
+		for (int i = 0; i < componentTypes.Length; i++)
 		{
-			var fluidData = fluidDatas[i];
+			var componentType = componentTypes[i];
 			// Sums the amounts of every component that overlaps the fluid mask. A type with two
 			// bits adds both amounts.
-			if (((int) fluidData & fluidBitMask) != 0)
+			if (((int) componentType & fluidBitMask) != 0)
 			{
-				value += mix.GetComponentAmount(fluidData);
+				value += mix.GetComponentAmount(componentType);
 			}
 		}
 

@@ -96,7 +96,7 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 	{
 	}
 
-	private int _isLookingAt;
+	private int _isLookingAtID;
 
 	//----------------------------------------------------------------------------------------
 	public override void Setup()
@@ -140,7 +140,7 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 		_isTransformingID = Animator.StringToHash("IsTransforming");
 
 		_isInAirID = Animator.StringToHash("IsInAir");
-		_isLookingAt = Animator.StringToHash("IsLookingAt");
+		_isLookingAtID = Animator.StringToHash("IsLookingAt");
 
 		_pendingTransformationsCountID = Animator.StringToHash("PendingTransformationsCount");
 		
@@ -162,7 +162,7 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 		animator.SetBool(_isCameraInTableID, RootBehaviour<Game>.Instance.laboratoryRoom.cameraController.GetCameraCurrentID() == 0
 		                                     && RootBehaviour<Game>.Instance.laboratoryRoom.cameraController.GetCameraTargetID() == 0);
 		animator.SetBool(_isMonsterInTableID, inTable);
-		animator.SetBool(_isLookingAt, monster.monsterLookAt.IsLookingAt());
+		animator.SetBool(_isLookingAtID, monster.monsterLookAt.IsLookingAt());
 		animator.SetInteger(_pendingTransformationsCountID, RootBehaviour<Game>.Instance.laboratoryRoom.mixingController.GetPendingTransformations());
 		
 		var lastTouchTime = monster.monsterToucher.GetLastTouchTime();
@@ -170,8 +170,6 @@ public class LabMonsterAnimator : MonsterSubComponent<LabMonster>
 		bool isPoking = 
 			!inTable &&
 				Time.time - lastTouchTime < STTouch.timeForTap;
-		
-		float lastPokeCount = _pokeCount;
 		
 		if (!isPoking)
 		{

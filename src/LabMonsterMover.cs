@@ -68,8 +68,8 @@ public class LabMonsterMover : MonsterSubComponent<LabMonster> {
                 // closest to the current one, so the reversal starts without a jump.
                 var shortestDistance = float.MaxValue;
                 var maxTime = _previousLocation.disappearCurve.Duration();
-                var timestep = 100;
-                for (int i = 0; i < timestep; ++i) {
+                var sampleCount = 100;
+                for (int i = 0; i < sampleCount; ++i) {
                     var timestamp = i / 100f * maxTime;
                     var timeStampInScale = _previousLocation.disappearCurve.Evaluate(timestamp);
                     var lerped = Vector3.LerpUnclamped(_previousLocation.computedPosition + _previousLocation.movementAxis, _previousLocation.computedPosition, timeStampInScale);

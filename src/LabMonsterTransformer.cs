@@ -83,13 +83,13 @@ public class LabMonsterTransformer : MonsterSubComponent<LabMonster>
 	{
         for (int i = 0; i < transMod.transformModifications.Length; i++)
         {
-            TransformModification t = transMod.transformModifications[i];
+            TransformModification modification = transMod.transformModifications[i];
 
-            List<Transform> matchedTransforms = monster.transform.FindAllMatchingRecursively(t.transformRegExp);
+            List<Transform> matchedTransforms = monster.transform.FindAllMatchingRecursively(modification.transformRegExp);
 
-            Vector3 scale = t.scaleModifier;
-            Quaternion rotation = Quaternion.Euler(t.rotationModifier);
-            Vector3 translation = t.translationModifier;
+            Vector3 scale = modification.scaleModifier;
+            Quaternion rotation = Quaternion.Euler(modification.rotationModifier);
+            Vector3 translation = modification.translationModifier;
 
             // An all-zero scale modifier is read as "leave scale unchanged" rather than collapsing
             // the matched transforms to nothing.
@@ -130,10 +130,10 @@ public class LabMonsterTransformer : MonsterSubComponent<LabMonster>
                 return _affectedTransforms[i];
         }
 
-        AffectedTransform transform = new AffectedTransform();
-        transform.SetTransform(trans);
-        _affectedTransforms.Add(transform);
-        return transform;
+        AffectedTransform affectedTransform = new AffectedTransform();
+        affectedTransform.SetTransform(trans);
+        _affectedTransforms.Add(affectedTransform);
+        return affectedTransform;
     }
 
 }

@@ -15,13 +15,13 @@ public class LabSaveData : RoomSaveData {
 		/// </summary>
 		public MixInfo(LabMix labMix) {
 			if ( labMix == null )
-				mixItems = new List<LabFluidComponentType>( 5 );
+				mixItems = new List<LabFluidComponentType>( LabMix.MAX_MIX_COUNT );
 			else
 				mixItems = new List<LabFluidComponentType>( labMix.mix );
 		}
 
 		public MixInfo() {
-			mixItems = new List<LabFluidComponentType>( 5 );
+			mixItems = new List<LabFluidComponentType>( LabMix.MAX_MIX_COUNT );
 		}
 
 		public LabMix ToLabMix() {

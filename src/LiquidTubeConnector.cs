@@ -32,7 +32,7 @@ public class LiquidTubeConnector : LiquidFillable
     private float _colorStart = 1.0f;
     private float _colorEnd;
 
-    private float _fillTime;
+    private float _lastFillFrame;
 
     private bool _isFilling;
 
@@ -273,7 +273,7 @@ public class LiquidTubeConnector : LiquidFillable
     {
         // A flow that stopped more than a frame ago cannot restart until the tail sweep has reset
         // _colorEnd to 0.
-        if (Time.frameCount - _fillTime > 1.0f && _colorEnd != 0.0f)
+        if (Time.frameCount - _lastFillFrame > 1.0f && _colorEnd != 0.0f)
         {
             return;
         }
@@ -284,7 +284,7 @@ public class LiquidTubeConnector : LiquidFillable
         _isFilling = true;
 
         // The tube colour is set only when a new flow starts, not on every frame of the flow.
-        if (Time.frameCount - _fillTime > 1.0f)
+        if (Time.frameCount - _lastFillFrame > 1.0f)
         {
             if (liquid != null)
             {
@@ -298,7 +298,7 @@ public class LiquidTubeConnector : LiquidFillable
         }
 
         // Frame count, not time, is stored, so the checks above compare in frames.
-        _fillTime = Time.frameCount;
+        _lastFillFrame = Time.frameCount;
         
         if (_containerToFill != null)
         {

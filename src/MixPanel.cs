@@ -69,13 +69,13 @@ public class MixPanel : MasterBehaviour
 
         for (int i = 0; i < _mixSymbolsPool.Length; i++)
         {
-            GameObject go = Instantiate(symbolPrefab, transform);
-            go.name = symbolPrefab.name + i;
-            GameObject plu = Instantiate(plusPrefab, transform);
-            plu.name = plusPrefab.name + i;
-            GameObject rem = Instantiate(removePrefab, transform);
-            rem.name = removePrefab.name + i;
-            _mixSymbolsPool[i] = new PooledMixSymbol(this, go, plu, rem);
+            GameObject symbolObject = Instantiate(symbolPrefab, transform);
+            symbolObject.name = symbolPrefab.name + i;
+            GameObject plusObject = Instantiate(plusPrefab, transform);
+            plusObject.name = plusPrefab.name + i;
+            GameObject removeObject = Instantiate(removePrefab, transform);
+            removeObject.name = removePrefab.name + i;
+            _mixSymbolsPool[i] = new PooledMixSymbol(this, symbolObject, plusObject, removeObject);
         }
         
         balloonSymbolRenderer.enabled = false;
@@ -204,12 +204,12 @@ public class MixPanel : MasterBehaviour
         Sprite newIngredientSymbol = null;
         for (int i = 0; i < symbols.Length; i++)
         {
-            MixSymbol mix = symbols[i];
+            MixSymbol symbol = symbols[i];
             // Flags test: the first entry sharing any bit with componentType supplies the sprite,
             // so the order of symbols decides overlaps.
-            if ((componentType & mix.componentType) != 0)
+            if ((componentType & symbol.componentType) != 0)
             {
-                newIngredientSymbol = mix.spriteSymbol;
+                newIngredientSymbol = symbol.spriteSymbol;
                 break;
             }
         }

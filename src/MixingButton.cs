@@ -75,7 +75,7 @@ public class MixingButton : MasterBehaviour
     /// <summary>
     /// Far in the past so the first real release is not held back by the 0.7 s spam guard.
     /// </summary>
-    private float _releaseTime = -42f;
+    private float _lastStateChangeTime = -42f;
 
     private bool _init = true; // this is just to prevent the sound from playing initially
 
@@ -161,7 +161,7 @@ public class MixingButton : MasterBehaviour
             {
                 // A release is ignored for 0.7 s after the last change and while the flask still
                 // holds liquid, so the button stays down until the flask is empty.
-                if (Time.time - _releaseTime < 0.7f || !flask.IsEmpty())
+                if (Time.time - _lastStateChangeTime < 0.7f || !flask.IsEmpty())
                 {
                     isBlockedByReleaseSpam = true;
                 }
@@ -177,7 +177,7 @@ public class MixingButton : MasterBehaviour
                 
                 // This is the time of the last change in either direction; the emptying curve
                 // below is read from it.
-                _releaseTime = Time.time;
+                _lastStateChangeTime = Time.time;
 
                 if (_isPressed)
                 {
@@ -288,7 +288,7 @@ public class MixingButton : MasterBehaviour
         {
             _arrowAnimationRotation = Quaternion.AngleAxis(arrowPressedRotationCurve.Evaluate(_animationTime), Vector3.forward);
 
-            flask.Empty(Time.deltaTime * emptyFlaskCurve.Evaluate(Time.time - _releaseTime), liquidDisappearDirection);
+            flask.Empty(Time.deltaTime * emptyFlaskCurve.Evaluate(Time.time - _lastStateChangeTime), liquidDisappearDirection);
             // An empty flask passes null, so the tube fills with its empty liquid.
             targetToFill.Fill(flask.IsEmpty() ? null : flask.liquid, flask.labMix);
 

@@ -51,10 +51,9 @@ public class MixingFlask : MasterBehaviour, IDraggable
     {
         // Impact speed sets the tap volume through velocityToSound, scaled by the clip's own
         // volume.
-        var amount = velocityToSound.Evaluate(collision.relativeVelocity.magnitude) * AudioHub.lab.mixFlaskTapped.GetVolume();
+        var volume = velocityToSound.Evaluate(collision.relativeVelocity.magnitude) * AudioHub.lab.mixFlaskTapped.GetVolume();
         
         var tappedEffect = AudioHub.lab.mixFlaskTapped;
-        var volume = amount;
         AudioManager.PlayEffect( tappedEffect, volume: volume, pitch: CalculatePitch());
     }
 

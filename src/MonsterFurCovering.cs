@@ -66,7 +66,7 @@ public class MonsterFurCovering : MonoBehaviour
 		// A zero scale hides any fur built earlier instead of rebuilding it.
 		if (accessoryScale == 0f)
 		{
-			if ((bool)_furRenderer)
+			if (_furRenderer)
 			{
 				_furRenderer.enabled = false;
 			}
@@ -85,27 +85,27 @@ public class MonsterFurCovering : MonoBehaviour
 		Vector2[] uv = mesh.uv;
 		BoneWeight[] boneWeights = mesh.boneWeights;
 		Transform[] bones = new Transform[0];
-		Matrix4x4[] array = new Matrix4x4[0];
-		if ((bool)_skinnedMeshRenderer)
+		Matrix4x4[] bindposes = new Matrix4x4[0];
+		if (_skinnedMeshRenderer)
 		{
 			bones = _skinnedMeshRenderer.bones;
-			array = mesh.bindposes;
+			bindposes = mesh.bindposes;
 		}
 		// Bakes the first frame of the chosen blend shape into the positions, normals and
 		// tangents, so the fur follows that shape; tangent w keeps its sign.
 		if (blendShapeIndex != -1)
 		{
-			Vector3[] array2 = new Vector3[vertices.Length];
-			Vector3[] array3 = new Vector3[normals.Length];
-			Vector3[] array4 = new Vector3[tangents.Length];
-			mesh.GetBlendShapeFrameVertices(blendShapeIndex, 0, array2, array3, array4);
+			Vector3[] deltaVertices = new Vector3[vertices.Length];
+			Vector3[] deltaNormals = new Vector3[normals.Length];
+			Vector3[] deltaTangents = new Vector3[tangents.Length];
+			mesh.GetBlendShapeFrameVertices(blendShapeIndex, 0, deltaVertices, deltaNormals, deltaTangents);
 			for (int i = 0; i < vertices.Length; i++)
 			{
-				vertices[i] += array2[i];
-				normals[i] += array3[i];
-				tangents[i].x += array4[i].x;
-				tangents[i].y += array4[i].y;
-				tangents[i].z += array4[i].z;
+				vertices[i] += deltaVertices[i];
+				normals[i] += deltaNormals[i];
+				tangents[i].x += deltaTangents[i].x;
+				tangents[i].y += deltaTangents[i].y;
+				tangents[i].z += deltaTangents[i].z;
 			}
 		}
 		Matrix4x4 worldToLocalMatrix = targetGameObject.transform.worldToLocalMatrix;
@@ -117,111 +117,111 @@ public class MonsterFurCovering : MonoBehaviour
 		{
 			currentAccessory = accessories.Length - 1;
 		}
-		Mesh mesh2 = accessories[currentAccessory];
-		Vector3[] vertices2 = mesh2.vertices;
-		Color[] colors2 = mesh2.colors;
-		Vector3[] normals2 = mesh2.normals;
-		Vector2[] uv2 = mesh2.uv;
-		Vector4[] tangents2 = mesh2.tangents;
-		int[] triangles = mesh2.triangles;
-		Matrix4x4[] array5 = new Matrix4x4[array.Length];
+		Mesh accessoryMesh = accessories[currentAccessory];
+		Vector3[] accessoryVertices = accessoryMesh.vertices;
+		Color[] accessoryColors = accessoryMesh.colors;
+		Vector3[] accessoryNormals = accessoryMesh.normals;
+		Vector2[] accessoryUV = accessoryMesh.uv;
+		Vector4[] accessoryTangents = accessoryMesh.tangents;
+		int[] triangles = accessoryMesh.triangles;
+		Matrix4x4[] bindposesCopy = new Matrix4x4[bindposes.Length];
 		for (int j = 0; j < noFurAreas.Length; j++)
 		{
 			// No-fur centres are moved into the target's local space so they compare directly with
 			// mesh vertices.
 			noFurAreas[j].noFurLocalPosition = worldToLocalMatrix.MultiplyPoint3x4(noFurAreas[j].transform.position);
 		}
-		List<CombineInstance> list = new List<CombineInstance>();
-		List<BoneWeight> list2 = new List<BoneWeight>(vertices.Length * uv2.Length);
+		List<CombineInstance> combineInstances = new List<CombineInstance>();
+		List<BoneWeight> furBoneWeights = new List<BoneWeight>(vertices.Length * accessoryUV.Length);
 		for (int k = 0; k < vertices.Length; k++)
 		{
 			// Red vertex colour scales each piece and a value of zero drops it; meshes without
 			// colours get full size everywhere.
-			float num = ((colors.Length <= 0) ? 1f : colors[k].r);
-			float num2 = 1f;
+			float vertexColorFactor = ((colors.Length <= 0) ? 1f : colors[k].r);
+			float noFurFactor = 1f;
 			for (int l = 0; l < noFurAreas.Length; l++)
 			{
 				NoFurAreaInfo noFurAreaInfo = noFurAreas[l];
 				if (!noFurAreaInfo.useCustomDistance)
 				{
-					num2 = Vector3.SqrMagnitude(vertices[k] - noFurAreas[l].noFurLocalPosition);
+					noFurFactor = Vector3.SqrMagnitude(vertices[k] - noFurAreas[l].noFurLocalPosition);
 				}
 				else
 				{
-					Vector3 vector = vertices[k] - noFurAreas[l].noFurLocalPosition;
+					Vector3 offset = vertices[k] - noFurAreas[l].noFurLocalPosition;
 					// The custom distance stretches y and shrinks x, so the bald area reaches half
 					// as far vertically and twice as far sideways.
-					vector.y *= 2f;
-					vector.x *= 0.5f;
-					num2 = vector.sqrMagnitude;
+					offset.y *= 2f;
+					offset.x *= 0.5f;
+					noFurFactor = offset.sqrMagnitude;
 				}
 				// The squared distance is divided by radius, not radius squared: with radius 4 a
 				// vertex 1.9 away gives 3.61/4 < 1 and stays bald.
-				num2 /= noFurAreas[l].radius;
-				if (num2 < 1f)
+				noFurFactor /= noFurAreas[l].radius;
+				if (noFurFactor < 1f)
 				{
-					num2 = 0f;
+					noFurFactor = 0f;
 					break;
 				}
-				num2 = 1f;
+				noFurFactor = 1f;
 			}
 			// Pieces with a zero factor add no mesh and no bone weights, which keeps the weight
 			// list aligned with the combined vertices.
-			if (!(num * num2 > 0f))
+			if (!(vertexColorFactor * noFurFactor > 0f))
 			{
 				continue;
 			}
-			Mesh mesh3 = new Mesh();
-			mesh3.vertices = mesh2.vertices;
-			mesh3.colors = colors2;
-			mesh3.normals = normals2;
-			mesh3.tangents = tangents2;
-			mesh3.triangles = triangles;
-			for (int m = 0; m < uv2.Length; m++)
+			Mesh pieceMesh = new Mesh();
+			pieceMesh.vertices = accessoryMesh.vertices;
+			pieceMesh.colors = accessoryColors;
+			pieceMesh.normals = accessoryNormals;
+			pieceMesh.tangents = accessoryTangents;
+			pieceMesh.triangles = triangles;
+			for (int m = 0; m < accessoryUV.Length; m++)
 			{
 				// Every accessory vertex takes the UV of its host vertex, so each piece samples
 				// the body texture at the spot it grows from.
-				uv2[m] = uv[k];
-				if ((bool)_skinnedMeshRenderer)
+				accessoryUV[m] = uv[k];
+				if (_skinnedMeshRenderer)
 				{
 					// One bone weight per accessory vertex, copied from the host vertex, so the
 					// piece moves with that part of the skinned body.
-					list2.Add(boneWeights[k]);
+					furBoneWeights.Add(boneWeights[k]);
 				}
 			}
-			if ((bool)_skinnedMeshRenderer)
+			if (_skinnedMeshRenderer)
 			{
-				for (int n = 0; n < array.Length; n++)
+				for (int n = 0; n < bindposes.Length; n++)
 				{
-					array5[n] = array[n];
+					bindposesCopy[n] = bindposes[n];
 				}
 			}
-			mesh3.uv = uv2;
-			Vector3 vector2 = targetGameObject.transform.TransformPoint(vertices[k]);
-			Vector4 vector3 = tangents[k];
-			Vector3 forward = new Vector3(vector3.x, vector3.y, vector3.z);
+			pieceMesh.uv = accessoryUV;
+			Vector3 worldPosition = targetGameObject.transform.TransformPoint(vertices[k]);
+			Vector4 tangent = tangents[k];
+			Vector3 forward = new Vector3(tangent.x, tangent.y, tangent.z);
 			Quaternion rotation = Quaternion.LookRotation(targetGameObject.transform.TransformDirection(forward), targetGameObject.transform.TransformDirection(normals[k]));
-			Vector3 s = Vector3.one * (num * accessoryScale * scaleFactor * UnityEngine.Random.Range(1f - randomScale, 1f + randomScale));
-			CombineInstance item = default(CombineInstance);
+			Vector3 scale = Vector3.one * (vertexColorFactor * accessoryScale * scaleFactor * UnityEngine.Random.Range(1f - randomScale, 1f + randomScale));
+			CombineInstance combineInstance = default(CombineInstance);
 			// Scaling happens in world space and the result is brought back to local space,
 			// matching the fur object's identity local transform.
-			item.transform = worldToLocalMatrix * Matrix4x4.TRS(vector2, rotation, s);
-			item.mesh = mesh3;
-			item.subMeshIndex = 0;
-			list.Add(item);
+			combineInstance.transform = worldToLocalMatrix * Matrix4x4.TRS(worldPosition, rotation, scale);
+			combineInstance.mesh = pieceMesh;
+			combineInstance.subMeshIndex = 0;
+			combineInstances.Add(combineInstance);
 		}
-		Mesh mesh4 = new Mesh();
+		Mesh furMesh = new Mesh();
 		// Merged into one submesh with the given transforms applied; lightmap data is not used.
-		mesh4.CombineMeshes(list.ToArray(), true, true, false);
-		for (int num3 = 0; num3 < list.Count; num3++)
+		furMesh.CombineMeshes(combineInstances.ToArray(), true, true, false);
+		for (int i = 0; i < combineInstances.Count; i++)
 		{
-			Destroy(list[num3].mesh);
+			Destroy(combineInstances[i].mesh);
 		}
 		if (_furMesh != null)
 		{
 			Destroy(_furMesh);
 		}
-		_furMesh = mesh4;
+		_furMesh = furMesh;
 		if (_furGO == null)
 		{
 			_furGO = new GameObject("Fur GameObject");
@@ -232,25 +232,25 @@ public class MonsterFurCovering : MonoBehaviour
 		_furGO.transform.localRotation = Quaternion.identity;
 		if (_skinnedMeshRenderer == null)
 		{
-			MeshRenderer componentOrCreate = _furGO.GetComponentOrCreate<MeshRenderer>();
-			MeshFilter componentOrCreate2 = _furGO.GetComponentOrCreate<MeshFilter>();
-			componentOrCreate2.sharedMesh = mesh4;
-			_furRenderer = componentOrCreate;
+			MeshRenderer meshRenderer = _furGO.GetComponentOrCreate<MeshRenderer>();
+			MeshFilter meshFilter = _furGO.GetComponentOrCreate<MeshFilter>();
+			meshFilter.sharedMesh = furMesh;
+			_furRenderer = meshRenderer;
 		}
 		else
 		{
 			// Bind poses and bones are the source renderer's, so the per-vertex weights stay valid
 			// for the same skeleton.
-			mesh4.bindposes = array;
-			mesh4.boneWeights = list2.ToArray();
-			SkinnedMeshRenderer componentOrCreate3 = _furGO.GetComponentOrCreate<SkinnedMeshRenderer>();
-			componentOrCreate3.sharedMesh = mesh4;
-			componentOrCreate3.bones = bones;
-			componentOrCreate3.quality = _skinnedMeshRenderer.quality;
-			componentOrCreate3.rootBone = _skinnedMeshRenderer.rootBone;
-			componentOrCreate3.updateWhenOffscreen = _skinnedMeshRenderer.updateWhenOffscreen;
-			componentOrCreate3.skinnedMotionVectors = _skinnedMeshRenderer.skinnedMotionVectors;
-			_furRenderer = componentOrCreate3;
+			furMesh.bindposes = bindposes;
+			furMesh.boneWeights = furBoneWeights.ToArray();
+			SkinnedMeshRenderer skinnedRenderer = _furGO.GetComponentOrCreate<SkinnedMeshRenderer>();
+			skinnedRenderer.sharedMesh = furMesh;
+			skinnedRenderer.bones = bones;
+			skinnedRenderer.quality = _skinnedMeshRenderer.quality;
+			skinnedRenderer.rootBone = _skinnedMeshRenderer.rootBone;
+			skinnedRenderer.updateWhenOffscreen = _skinnedMeshRenderer.updateWhenOffscreen;
+			skinnedRenderer.skinnedMotionVectors = _skinnedMeshRenderer.skinnedMotionVectors;
+			_furRenderer = skinnedRenderer;
 		}
 		_furRenderer.sharedMaterial = GetMaterial();
 		_furRenderer.enabled = true;
@@ -266,13 +266,13 @@ public class MonsterFurCovering : MonoBehaviour
 		// Cleared first, so a MeshFilter on the target always selects the static path even after a
 		// skinned run.
 		_skinnedMeshRenderer = null;
-		MeshFilter component = targetGameObject.GetComponent<MeshFilter>();
-		if (component != null)
+		MeshFilter meshFilter = targetGameObject.GetComponent<MeshFilter>();
+		if (meshFilter != null)
 		{
-			return component.sharedMesh;
+			return meshFilter.sharedMesh;
 		}
 		_skinnedMeshRenderer = targetGameObject.GetComponent<SkinnedMeshRenderer>();
-		if ((bool)_skinnedMeshRenderer)
+		if (_skinnedMeshRenderer)
 		{
 			return _skinnedMeshRenderer.sharedMesh;
 		}

@@ -53,15 +53,15 @@ public class MonsterShootTarget : MasterBehaviour
 	/// </summary>
 	public void SetNextRandomTarget()
 	{
-		int num = UnityEngine.Random.Range(0, _monsterAimTransforms.Length + 1);
-		if (num >= _monsterAimTransforms.Length)
+		int targetIndex = UnityEngine.Random.Range(0, _monsterAimTransforms.Length + 1);
+		if (targetIndex >= _monsterAimTransforms.Length)
 		{
 			_currentTargetTransform = _monsterMouthTransform;
 			_currentShootTarget = CurrentShootTarget.Mouth;
 		}
 		else
 		{
-			_currentTargetTransform = _monsterAimTransforms[num];
+			_currentTargetTransform = _monsterAimTransforms[targetIndex];
 			_currentShootTarget = CurrentShootTarget.Other;
 		}
 	}

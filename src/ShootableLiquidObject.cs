@@ -211,8 +211,7 @@ public class ShootableLiquidObject : MasterBehaviour {
 			_splineProgress				+= Time.deltaTime / (normalLength-(1f-_introductionSplineEndTime));
 			_splineProgressCurved		= poolRef.introductionSpeedCurve.Evaluate(_splineProgress / poolRef.introductionSpeedCurve.Duration());
  
-			Vector3 pnt					= introPathRef.GetPoint(_splineProgressCurved);
-			_targetPosition				= pnt;
+			_targetPosition				= introPathRef.GetPoint(_splineProgressCurved);
 
 			float pan = AudioManager.GetPan(transform.position, RootBehaviour<Game>.Instance.mainCamera) ;
             float vol = AudioManager.GetVolume(transform.position, RootBehaviour<Game>.Instance.mainCamera);
@@ -565,8 +564,8 @@ public class ShootableLiquidObject : MasterBehaviour {
 		}
 
 		// Sound based on jiggle bone rotation
-		float t						= AudioHub.lab.balloonMovingLoop.GetVolume() * dir.magnitude;
-		_source						= AudioManager.PlayLoop(AudioHub.lab.balloonMovingLoop, _source, 0f, t, AudioHub.lab.balloonMovingLoop.GetPitch());
+		float volume				= AudioHub.lab.balloonMovingLoop.GetVolume() * dir.magnitude;
+		_source						= AudioManager.PlayLoop(AudioHub.lab.balloonMovingLoop, _source, 0f, volume, AudioHub.lab.balloonMovingLoop.GetPitch());
 	}
 	
 	private void OnDrawGizmos() {

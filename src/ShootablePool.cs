@@ -191,10 +191,10 @@ public class ShootablePool : MasterBehaviour
 
         // INTRODUCTION FEEDBACK (bounces)
 
-        var yMinCamera = Game.Instance.laboratoryRoom.labCCameraTargetController;
+        var cameraTargetController = Game.Instance.laboratoryRoom.labCCameraTargetController;
         // Bounce hints run only while the camera target controller is on id 1 and its transition
         // has finished. Leaving that state resets both timers to -1.
-        if ((yMinCamera.GetCameraCurrentID() == 1) && yMinCamera.CameraTimeIsOne())
+        if ((cameraTargetController.GetCameraCurrentID() == 1) && cameraTargetController.CameraTimeIsOne())
         {
             // A negative _inThrowingAreaTime marks a fresh entry into the throwing area, so the
             // reminder cycle restarts from index 0.

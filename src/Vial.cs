@@ -279,10 +279,9 @@ public class Vial : MasterBehaviour, IDraggable, IReusable
 
         if (velocityMagnitude > 5f)
         {
-            SAEffect effect = AudioHub.lab.vialThrow;
             // Louder throws for faster releases, e.g. speed 8 adds 4 to the base volume.
             float volume = AudioHub.lab.vialThrow.BaseVolume + (velocityMagnitude / 2f);
-            AudioManager.PlayEffect(effect, 0f, volume);
+            AudioManager.PlayEffect(AudioHub.lab.vialThrow, 0f, volume);
         }
 
         _rigidbody.drag = _originalDrag;

@@ -113,8 +113,7 @@ public class VialManager : SingleBehaviour<VialManager>
 
         for (int i = 0; i < list.Count; i++)
         {
-            Vial vial = list[i];
-            vial.ResetMixing();
+            list[i].ResetMixing();
         }
     }
 
