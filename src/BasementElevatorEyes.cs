@@ -77,10 +77,10 @@ public class BasementElevatorEyes : MonoBehaviour
 	{
 		for (int i = 0; i < touches.Count; i++)
 		{
-			STTouch sTTouch = touches[i];
-			if (sTTouch.State == STTouchState.Press && !sTTouch.Used && col.bounds.IntersectRay(sTTouch.ToRay()))
+			STTouch touch = touches[i];
+			if (touch.State == STTouchState.Press && !touch.Used && col.bounds.IntersectRay(touch.ToRay()))
 			{
-				AudioManager.PlayEffect(AudioHub.generalHub.wallEyes, sTTouch);
+				AudioManager.PlayEffect(AudioHub.generalHub.wallEyes, touch);
 				// Stops the idle blink loop and any hide or reveal motion so only the touch
 				// sequence drives the eye scales.
 				StopAllCoroutines();

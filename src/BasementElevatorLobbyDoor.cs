@@ -76,16 +76,16 @@ public class BasementElevatorLobbyDoor : ElevatorDoor, IElevatorIndicatorSource
 						_moveTime += Time.deltaTime;
 						// Example: if the shake curve gives 1 at this time, each door jitters
 						// inside a sphere of radius 0.02 around its rest position.
-						float num = elevatorDoorShakeMagnitude.Evaluate(_moveTime) * 0.02f;
-						leftDoorTransform.localPosition = _initLocalPositionLeft + Random.insideUnitSphere * num;
-						rightDoorTransform.localPosition = _initLocalPositionRight + Random.insideUnitSphere * num;
+						float shakeRadius = elevatorDoorShakeMagnitude.Evaluate(_moveTime) * SHAKE_INTENSITY;
+						leftDoorTransform.localPosition = _initLocalPositionLeft + Random.insideUnitSphere * shakeRadius;
+						rightDoorTransform.localPosition = _initLocalPositionRight + Random.insideUnitSphere * shakeRadius;
 						float pitch = elevatorMovingSoundPitch.Evaluate(_moveTime);
-						float num2 = elevatorMovingSoundVolume.Evaluate(_moveTime);
+						float volume = elevatorMovingSoundVolume.Evaluate(_moveTime);
 						// The engine loop is only refreshed while the volume curve is above zero;
 						// passing the handle back reuses the same loop.
-						if (num2 > 0f)
+						if (volume > 0f)
 						{
-								_elevatorMoving = AudioManager.PlayLoop(AudioHub.lobby.basementElevatorEngineLoop, _elevatorMoving, base.transform.position, num2, pitch);
+								_elevatorMoving = AudioManager.PlayLoop(AudioHub.lobby.basementElevatorEngineLoop, _elevatorMoving, base.transform.position, volume, pitch);
 						}
 						if (_moveTime >= bellRingTime && !_haveRinged)
 						{
@@ -125,7 +125,7 @@ public class BasementElevatorLobbyDoor : ElevatorDoor, IElevatorIndicatorSource
 						// and is handed on to character movement so walking still starts.
 						CallElevator();
 						touch.Used = true;
-						if ((Object)RootBehaviour<Game>.Instance.character != (Object)null && (Object)RootBehaviour<Game>.Instance.character.movement != (Object)null)
+						if (RootBehaviour<Game>.Instance.character != null && RootBehaviour<Game>.Instance.character.movement != null)
 						{
 								RootBehaviour<Game>.Instance.character.movement.StartTouchFromElsewhere(touch);
 						}

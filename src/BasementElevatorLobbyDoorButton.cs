@@ -93,19 +93,19 @@ public class BasementElevatorLobbyDoorButton : SubComponent
 		{
 				for (int i = 0; i < touches.Count; i++)
 				{
-						STTouch sTTouch = touches[i];
+						STTouch touch = touches[i];
 						// Only one touch is tracked at a time; later touches in the same frame are
 						// ignored until the first is released.
-						if (_touch == null && IsIntrestedInTouch(sTTouch))
+						if (_touch == null && IsIntrestedInTouch(touch))
 						{
-								sTTouch.Used = true;
-								_touch = sTTouch;
+								touch.Used = true;
+								_touch = touch;
 								_pressed = true;
 								_clicked = true;
 								AudioManager.PlayEffect(AudioHub.lobby.basementElevatorButtonStart, buttonPivot.position);
-								if ((Object)RootBehaviour<Game>.Instance.character != (Object)null && (Object)RootBehaviour<Game>.Instance.character.movement != (Object)null)
+								if (RootBehaviour<Game>.Instance.character != null && RootBehaviour<Game>.Instance.character.movement != null)
 								{
-										RootBehaviour<Game>.Instance.character.movement.StartTouchFromElsewhere(sTTouch);
+										RootBehaviour<Game>.Instance.character.movement.StartTouchFromElsewhere(touch);
 								}
 						}
 				}

@@ -36,11 +36,11 @@ public class BasementElevatorVisuals : MonoBehaviour
 	{
 		// Depth below the top pivot divided by travel distance; e.g. 3 units down on a 6 unit
 		// shaft gives 0.5, halfway between the two opacities.
-		float num = topPosPivot.position.y - elevatorPivot.position.y;
-		float num2 = Mathf.Clamp01(num / elevatorTravelDistance);
+		float depthBelowTop = topPosPivot.position.y - elevatorPivot.position.y;
+		float overlayProgress = Mathf.Clamp01(depthBelowTop / elevatorTravelDistance);
 		if (elevatorMaterial.HasProperty(_overlayOpacityID))
 		{
-			elevatorMaterial.SetFloat("_OverlayOpacity", Mathf.Lerp(topOverlayOpacity, endOverlayOpacity, num2));
+			elevatorMaterial.SetFloat("_OverlayOpacity", Mathf.Lerp(topOverlayOpacity, endOverlayOpacity, overlayProgress));
 		}
 	}
 

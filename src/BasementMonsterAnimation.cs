@@ -215,8 +215,8 @@ public class BasementMonsterAnimation : MonsterSubComponent<BasementMonster>
 		}
 		else
 		{
-			float time = audioPitchObject.masterPitch;
-			monsterAnimator[_currentLoopingClip.name].speed = time;
+			float pitch = audioPitchObject.masterPitch;
+			monsterAnimator[_currentLoopingClip.name].speed = pitch;
 		}
 	}
 
@@ -240,10 +240,10 @@ public class BasementMonsterAnimation : MonsterSubComponent<BasementMonster>
 		}
 
 		// main animation mouth shape pressing against hand
-		bool mouthTouchzor = topLip.touch != null || bottomLip.touch != null || leftMouthSide.touch != null || rightMouthSide.touch != null;
+		bool mouthTouched = topLip.touch != null || bottomLip.touch != null || leftMouthSide.touch != null || rightMouthSide.touch != null;
 		// Fades the mouth animation out at 4 per second while any lip or mouth side is held, e.g.
 		// full to none in 0.25s.
-		if (mouthTouchzor)
+		if (mouthTouched)
 		{
 			if (_mouthAnimWeight > 0)
 			{
@@ -324,13 +324,12 @@ public class BasementMonsterAnimation : MonsterSubComponent<BasementMonster>
 
 			// Only downward drag of the left eye and upward drag of the right count, so both tilt
 			// the head the same way.
-			float eyeTouchReposition = Mathf.Max(-leftEyeTouchReposition.y, 0.0f);
-			float eTouchRepositionR = Mathf.Max(rightEyeTouchReposition.y, 0.0f);
-			float mTouchReposition = mouthSideTouchReposition;
+			float leftEyeDrag = Mathf.Max(-leftEyeTouchReposition.y, 0.0f);
+			float rightEyeDrag = Mathf.Max(rightEyeTouchReposition.y, 0.0f);
 
 			// Scaled by 2.5 and used as degrees, e.g. a net reposition of 4 leans the head 10
 			// degrees about its forward axis.
-			_eyeDragHorizontal = Mathf.Lerp(_eyeDragHorizontal, (eyeTouchReposition - eTouchRepositionR + mTouchReposition) * 2.5f, Time.deltaTime * 6.0f);
+			_eyeDragHorizontal = Mathf.Lerp(_eyeDragHorizontal, (leftEyeDrag - rightEyeDrag + mouthSideTouchReposition) * 2.5f, Time.deltaTime * 6.0f);
 			if (_eyeDragWeight < 1.0f)
 			{
 				_eyeDragWeight += Time.deltaTime * 4.0f;
@@ -375,9 +374,9 @@ public class BasementMonsterAnimation : MonsterSubComponent<BasementMonster>
 		// Copies only the z component from the lean rotation into the animated rotation; Slerp
 		// then blends toward it by the drag weight.
 		horizontalAnimRotation.z = animRot_Horizontal.z;
-		Quaternion animRot_Horizontal_Price = Quaternion.Slerp(_m_main02_JNT_animRotation, horizontalAnimRotation, _eyeDragWeight);
+		Quaternion blendedHorizontalRotation = Quaternion.Slerp(_m_main02_JNT_animRotation, horizontalAnimRotation, _eyeDragWeight);
 
-		_m_main02_JNT.localRotation = animRot_Horizontal_Price * _mouthSideRotSmooth;
+		_m_main02_JNT.localRotation = blendedHorizontalRotation * _mouthSideRotSmooth;
 
 		// Eased toward 0 while the eye is held so a popped-out eye points along its socket offset,
 		// and back to 1 when released.

@@ -147,26 +147,26 @@ public class BasementMonsterInteraction : MonsterSubComponent<BasementMonster>
 
 		for (int i = _activeTeethTouches.Count - 1; i > -1; i--)
 		{
-			STTouch source = _activeTeethTouches[i];
+			STTouch teethTouch = _activeTeethTouches[i];
 
 			// make sure it has been reset
-			if (source == null)
+			if (teethTouch == null)
 			{
 				_activeTeethTouches.RemoveAt(i);
 				continue;
 			}
 
 			// work with the touch
-			if (source.State == STTouchState.Hold)
+			if (teethTouch.State == STTouchState.Hold)
 			{
-				if (teethPlayer.TryPlayNote(source))
+				if (teethPlayer.TryPlayNote(teethTouch))
 				{
 
 				}
 			}
-			else if (source.State == STTouchState.Release)
+			else if (teethTouch.State == STTouchState.Release)
 			{
-				teethPlayer.TryRemoveTouchFromTeeth(source);
+				teethPlayer.TryRemoveTouchFromTeeth(teethTouch);
 
 				// Remove from list
 				_activeTeethTouches.RemoveAt(i);
@@ -192,8 +192,7 @@ public class BasementMonsterInteraction : MonsterSubComponent<BasementMonster>
 		{
 			monster.monsterAnimation.Poke();
 
-			BasementAudioHub audioHub = AudioHub.basementAudioHub;
-			AudioManager.PlayEffect(audioHub.wakeupGrunt);
+			AudioManager.PlayEffect(AudioHub.basementAudioHub.wakeupGrunt);
 		}
 		else
 		{
@@ -202,8 +201,7 @@ public class BasementMonsterInteraction : MonsterSubComponent<BasementMonster>
 			monster.monsterRendering.SetSkinTintTarget(0.0f, 1.0f);
 			monster.monsterAnimation.SetBaseAnimationState(BasementMonsterAnimation.BaseAnimationState.IdleBounceSmall);
 
-			BasementAudioHub audioHub = AudioHub.basementAudioHub;
-			AudioManager.PlayEffect(audioHub.wakeupScream);
+			AudioManager.PlayEffect(AudioHub.basementAudioHub.wakeupScream);
 
 			instrumentsAreActive = true;
 

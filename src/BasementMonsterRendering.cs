@@ -63,8 +63,8 @@ public class BasementMonsterRendering : MonsterSubComponent<BasementMonster>
 			Vector3 forward = followJoint.forward;
 			// The forward vector is flattened so the shadow turns only around the vertical axis.
 			// If the joint faces straight up or down this vector is zero.
-			Vector3 rot = new Vector3(forward.x, 0, forward.z);
-			shadowTransform.localRotation = Quaternion.LookRotation(rot, Vector3.up);
+			Vector3 flatForward = new Vector3(forward.x, 0, forward.z);
+			shadowTransform.localRotation = Quaternion.LookRotation(flatForward, Vector3.up);
 
 			// Scale
 			float scaleAmount = _initScaleJointPos.y - scaleJoint.position.y;

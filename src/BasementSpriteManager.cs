@@ -99,15 +99,15 @@ public class BasementSpriteManager : MasterBehaviour
         for (int i = 0; i < caveHoles.Length; i++)
         {
             CaveHole caveHole = caveHoles[i];
-            TouchSprite caveElfPrefab = Instantiate(caveHoleSingerPrefab, caveHole.transformRef.position, Quaternion.identity);
-            caveElfPrefab.name = caveHoleSingerPrefab.name + i.ToString();
-            caveElfPrefab.transform.parent = caveHole.transformRef;
+            TouchSprite caveElf = Instantiate(caveHoleSingerPrefab, caveHole.transformRef.position, Quaternion.identity);
+            caveElf.name = caveHoleSingerPrefab.name + i.ToString();
+            caveElf.transform.parent = caveHole.transformRef;
             // Offset is applied after parenting, so visibleTargetPosition is local to the hole.
-            caveElfPrefab.transform.localPosition += caveHole.visibleTargetPosition;
+            caveElf.transform.localPosition += caveHole.visibleTargetPosition;
 
             // The prefab must carry TouchSpriteCave; otherwise the cast gives null and the next
             // line throws.
-            TouchSpriteCave caveHoleSprite = caveElfPrefab as TouchSpriteCave;
+            TouchSpriteCave caveHoleSprite = caveElf as TouchSpriteCave;
             caveHoleSprite.hiddenPosition = caveHole.hiddenTargetPosition;
             caveHoleSprite.currentBodyVariationIndex = caveHole.startVariationIndex;
 
@@ -115,7 +115,7 @@ public class BasementSpriteManager : MasterBehaviour
             caveHoleSprite.spriteFaceRef.sharedMaterial = spriteMusicController.caveElfMatInstance;
 
             caveHoleTouchSprites[i] = caveHoleSprite;
-            spriteList.Add(caveElfPrefab);
+            spriteList.Add(caveElf);
         }
 
         //Ghosts
@@ -123,10 +123,10 @@ public class BasementSpriteManager : MasterBehaviour
         for (int i = 0; i < ghostTouchSprites.Length; i++)
         {
             GhostSpawnPosition ghostPosition = ghostSpawns[i];
-            TouchSprite ghostSpritePrefab = Instantiate(ghostPrefab, ghostPosition.transformRef.position, Quaternion.identity);
-            ghostSpritePrefab.name = ghostPrefab.name + i.ToString();
-            ghostSpritePrefab.transform.parent = transform;
-            TouchSpriteGhost touchSpriteGhost = ghostSpritePrefab as TouchSpriteGhost;
+            TouchSprite ghostSprite = Instantiate(ghostPrefab, ghostPosition.transformRef.position, Quaternion.identity);
+            ghostSprite.name = ghostPrefab.name + i.ToString();
+            ghostSprite.transform.parent = transform;
+            TouchSpriteGhost touchSpriteGhost = ghostSprite as TouchSpriteGhost;
             touchSpriteGhost.flyStartTime = ghostPosition.startingFlyTime;
             // Ghosts are spaced along the spline by index; for example at 0.2, ghost 3 gets 0.6.
             touchSpriteGhost.splineOffsetTime = ghostSplineTimeOffset * i;
@@ -135,7 +135,7 @@ public class BasementSpriteManager : MasterBehaviour
             touchSpriteGhost.spriteFaceRef.sharedMaterial = spriteMusicController.ghostMatInstance;
 
             ghostTouchSprites[i] = touchSpriteGhost;
-            spriteList.Add(ghostSpritePrefab);
+            spriteList.Add(ghostSprite);
         }
 
         //Foreground squares
@@ -148,14 +148,14 @@ public class BasementSpriteManager : MasterBehaviour
 
             // Even indices use the first prefab and material; odd ones use the second and sit 0.1
             // further in z.
-            bool foregroundSquareBool = i%2 == 0;
-            TouchSprite foregroundSquarePrefabInstantiated = Instantiate((foregroundSquareBool) ? foregroundSquarePrefab : foregroundSquarePrefab02, positionInSpline, Quaternion.identity);
+            bool isEvenSquare = i%2 == 0;
+            TouchSprite foregroundSquarePrefabInstantiated = Instantiate((isEvenSquare) ? foregroundSquarePrefab : foregroundSquarePrefab02, positionInSpline, Quaternion.identity);
             foregroundSquarePrefabInstantiated.name = ghostPrefab.name + i.ToString();
             foregroundSquarePrefabInstantiated.transform.parent = transform;
             TouchSpriteForegroundSquare touchSpriteForegroundSquare = foregroundSquarePrefabInstantiated as TouchSpriteForegroundSquare;
             touchSpriteForegroundSquare.splineOffsetTime = splinePoint;
-            touchSpriteForegroundSquare.zOffset = (foregroundSquareBool) ? 0f : 0.1f;
-            Material dancerMaterial = foregroundSquareBool ? spriteMusicController.foregroundDancerMatInstance : spriteMusicController.foregroundDancerMatInstance02;
+            touchSpriteForegroundSquare.zOffset = (isEvenSquare) ? 0f : 0.1f;
+            Material dancerMaterial = isEvenSquare ? spriteMusicController.foregroundDancerMatInstance : spriteMusicController.foregroundDancerMatInstance02;
             touchSpriteForegroundSquare.spriteBodyRef.sharedMaterial = dancerMaterial;
             touchSpriteForegroundSquare.spriteFaceRef.sharedMaterial = dancerMaterial;
 

@@ -141,7 +141,7 @@ public class BoneControlManager : MasterBehaviour
 			}
 			else if (bcon.boneType == BoneControllerObject.BoneType.BlendShape)
 			{
-				float rot = bcon.amountRepositioned;
+				float amountRepositioned = bcon.amountRepositioned;
 
 				int blendIndex = (int)bcon.blendShapeType;
 				// BlendShapeType.None is -1 and is skipped. Every other value is used directly as
@@ -150,7 +150,7 @@ public class BoneControlManager : MasterBehaviour
 				{
 					// Blend shape weights run from 0 to 100, so a repositioned amount of 1 maps to
 					// a full shape.
-					faceRenderer.SetBlendShapeWeight(blendIndex, rot * 100);
+					faceRenderer.SetBlendShapeWeight(blendIndex, amountRepositioned * 100);
 				}
 			}
 		}

@@ -60,17 +60,17 @@ public class ElevatorControllBox : MasterBehaviour
 		base.Tick();
 		if (_touches.Count > 0)
 		{
-			STTouch sTTouch = _touches[0];
-			Vector3 b = sTTouch.ScreenPositionAtZ(leverPivot.position.z);
-			Vector3 vector = b - leverPivot.position;
+			STTouch touch = _touches[0];
+			Vector3 touchPosition = touch.ScreenPositionAtZ(leverPivot.position.z);
+			Vector3 toTouch = touchPosition - leverPivot.position;
 			// Signed angle between the box forward and the touch direction; the sign comes from
 			// which side of the down axis the touch lies.
-			float num = Vector3.Angle(base.transform.forward, vector) * Mathf.Sign(Vector3.Dot(-base.transform.up, vector));
+			float touchAngle = Vector3.Angle(base.transform.forward, toTouch) * Mathf.Sign(Vector3.Dot(-base.transform.up, toTouch));
 			// Angles of 150 degrees or more are ignored, keeping the previous target instead of
 			// flipping sign near the back.
-			if (Mathf.Abs(num) < 150f)
+			if (Mathf.Abs(touchAngle) < ANGLE_DEAD_ZONE)
 			{
-				_targetAngle = ClampAngle(Mathf.Sign(num) * targetToAngle.Evaluate(Mathf.Abs(num)));
+				_targetAngle = ClampAngle(Mathf.Sign(touchAngle) * targetToAngle.Evaluate(Mathf.Abs(touchAngle)));
 			}
 		}
 		else if (_shakeTime >= 0f && _shakeTime < shakeTargetCurve.Duration())
@@ -86,37 +86,37 @@ public class ElevatorControllBox : MasterBehaviour
 		{
 			_targetAngle = 0f;
 		}
-		float num2 = _targetAngle - _currentAngle;
+		float angleDelta = _targetAngle - _currentAngle;
 		// The step is capped at 1/30 s so a long frame cannot make the spring overshoot.
-		float num3 = Mathf.Min(1f / 30f, Time.deltaTime);
-		_springVelocity -= _springVelocity * springDamping * num3;
-		_springVelocity += num2 * springSpeed * num3;
-		_currentAngle = ClampAngle(_currentAngle + _springVelocity * num3);
-		float num4 = leverVibrationStrenght.Evaluate(_currentAngle);
+		float dt = Mathf.Min(DELTA_TIME_LIMIT, Time.deltaTime);
+		_springVelocity -= _springVelocity * springDamping * dt;
+		_springVelocity += angleDelta * springSpeed * dt;
+		_currentAngle = ClampAngle(_currentAngle + _springVelocity * dt);
+		float vibrationStrength = leverVibrationStrenght.Evaluate(_currentAngle);
 		// 4 times 4 gives a 16 Hz wobble of up to 1.5 degrees scaled by the curve at the current
 		// angle.
-		float num5 = Mathf.Sin(Time.time * Mathf.PI * 2f * 4f * 4f) * num4 * 1.5f;
-		leverPivot.localRotation = Quaternion.Euler(_currentAngle + num5, 0f, 0f);
+		float vibration = Mathf.Sin(Time.time * Mathf.PI * 2f * 4f * 4f) * vibrationStrength * LEVER_VIBRATION_MAGNITUDE;
+		leverPivot.localRotation = Quaternion.Euler(_currentAngle + vibration, 0f, 0f);
 	}
 
 	private void OnTouch(List<STTouch> touches)
 	{
 		for (int i = 0; i < touches.Count; i++)
 		{
-			STTouch sTTouch = touches[i];
-			if (sTTouch.State == STTouchState.Press && IsIntrestedinTouch(sTTouch))
+			STTouch touch = touches[i];
+			if (touch.State == STTouchState.Press && IsIntrestedinTouch(touch))
 			{
-				_touches.Add(sTTouch);
+				_touches.Add(touch);
 				// Marks the touch as taken so lower-priority handlers such as the wall eyes ignore
 				// it.
-				sTTouch.Used = true;
+				touch.Used = true;
 				_shakeTime = -1f;
 			}
-			else if (sTTouch.State == STTouchState.Release && _touches.Contains(sTTouch))
+			else if (touch.State == STTouchState.Release && _touches.Contains(touch))
 			{
-				_touches.Remove(sTTouch);
+				_touches.Remove(touch);
 				// A short tap on the lever, with no drag, plays the shake animation instead.
-				if (sTTouch.Tapped)
+				if (touch.Tapped)
 				{
 					ShakeLever();
 				}
@@ -126,10 +126,10 @@ public class ElevatorControllBox : MasterBehaviour
 
 	private bool IsIntrestedinTouch(STTouch touch)
 	{
-		Vector3 vector = touch.ScreenPositionAtZ(leverPivot.position.z);
-		Vector3 p = leverCollider.ClosestPoint(vector);
-		float num = Vector3.Distance(vector, p);
-		if (num < 1f)
+		Vector3 touchPosition = touch.ScreenPositionAtZ(leverPivot.position.z);
+		Vector3 closestPoint = leverCollider.ClosestPoint(touchPosition);
+		float distance = Vector3.Distance(touchPosition, closestPoint);
+		if (distance < TOUCH_DISTANCE)
 		{
 			return true;
 		}
@@ -138,7 +138,7 @@ public class ElevatorControllBox : MasterBehaviour
 
 	private float ClampAngle(float angle)
 	{
-		return Mathf.Clamp(angle, -80f, 80f);
+		return Mathf.Clamp(angle, -MAX_ANGLE, MAX_ANGLE);
 	}
 
 	/// <summary>
@@ -148,7 +148,7 @@ public class ElevatorControllBox : MasterBehaviour
 	{
 		if (_touches.Count > 0)
 		{
-			return _currentAngle / 80f;
+			return _currentAngle / MAX_ANGLE;
 		}
 		return 0f;
 	}

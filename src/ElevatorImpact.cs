@@ -69,9 +69,9 @@ public class ElevatorImpact : SubComponent
 		if (_impactTime >= 0f && _impactTime < impactOffset.Duration())
 		{
 			_impactTime += Time.deltaTime;
-			Vector3 vector = Vector3.right * (_currentDirValue * impactOffset.Evaluate(_impactTime) * 1.5f);
-			elevatorPivot.position = _origPos + vector;
-			Quaternion rotation = Quaternion.Euler(0f, 0f, _currentDirValue * impactRotation.Evaluate(_impactTime) * 2f);
+			Vector3 offset = Vector3.right * (_currentDirValue * impactOffset.Evaluate(_impactTime) * SHAKE_OFFSET_MAGNITUDE);
+			elevatorPivot.position = _origPos + offset;
+			Quaternion rotation = Quaternion.Euler(0f, 0f, _currentDirValue * impactRotation.Evaluate(_impactTime) * SHAKE_ROTATION_MAGNITUDE);
 			elevatorPivot.rotation = _origRotation * rotation;
 		}
 		else if (_impactTime > 0f)

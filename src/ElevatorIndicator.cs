@@ -39,7 +39,7 @@ public class ElevatorIndicator : MasterBehaviour
 			// Snaps the arm to the start value so it does not spring in from the middle on the
 			// first frame.
 			_currentIndication = (_targetIndication = _elevatorIndicator.GetFloorIndicatorValue());
-			float z = Mathf.LerpUnclamped(-66f, 66f, _currentIndication);
+			float z = Mathf.LerpUnclamped(-ARM_ANGLE_MAX, ARM_ANGLE_MAX, _currentIndication);
 			armPivot.localRotation = Quaternion.Euler(0f, 0f, z);
 		}
 		else
@@ -56,13 +56,13 @@ public class ElevatorIndicator : MasterBehaviour
 		{
 			_targetIndication = _elevatorIndicator.GetFloorIndicatorValue();
 		}
-		float num = _targetIndication - _currentIndication;
+		float indicationDelta = _targetIndication - _currentIndication;
 		_springVelocity -= _springVelocity * springDamping * Time.deltaTime;
-		_springVelocity += num * springSpeed * Time.deltaTime;
+		_springVelocity += indicationDelta * springSpeed * Time.deltaTime;
 		_currentIndication += _springVelocity * Time.deltaTime;
 		// The curve maps the indication to the arm from +66 degrees down to -66, plus a random
 		// jitter of up to 8 degrees scaled by the shake curve.
-		float z = Mathf.LerpUnclamped(66f, -66f, indicatorPosition.Evaluate(_currentIndication)) + Random.value * shakeStrenght.Evaluate(_currentIndication) * 8f;
+		float z = Mathf.LerpUnclamped(ARM_ANGLE_MAX, -ARM_ANGLE_MAX, indicatorPosition.Evaluate(_currentIndication)) + Random.value * shakeStrenght.Evaluate(_currentIndication) * ARM_SHAKE_MAX_ANGLE;
 		armPivot.localRotation = Quaternion.Euler(0f, 0f, z);
 	}
 }

@@ -293,12 +293,12 @@ public class InteractionInstrument : MasterBehaviour
 		_touchTimer = 0f;
 		if (playTouchMusicParticles)
 		{
-			Vector3 a = touch.ScreenPositionAtZ(4f);
+			Vector3 fingerPos = touch.ScreenPositionAtZ(4f);
 			// Particles sit halfway between the bone and the finger, but at the finger's depth of
 			// 4.
-			Vector3 end = (boneController.mainBone.position + a) / 2f;
-			end.z = a.z;
-			_touchMusicalParticles.transform.position = end;
+			Vector3 particlePos = (boneController.mainBone.position + fingerPos) / 2f;
+			particlePos.z = fingerPos.z;
+			_touchMusicalParticles.transform.position = particlePos;
 			_touchMusicalParticles.Play(true);
 		}
 		if (touchStartAnimation != null)

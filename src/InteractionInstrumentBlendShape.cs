@@ -110,7 +110,7 @@ public class InteractionInstrumentBlendShape : InteractionInstrument
 	public override void FrameLateUpdate()
 	{
 		base.FrameLateUpdate();
-		float b = 0f;
+		float tapBounce = 0f;
 		if (_moveOnTapTime > 0f)
 		{
 			// Tap bounce lasts 0.25 s, evaluated from 1 down to 0 on tapCurve.
@@ -119,7 +119,7 @@ public class InteractionInstrumentBlendShape : InteractionInstrument
 			{
 				_moveOnTapTime = 0f;
 			}
-			b = tapCurve.Evaluate(_moveOnTapTime);
+			tapBounce = tapCurve.Evaluate(_moveOnTapTime);
 		}
 		// Squared length, so the blend curve input grows quadratically. A 0.5 offset with clamp 1
 		// gives 0.25.
@@ -132,8 +132,8 @@ public class InteractionInstrumentBlendShape : InteractionInstrument
 			interactionInstrumentPair.boneController.amountRepositioned = boneController.amountRepositioned;
 			interactionInstrumentPair.SetTouchRepositioning(new Vector3(_touchRepositioning.x, 0f - _touchRepositioning.y, _touchRepositioning.z));
 		}
-		bool flag = antiEffect != null && antiEffect.boneController.amountRepositioned > 0.1f;
-		if (flag)
+		bool antiEffectPulled = antiEffect != null && antiEffect.boneController.amountRepositioned > 0.1f;
+		if (antiEffectPulled)
 		{
 			_returnOnTap = true;
 			_touchRepositioning = Vector3.zero;
@@ -142,38 +142,37 @@ public class InteractionInstrumentBlendShape : InteractionInstrument
 			// here.
 			touch = null;
 		}
-		if (touch != null && !flag)
+		if (touch != null && !antiEffectPulled)
 		{
-			Vector3 v = touch.ScreenPositionAtDepth(TouchDistance);
-			Vector3 vector = v - _previousTouchWorldPos;
+			Vector3 touchWorldPos = touch.ScreenPositionAtDepth(TouchDistance);
+			Vector3 touchDelta = touchWorldPos - _previousTouchWorldPos;
 			if (moveAxis == MoveAxis.X)
 			{
-				vector.y = 0f;
+				touchDelta.y = 0f;
 			}
 			else if (moveAxis == MoveAxis.Y)
 			{
-				vector.x = 0f;
+				touchDelta.x = 0f;
 			}
 			else if (moveAxis == MoveAxis.None)
 			{
-				vector = Vector3.zero;
+				touchDelta = Vector3.zero;
 			}
-			Vector3 b2 = boneController.localLookRotation * vector;
-			_previousTouchWorldPos = v;
-			_touchRepositioning += b2 * repositionAmount;
+			Vector3 localDelta = boneController.localLookRotation * touchDelta;
+			_previousTouchWorldPos = touchWorldPos;
+			_touchRepositioning += localDelta * repositionAmount;
 			// Per-axis clamp comes first, then the length clamp, so the final offset obeys both.
 			_touchRepositioning.x = Mathf.Clamp(_touchRepositioning.x, movementClamp.x, movementClamp.y);
 			_touchRepositioning.y = Mathf.Clamp(_touchRepositioning.y, movementClamp.x, movementClamp.y);
 			_touchRepositioning = Vector3.ClampMagnitude(_touchRepositioning, repositionClamp);
-			Vector3 vector2 = _initLocalPosition + _touchRepositioning + new Vector3(0f, b);
-			Vector3 targetPosition = Vector3.Lerp(boneController.targetPosition, vector2, 12f * Time.deltaTime);
-			boneController.targetPosition = targetPosition;
+			Vector3 desiredLocalPosition = _initLocalPosition + _touchRepositioning + new Vector3(0f, tapBounce);
+			boneController.targetPosition = Vector3.Lerp(boneController.targetPosition, desiredLocalPosition, 12f * Time.deltaTime);
 		}
 		else if (alwaysReturnToInitialPosition || _returnOnTap)
 		{
-			Vector3 targetPosition2 = Vector3.Lerp(boneController.targetPosition, _initLocalPosition, transformReturnSpeed * Time.deltaTime);
-			_touchRepositioning = Vector3.Lerp(_touchRepositioning, Vector3.zero + new Vector3(0f, b), transformReturnSpeed * Time.deltaTime);
-			boneController.targetPosition = targetPosition2;
+			Vector3 returnPosition = Vector3.Lerp(boneController.targetPosition, _initLocalPosition, transformReturnSpeed * Time.deltaTime);
+			_touchRepositioning = Vector3.Lerp(_touchRepositioning, Vector3.zero + new Vector3(0f, tapBounce), transformReturnSpeed * Time.deltaTime);
+			boneController.targetPosition = returnPosition;
 		}
 		// The touch anchor follows the offset even while returning, keeping distance touch
 		// detection on the part.

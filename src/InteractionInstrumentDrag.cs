@@ -101,7 +101,7 @@ public class InteractionInstrumentDrag : InteractionInstrument
 	public override void FrameLateUpdate()
 	{
 		base.FrameLateUpdate();
-		Vector3 zero = Vector3.zero;
+		Vector3 tapOffset = Vector3.zero;
 		if (_moveOnTapTime > 0f)
 		{
 			_moveOnTapTime -= Time.deltaTime * 4f;
@@ -111,11 +111,11 @@ public class InteractionInstrumentDrag : InteractionInstrument
 			}
 			if (_repositioningOnTouchStart < 0.1f)
 			{
-				zero = tapMoveDirection * tapCurve.Evaluate(_moveOnTapTime);
+				tapOffset = tapMoveDirection * tapCurve.Evaluate(_moveOnTapTime);
 			}
 			else
 			{
-				zero = -tapMoveDirection * tapCurve.Evaluate(_moveOnTapTime);
+				tapOffset = -tapMoveDirection * tapCurve.Evaluate(_moveOnTapTime);
 			}
 		}
 		// Distance taken in XY only; the Vector2 conversion drops Z, so the z push does not feed
@@ -137,11 +137,11 @@ public class InteractionInstrumentDrag : InteractionInstrument
 					_touchValueMultiplier = 1f;
 				}
 			}
-			Vector3 v = touch.ScreenPositionAtDepth(TouchDistance);
-			Vector3 vector = v - _previousTouchWorldPos;
-			Vector3 b = boneController.localLookRotation * vector;
-			_previousTouchWorldPos = v;
-			_touchRepositioning += b * repositionAmount;
+			Vector3 touchWorldPos = touch.ScreenPositionAtDepth(TouchDistance);
+			Vector3 touchDelta = touchWorldPos - _previousTouchWorldPos;
+			Vector3 localDelta = boneController.localLookRotation * touchDelta;
+			_previousTouchWorldPos = touchWorldPos;
+			_touchRepositioning += localDelta * repositionAmount;
 			// The finger may drag past repositionClamp up to touchDragMaxClamp. On release the
 			// extra is pulled back toward the clamp.
 			_touchRepositioning = Vector3.ClampMagnitude(_touchRepositioning, touchDragMaxClamp);
@@ -149,16 +149,14 @@ public class InteractionInstrumentDrag : InteractionInstrument
 			{
 				_touchRepositioning = ClampMinMax(_touchRepositioning, boneController.localLookRotation);
 			}
-			Vector3 vector2 = _initLocalPosition + _touchRepositioning;
-			Vector3 targetPosition = Vector3.Lerp(boneController.targetPosition, vector2, 12f * Time.deltaTime);
-			boneController.targetPosition = targetPosition;
+			Vector3 desiredLocalPosition = _initLocalPosition + _touchRepositioning;
+			boneController.targetPosition = Vector3.Lerp(boneController.targetPosition, desiredLocalPosition, 12f * Time.deltaTime);
 		}
 		else
 		{
 			if (alwaysReturnToInitialPosition || _returnOnTap)
 			{
-				Vector3 targetPosition2 = Vector3.Lerp(boneController.targetPosition, _initLocalPosition + zero, transformReturnSpeed * Time.deltaTime);
-				boneController.targetPosition = targetPosition2;
+				boneController.targetPosition = Vector3.Lerp(boneController.targetPosition, _initLocalPosition + tapOffset, transformReturnSpeed * Time.deltaTime);
 				_touchRepositioning = Vector3.zero;
 			}
 			else
@@ -167,13 +165,12 @@ public class InteractionInstrumentDrag : InteractionInstrument
 				{
 					// Pulls back to a length of repositionClamp/touchDragMaxClamp, with 1 and 2
 					// giving 0.5, which is shorter than repositionClamp.
-					Vector3 b2 = _touchRepositioning.normalized * (repositionClamp / touchDragMaxClamp);
-					_touchRepositioning = Vector3.Lerp(_touchRepositioning, b2, transformReturnSpeed * Time.deltaTime);
+					Vector3 pulledBackRepositioning = _touchRepositioning.normalized * (repositionClamp / touchDragMaxClamp);
+					_touchRepositioning = Vector3.Lerp(_touchRepositioning, pulledBackRepositioning, transformReturnSpeed * Time.deltaTime);
 					_touchRepositioning.z = 0f;
 				}
-				Vector3 vector3 = _initLocalPosition + _touchRepositioning + zero;
-				Vector3 targetPosition3 = Vector3.Lerp(boneController.targetPosition, vector3, transformReturnSpeed * Time.deltaTime);
-				boneController.targetPosition = targetPosition3;
+				Vector3 desiredLocalPosition = _initLocalPosition + _touchRepositioning + tapOffset;
+				boneController.targetPosition = Vector3.Lerp(boneController.targetPosition, desiredLocalPosition, transformReturnSpeed * Time.deltaTime);
 			}
 			if (onlyPlaysInstrumentOnTouch && _touchValueMultiplier > 0f)
 			{
@@ -188,46 +185,46 @@ public class InteractionInstrumentDrag : InteractionInstrument
 		{
 			// Off the Y-only mode the input is squared length over the max clamp, and it is
 			// divided by the max clamp again below.
-			float b3 = ((!pushOnlyOnY) ? Mathf.Abs(_touchRepositioning.sqrMagnitude / touchDragMaxClamp) : Mathf.Abs(_touchRepositioning.y));
-			float num = zPushCurveY.Evaluate(b3 / touchDragMaxClamp);
+			float pushInput = ((!pushOnlyOnY) ? Mathf.Abs(_touchRepositioning.sqrMagnitude / touchDragMaxClamp) : Mathf.Abs(_touchRepositioning.y));
+			float zPush = zPushCurveY.Evaluate(pushInput / touchDragMaxClamp);
 			if (invertPushZ)
 			{
-				num = 0f - num;
+				zPush = 0f - zPush;
 			}
-			_zPushSmooth = Mathf.Lerp(_zPushSmooth, num, 10f * Time.deltaTime);
+			_zPushSmooth = Mathf.Lerp(_zPushSmooth, zPush, 10f * Time.deltaTime);
 			boneController.targetPosition.z = boneController.initialPosition.z + _zPushSmooth;
 		}
 		_repositionOverMaxClamp = _repositionDistance / touchDragMaxClamp;
 		if (trackObject != null)
 		{
-			float num2 = curveValue.Evaluate(_repositionDistance / repositionClamp);
-			SetTrackObjectValue(trackObject, valueType, num2);
+			float firstTrackValue = curveValue.Evaluate(_repositionDistance / repositionClamp);
+			SetTrackObjectValue(trackObject, valueType, firstTrackValue);
 		}
 		if (secondaryTrackObject != null)
 		{
-			float num3 = secondaryCurveValue.Evaluate(_repositionDistance / repositionClamp);
-			SetTrackObjectValue(secondaryTrackObject, secondaryValueType, num3);
+			float secondTrackValue = secondaryCurveValue.Evaluate(_repositionDistance / repositionClamp);
+			SetTrackObjectValue(secondaryTrackObject, secondaryValueType, secondTrackValue);
 		}
 		if (thirdTrackObject != null)
 		{
 			// Zero at repositionClamp and 1 at touchDragMaxClamp. The later division by
 			// touchDragMaxClamp makes the overdrive range, with clamps 1 and 2, 0..0.5. Below the
 			// clamp it is negative.
-			float b4 = (_repositionDistance - repositionClamp) / (touchDragMaxClamp - repositionClamp);
-			float num4 = b4 / touchDragMaxClamp;
-			float num5 = thirdCurveValue.Evaluate(num4);
-			SetTrackObjectValue(thirdTrackObject, thirdValueType, num5);
-			float pitchFromNote = NoteSequence.GetPitchFromNote(thirdClipPitchValue.Evaluate(num4));
+			float overClamp = (_repositionDistance - repositionClamp) / (touchDragMaxClamp - repositionClamp);
+			float overdrive = overClamp / touchDragMaxClamp;
+			float thirdTrackValue = thirdCurveValue.Evaluate(overdrive);
+			SetTrackObjectValue(thirdTrackObject, thirdValueType, thirdTrackValue);
+			float pitchFromNote = NoteSequence.GetPitchFromNote(thirdClipPitchValue.Evaluate(overdrive));
 			SetClipPitchValue(thirdTrackObject, pitchFromNote);
 			// Overrides the first and second track values set above. At overdrive 0.2 they reach
 			// 0, and past that they go negative before the multiplier.
-			if (fadeOutFirstTrack && num4 > 0f)
+			if (fadeOutFirstTrack && overdrive > 0f)
 			{
-				SetTrackObjectValue(trackObject, valueType, 1f - num4 * 5f);
+				SetTrackObjectValue(trackObject, valueType, 1f - overdrive * 5f);
 			}
-			if (fadeOutSecondTrack && num4 > 0f)
+			if (fadeOutSecondTrack && overdrive > 0f)
 			{
-				SetTrackObjectValue(secondaryTrackObject, secondaryValueType, 1f - num4 * 5f);
+				SetTrackObjectValue(secondaryTrackObject, secondaryValueType, 1f - overdrive * 5f);
 			}
 		}
 	}
@@ -238,11 +235,11 @@ public class InteractionInstrumentDrag : InteractionInstrument
 	/// </summary>
 	protected Vector3 ClampMinMax(Vector3 v, Quaternion axisRotation)
 	{
-		Vector3 vector = axisRotation * axisConstraintMin;
-		Vector3 vector2 = axisRotation * axisConstraintMax;
-		v.x = Mathf.Clamp(v.x, Mathf.Min(vector.x, vector2.x), Mathf.Max(vector.x, vector2.x));
-		v.y = Mathf.Clamp(v.y, Mathf.Min(vector.y, vector2.y), Mathf.Max(vector.y, vector2.y));
-		v.z = Mathf.Clamp(v.z, Mathf.Min(vector.z, vector2.z), Mathf.Max(vector.z, vector2.z));
+		Vector3 rotatedMin = axisRotation * axisConstraintMin;
+		Vector3 rotatedMax = axisRotation * axisConstraintMax;
+		v.x = Mathf.Clamp(v.x, Mathf.Min(rotatedMin.x, rotatedMax.x), Mathf.Max(rotatedMin.x, rotatedMax.x));
+		v.y = Mathf.Clamp(v.y, Mathf.Min(rotatedMin.y, rotatedMax.y), Mathf.Max(rotatedMin.y, rotatedMax.y));
+		v.z = Mathf.Clamp(v.z, Mathf.Min(rotatedMin.z, rotatedMax.z), Mathf.Max(rotatedMin.z, rotatedMax.z));
 		return v;
 	}
 

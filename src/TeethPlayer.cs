@@ -69,8 +69,8 @@ public class TeethPlayer : MasterBehaviour
                 rotDirection = -Vector3.right;
             }
 
-            var t = playableTeeth[i];
-            t.Initialize(parent, this, _songSequencer, mixerGroup, pan, rotDirection);
+            var tooth = playableTeeth[i];
+            tooth.Initialize(parent, this, _songSequencer, mixerGroup, pan, rotDirection);
         }
 
         upperGumRenderer.enabled = false;
@@ -83,8 +83,8 @@ public class TeethPlayer : MasterBehaviour
     {
         for (int i = 0; i < playableTeeth.Length; i++)
         {
-            var t = playableTeeth[i];
-            t.PlayNoteUpdate();
+            var tooth = playableTeeth[i];
+            tooth.PlayNoteUpdate();
         }
     }
 
@@ -92,14 +92,14 @@ public class TeethPlayer : MasterBehaviour
     {
         for (int i = 0; i < playableTeeth.Length; i++)
         {
-            var t = playableTeeth[i];
-            if (t.TryPlayNote(touch))
+            var tooth = playableTeeth[i];
+            if (tooth.TryPlayNote(touch))
             {
                 // Sparkles are placed halfway between the tooth and the touch, at the touch depth
                 // of 4 units.
-                Vector3 toothPos = touch.ScreenPositionAtZ(4.0f);
-                Vector3 particlePos = (t.toothTransform.position + toothPos) / 2.0f;
-                particlePos.z = toothPos.z;
+                Vector3 touchPos = touch.ScreenPositionAtZ(4.0f);
+                Vector3 particlePos = (tooth.toothTransform.position + touchPos) / 2.0f;
+                particlePos.z = touchPos.z;
                 _teethMusicalParticles.transform.position = particlePos;
                 _teethMusicalParticles.Play(true);
                 
@@ -118,8 +118,8 @@ public class TeethPlayer : MasterBehaviour
     {
         for (int i = 0; i < playableTeeth.Length; i++)
         {
-            var t = playableTeeth[i];
-            t.TryRemoveTouch(touch);
+            var tooth = playableTeeth[i];
+            tooth.TryRemoveTouch(touch);
         }
     }
 
@@ -127,8 +127,8 @@ public class TeethPlayer : MasterBehaviour
     {
         for (int i = 0; i < playableTeeth.Length; i++)
         {
-            var t = playableTeeth[i];
-            if (t.IsTouchingTooth(touch))
+            var tooth = playableTeeth[i];
+            if (tooth.IsTouchingTooth(touch))
             {
                 return true;
             }
@@ -145,8 +145,8 @@ public class TeethPlayer : MasterBehaviour
 
         for (int i = 0; i < playableTeeth.Length; i++)
         {
-            var t = playableTeeth[i];
-            t.toothGO.SetActive(true);
+            var tooth = playableTeeth[i];
+            tooth.toothGO.SetActive(true);
         }
     }
 
