@@ -178,9 +178,9 @@ public class TapPotWithObjects : SimpleAnimationInteractible
             {
                 // Even pool indices use the first spline, odd ones the second; this must match the
                 // choice in OnTouchStart.
-                bool second = i % 2 == 0;
-                float flyUpdate = stewIngr.FlyUpdate();
-                Vector3 pos = second ? trajectorySpline.GetPoint(flyUpdate) : trajectorySpline2.GetPoint(flyUpdate);
+                bool useFirstSpline = i % 2 == 0;
+                float flyTime = stewIngr.FlyUpdate();
+                Vector3 pos = useFirstSpline ? trajectorySpline.GetPoint(flyTime) : trajectorySpline2.GetPoint(flyTime);
                 stewIngr.SetTransform(pos);
             }
         }
@@ -196,10 +196,9 @@ public class TapPotWithObjects : SimpleAnimationInteractible
             potTransform.position = _potInitPos + new Vector3(0, jump);
             
             float rotAngle = potJumpRotationCurve.Evaluate(_potJumpTime) * jumpRotationMultiplier;
-            Quaternion rot = Quaternion.AngleAxis(rotAngle, Vector3.forward);
             // Jump tilt and spin are combined so both apply to the pot's rotation in the same
             // frame.
-            spinQuaternion = rot;
+            spinQuaternion = Quaternion.AngleAxis(rotAngle, Vector3.forward);
 
             if (_potJumpTime >= 1)
             {
@@ -252,8 +251,8 @@ public class TapPotWithObjects : SimpleAnimationInteractible
             FlyingStewIngredient stewIngr = _stewPool[_currentPoolIndex];
             // An empty pool would fail here, since the modulo below would divide by zero.
             stewIngr.FlyStart(touch);
-            bool second = _currentPoolIndex % 2 == 0;
-            Vector3 pos = second ? trajectorySpline.GetPoint(0) : trajectorySpline2.GetPoint(0);
+            bool useFirstSpline = _currentPoolIndex % 2 == 0;
+            Vector3 pos = useFirstSpline ? trajectorySpline.GetPoint(0) : trajectorySpline2.GetPoint(0);
             stewIngr.SetTransform(pos);
             _currentPoolIndex = (_currentPoolIndex + 1) % _stewPool.Length;
             _lastTimeObjectFlew = Time.time;

@@ -36,8 +36,7 @@ public class TopFloorCube : TopFloorMagicObject
     public override void OnHideMagicObject()
     {
         base.OnHideMagicObject();
-        TopFloor topFloor = Game.Instance.topFloor;
-        topFloor.cubeFoodManager.ResetObjects();
+        Game.Instance.topFloor.cubeFoodManager.ResetObjects();
     }
 
     public override void OnShowMagicObject()

@@ -133,8 +133,7 @@ public class TopFloorEnterRoomRitual : MasterBehaviour
     openingSequenceIntroAnimation.Play(_openingAnimationName);
     Game.Instance.topFloor.travellersManager.OpeningSequence();
 
-    var plateManger = Game.Instance.topFloor.plateManager;
-    plateManger.PlatesLifting(true);
+    Game.Instance.topFloor.plateManager.PlatesLifting(true);
 
     _isFadingInRing = Game.Instance.topFloor.magicObjectSelector.IsSelectedOptionCompleted();
 
@@ -277,12 +276,12 @@ public class TopFloorEnterRoomRitual : MasterBehaviour
     // factor of 1, the object ends at twice its original scale.
     float scaleFactor = (option.scaleFactor/teaMachineScale);
 
-    int outValue = option.blendShapeIndex;
+    int targetBlendShapeIndex = option.blendShapeIndex;
 
     for (int i = 0; i < _targetObjectBlendShapes.Length; i++)
     {
       // The target is one blend shape at 100 and all the others at 0.
-      _targetObjectBlendShapes[i] = (i == outValue) ? 100.0f : 0.0f;
+      _targetObjectBlendShapes[i] = (i == targetBlendShapeIndex) ? 100.0f : 0.0f;
     }
 
     _targetMainObjectColor = option.color;

@@ -347,9 +347,9 @@ public class TopFloorFruitPotCloud : TopFloorFruitPotObject
 
                     // Stronger rain at release gives a faster rise, and a factor of zero holds the
                     // cloud in place.
-                    float _rainFactor = Mathf.Max(0.0f, rainFactorToUpSpeedCurve.Evaluate(shakeFactorToRainStrengthCurve.Evaluate(_shakeFactorLerped)));
+                    float rainFactor = Mathf.Max(0.0f, rainFactorToUpSpeedCurve.Evaluate(shakeFactorToRainStrengthCurve.Evaluate(_shakeFactorLerped)));
 
-                    _releaseUpVelocity = Mathf.MoveTowards(_releaseUpVelocity, releaseUpSpeedTarget, Time.deltaTime * (releaseUpSpeed * _rainFactor));
+                    _releaseUpVelocity = Mathf.MoveTowards(_releaseUpVelocity, releaseUpSpeedTarget, Time.deltaTime * (releaseUpSpeed * rainFactor));
                 }
 
                 // Caps the accumulated hold at 4 seconds so long shaking does not keep rain going

@@ -17,10 +17,10 @@ public class TopFloorFruitPotCloudRainParticles : MasterBehaviour
 
     private void OnParticleTrigger()
     {
-        int num = targetParticleSystem.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, this._enter);
+        int enteredCount = targetParticleSystem.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, this._enter);
 
         // One Water call per trigger callback however many particles entered.
-        if (num > 0)
+        if (enteredCount > 0)
         {
             _pot.wateringSequence.Water();
         }

@@ -161,10 +161,10 @@ public class TopFloorFruitPotObjectManager : MasterBehaviour
                 if (potObject.spawnObject)
                 {
                     potObject.spawned = setActive;
-                    TopFloorFruitPotObject ff = potObject.potObject;
-                    ff.gameObject.SetActive(setActive);
+                    TopFloorFruitPotObject fruitPotObject = potObject.potObject;
+                    fruitPotObject.gameObject.SetActive(setActive);
                     // Subtracting Vector3.down puts hidden objects 2 units above the hole.
-                    ff.transform.position = _holePos - Vector3.down * 2;
+                    fruitPotObject.transform.position = _holePos - Vector3.down * 2;
 
                     TopFloorFruitPotAstronomicalBody  planet = potObject.potObject as TopFloorFruitPotAstronomicalBody;
                     if (planet != null)
@@ -294,17 +294,17 @@ public class TopFloorFruitPotObjectManager : MasterBehaviour
 
         for (int i = 0; i < objects.Count; i++)
         {
-            T bow = objects[i].potObject as T;
-            if (bow != null && bow.HasTouch())
+            T candidate = objects[i].potObject as T;
+            if (candidate != null && candidate.HasTouch())
             {
-                Vector3 cp = bow.transform.position;
-                float dist = Vector3.Distance(cp, pos);
+                Vector3 objectPosition = candidate.transform.position;
+                float dist = Vector3.Distance(objectPosition, pos);
 
                 // minDist both caps the search range and shrinks as closer objects are found.
                 if (dist < minDist)
                 {
                     minDist = dist;
-                    closestObject = bow;
+                    closestObject = candidate;
                 }
             }
         }

@@ -172,8 +172,8 @@ public class TopFloorFruitPotOpening : TopFloorFruitPotSequenciableSubComponent 
             // propel lid with split of second before pot ends
             if (_potOffsetAnimationTime > 0) {
                 Vector3 propel = (Vector3)potBottomScaleCurve.Evaluate(_potOffsetAnimationTime);
-                Vector3 propelDuration = (Vector3)potBottomScaleCurve.Evaluate(0);
-                propel += propelDuration * 0.2f;
+                Vector3 propelAtStart = (Vector3)potBottomScaleCurve.Evaluate(0);
+                propel += propelAtStart * 0.2f;
                 // Factor is 0.2 until 90% of the animation, then falls to 0 by 95%, nudging the
                 // lid top just before the pot settles.
                 localScale.Add2D(propel * Mathf.Lerp(0.2f, 0, ((_potOffsetAnimationTime / _potOffsetAnimationDuration) - 0.9f) / 0.05f));

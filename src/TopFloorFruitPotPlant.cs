@@ -640,14 +640,13 @@ public class TopFloorFruitPotPlant : TopFloorMagicObjectSubComponent<TopFloorFru
         // The time step is capped at 1/30 of a second so the stiff spring (force up to 1000) stays
         // stable on slow frames.
         float delta = Mathf.Min(1f / 30f, Time.deltaTime);
-        Vector3 to1 = touchPosition - _bulbTouchOffset;
+        Vector3 toTarget = touchPosition - _bulbTouchOffset;
         _bulbTouchVelocity -= _bulbTouchVelocity * Mathf.Min(1.0f, damping * delta);
-        _bulbTouchVelocity += to1 * (snapBackForce * delta);
+        _bulbTouchVelocity += toTarget * (snapBackForce * delta);
         _bulbTouchVelocity = Vector3.ClampMagnitude(_bulbTouchVelocity, 100f);
         _bulbTouchOffset += Vector3.ClampMagnitude(_bulbTouchVelocity * delta, 1f);
 
-        Vector3 growingBulbOffset = new Vector3();
-        growingBulbOffset = this.growingOffsetIndicationCurve.Evaluate(_growTime) * _growingAnimationWeight;
+        Vector3 growingBulbOffset = this.growingOffsetIndicationCurve.Evaluate(_growTime) * _growingAnimationWeight;
         bulbTransform.position = _bulbTouchOffset + growingBulbOffset;
 
         this.stem.Tick();

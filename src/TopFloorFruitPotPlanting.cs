@@ -134,13 +134,13 @@ public class TopFloorFruitPotPlanting : TopFloorFruitPotSequenciableSubComponent
 
 				Vector3 holePos = _holeTransform.position;
 				Vector3 planetGrabPos = touchedPlanet.transform.position;	
-				float distanceXZ = Vector3.Distance(planetGrabPos, holePos);
+				float distanceToHole = Vector3.Distance(planetGrabPos, holePos);
 				const float maxDistance = 3.5f;
 
 				//scale factor [0f, 1f], 1f means max distance
-				float currentDistanceLerp = distanceXZ / maxDistance;
+				float currentDistanceLerp = distanceToHole / maxDistance;
 
-				float targetDistanceLerp = holePlaceFeedbackDistanceToScaleCurve.Evaluate(distanceXZ / maxDistance);
+				float targetDistanceLerp = holePlaceFeedbackDistanceToScaleCurve.Evaluate(distanceToHole / maxDistance);
 
 				// This smooths toward the curve value at about 10 per second, so the hole eases
 				// instead of jumping.
@@ -375,9 +375,9 @@ public class TopFloorFruitPotPlanting : TopFloorFruitPotSequenciableSubComponent
 			{
 				_plantingInCorrectAnimationTime += Time.deltaTime;
 
-				Vector3 position1 = _plantingPositionTarget;
-				position1.y += plantingInCorrectOffset.Evaluate(_plantingInCorrectAnimationTime);
-				_plantedObject.transform.SetPositionAndRotation(position1, Quaternion.identity);
+				Vector3 position = _plantingPositionTarget;
+				position.y += plantingInCorrectOffset.Evaluate(_plantingInCorrectAnimationTime);
+				_plantedObject.transform.SetPositionAndRotation(position, Quaternion.identity);
 
 				if (_plantingInCorrectAnimationTime > _plantingInCorrectAnimationDuration)
 				{

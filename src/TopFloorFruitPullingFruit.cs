@@ -82,11 +82,11 @@ public class TopFloorFruitPullingFruit : TopFloorFruitPotSequenciableSubComponen
 
 					if (food != null)
 					{
-						Vector3 pos = food.transform.forward;
+						Vector3 foodForward = food.transform.forward;
 						// Pitch rises two steps per food pulled, and the stereo side follows the
 						// food's facing.
-						AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.fruitPot.pullingFruit_fullyGrownFruitJumpOffStemEffect, -pos.x, -1f, Utils.ComputeNotePitch(_pulledCount * 2));
-						AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.fruitPot.growingPlant_openBulbPullCrackEffect, - pos.x, -1f, Utils.ComputeNotePitch(_pulledCount * 2));
+						AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.fruitPot.pullingFruit_fullyGrownFruitJumpOffStemEffect, -foodForward.x, -1f, Utils.ComputeNotePitch(_pulledCount * 2));
+						AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.fruitPot.growingPlant_openBulbPullCrackEffect, - foodForward.x, -1f, Utils.ComputeNotePitch(_pulledCount * 2));
 						_pulledCount++;
 					}
 				}

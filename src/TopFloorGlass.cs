@@ -509,17 +509,17 @@ public class TopFloorGlass : MasterBehaviour, ITopFloorPlateObject
         {
             liquid.Fill(color);
 
-            ParticleSystem pink = Game.Instance.topFloor.particlesHub.teaMachineParticles.waterFillParticles;
+            ParticleSystem fillParticles = Game.Instance.topFloor.particlesHub.teaMachineParticles.waterFillParticles;
             Vector3 position = sections.sections[sections.sections.Length - 1].pivot.position + trans.up * .1f;
 
-            pink.transform.SetPositionAndRotation(position, trans.rotation);
+            fillParticles.transform.SetPositionAndRotation(position, trans.rotation);
 
-            var mainModule = pink.main;
+            var mainModule = fillParticles.main;
             ParticleSystem.MinMaxGradient startColor = mainModule.startColor;
             startColor.color = color;
             mainModule.startColor = startColor;
 
-            pink.Emit(1);
+            fillParticles.Emit(1);
 
             // Fill sound at most once per 0.5 s; its pitch rises with the liquid level.
             if (Time.time - _lastFillTime > .5f)

@@ -233,13 +233,13 @@ public class TopFloorInflateCube : TopFloorCubePuzzleBase
             }
         }
 
-        float material = (scale.x - _originalScale.x) / _totalHorizontalScale;
-        _material.SetFloat(_deformWeightID, scaleToDeformWeightCurve.Evaluate(material));
+        float horizontalGrowth = (scale.x - _originalScale.x) / _totalHorizontalScale;
+        _material.SetFloat(_deformWeightID, scaleToDeformWeightCurve.Evaluate(horizontalGrowth));
 
         // Divides by levels minus one, so the top level maps to 1 and a single level divides by
         // zero.
-        float woahigus = _inflationLevel / (totalInflationLevels-1.0f);
-        float colorTransition = scaleToColorTransitionCurve.Evaluate(woahigus);
+        float normalizedInflationLevel = _inflationLevel / (totalInflationLevels-1.0f);
+        float colorTransition = scaleToColorTransitionCurve.Evaluate(normalizedInflationLevel);
         // Eases toward the target colour at about ten times delta time per frame instead of
         // jumping.
         _material.SetFloat(_colorTransitionID, Mathf.Lerp(_material.GetFloat(_colorTransitionID), colorTransition, Time.deltaTime * 10));

@@ -743,10 +743,10 @@ public class TopFloorJumpCube : TopFloorCubePuzzleBase
     /// </summary>
     bool IsTouchingOnObject(STTouch touch)
     {
-        var topPivotPosition = centerPivot.position;
-        var touchPosition = touch.ScreenPositionAtZ(topPivotPosition.z);
+        var centerPivotPosition = centerPivot.position;
+        var touchPosition = touch.ScreenPositionAtZ(centerPivotPosition.z);
 
-        if (Vector3.Distance(topPivotPosition, touchPosition) < TOUCH_DISTANCE)
+        if (Vector3.Distance(centerPivotPosition, touchPosition) < TOUCH_DISTANCE)
         {
             return true;
         }
@@ -760,10 +760,10 @@ public class TopFloorJumpCube : TopFloorCubePuzzleBase
     /// </summary>
     bool IsTouchesAboveObject(STTouch touch)
     {
-        var topPivotPosition = centerPivot.position;
-        var position = touch.ScreenPositionAtZ(topPivotPosition.z);
+        var centerPivotPosition = centerPivot.position;
+        var position = touch.ScreenPositionAtZ(centerPivotPosition.z);
 
-        var dif = position - topPivotPosition;
+        var dif = position - centerPivotPosition;
 
         if (Vector3.Angle(dif, Vector3.up) < HIT_ANGLE)
         {
@@ -775,10 +775,10 @@ public class TopFloorJumpCube : TopFloorCubePuzzleBase
 
     bool IsTouchesBelowObject(STTouch touch)
     {
-        var topPivotPosition = centerPivot.position;
-        var position = touch.ScreenPositionAtZ(topPivotPosition.z);
+        var centerPivotPosition = centerPivot.position;
+        var position = touch.ScreenPositionAtZ(centerPivotPosition.z);
 
-        var dif = position - topPivotPosition;
+        var dif = position - centerPivotPosition;
 
         if (Vector3.Angle(dif, Vector3.down) < HIT_ANGLE)
         {

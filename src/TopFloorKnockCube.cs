@@ -1182,7 +1182,7 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 
 		public override void Tick()
 		{
-			float receivingMessageTopReceiverRotationLerp =
+			float chargeLerp =
 				_knockCube._chargingTime / _knockCube.inactivityTimeToReceiveMessage;
 			AnimationTick();
 
@@ -1192,7 +1192,7 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 			// state-change, beep and disappear curves.
 			if (_appearTime == -1)
 			{
-				scale *= receiveMessageScaleCurve.Evaluate(receivingMessageTopReceiverRotationLerp);
+				scale *= receiveMessageScaleCurve.Evaluate(chargeLerp);
 			}
 			else
 			{
@@ -1483,12 +1483,12 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 
 		public override void Tick()
 		{
-			float timeOffset = 0;
+			float rotationAngle = 0;
 			if (_onTouchAnimationTime >= 0)
 			{
 				_onTouchAnimationTime += Time.deltaTime;
 				_doorRotation = onTouchRotationCurve.Evaluate(_onTouchAnimationTime);
-				timeOffset = _doorRotation;
+				rotationAngle = _doorRotation;
 				// The press pose is held past its duration until the finger is released, and only
 				// then does the return play.
 				if (_onTouchAnimationTime > _onTouchAnimationDuration)
@@ -1504,7 +1504,7 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 			{
 				_onTouchReleaseAnimationTime += Time.deltaTime;
 				// The return scales the last press angle down through the release curve.
-				timeOffset = _doorRotation * onTouchReleaseRotationCurve.Evaluate(_onTouchReleaseAnimationTime);
+				rotationAngle = _doorRotation * onTouchReleaseRotationCurve.Evaluate(_onTouchReleaseAnimationTime);
 				if (_onTouchReleaseAnimationTime > _onTouchReleaseAnimationDuration)
 				{
 					_doorRotation = 0;
@@ -1512,7 +1512,7 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 				}
 			}
 			
-			graphicsPivot.localRotation = _doorOriginalLocalRotation * Quaternion.AngleAxis(timeOffset, Vector3.up);
+			graphicsPivot.localRotation = _doorOriginalLocalRotation * Quaternion.AngleAxis(rotationAngle, Vector3.up);
 
 			Vector3 position = _doorOriginalLocalPosition;
 
@@ -1553,9 +1553,9 @@ public class TopFloorKnockCube : TopFloorCubePuzzleBase
 			// only when no touch is held.
 			if (_appearAnimationTime >= 0)
 			{
-				Vector3 near = touch.ScreenPositionAtZ(_touchBounds.center.z);
-				Vector3 closestPoint = _touchBounds.ClosestPoint(near);
-				return _touch == null && Vector3.Distance(closestPoint, near) < 3;
+				Vector3 touchPosition = touch.ScreenPositionAtZ(_touchBounds.center.z);
+				Vector3 closestPoint = _touchBounds.ClosestPoint(touchPosition);
+				return _touch == null && Vector3.Distance(closestPoint, touchPosition) < 3;
 			}
 
 			return false;

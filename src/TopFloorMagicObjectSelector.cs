@@ -494,24 +494,24 @@ public class TopFloorMagicObjectSelector : MasterBehaviour
     
     private void SelectingTick()
     {
-        Vector3 v3;
+        Vector3 rotationVelocity;
         
         if (_touch != null)
         {
             Vector3 touchPos = TouchToPosition(_touch);
-            v3 = (touchPos - _prevTouchPos) * rotationSensibility;
+            rotationVelocity = (touchPos - _prevTouchPos) * rotationSensibility;
 
             // Screen movement becomes rotation: horizontal drag spins around the vertical axis.
             // Only y survives the masking below.
-            float temp = v3.x;
-            v3.x = -v3.y;
-            v3.y = temp;
+            float temp = rotationVelocity.x;
+            rotationVelocity.x = -rotationVelocity.y;
+            rotationVelocity.y = temp;
 
             // Remembers the drag direction, so idle drift keeps turning the same way after
             // release.
-            _idleRotationDirectionSign = Mathf.Sign(v3.x);
-            _velocity = Vector3.Lerp(_velocity, v3, Time.deltaTime * 1);
-            _currentVelocity = v3;
+            _idleRotationDirectionSign = Mathf.Sign(rotationVelocity.x);
+            _velocity = Vector3.Lerp(_velocity, rotationVelocity, Time.deltaTime * 1);
+            _currentVelocity = rotationVelocity;
             _prevTouchPos = touchPos;
 
             if (!_touch.Tapped)
@@ -526,11 +526,11 @@ public class TopFloorMagicObjectSelector : MasterBehaviour
             // Once released, the velocity eases toward the slow drift speed, in the last drag
             // direction.
             _velocity = Vector3.Lerp(_velocity, _roomStartDriftingVelocity * _idleRotationDirectionSign, Time.deltaTime * 3);
-            v3 = _currentVelocity;
+            rotationVelocity = _currentVelocity;
         }
 
-        v3.z = 0;
-        v3.x = 0;
+        rotationVelocity.z = 0;
+        rotationVelocity.x = 0;
 
         // The index stays put while a shape morph runs, and during the post-release delay and the
         // ring appear.
@@ -547,7 +547,7 @@ public class TopFloorMagicObjectSelector : MasterBehaviour
                 {
                     indexSensibilityFactor = indexSensibility;
                 }
-                _index += v3.y * indexSensibilityFactor * Time.deltaTime;
+                _index += rotationVelocity.y * indexSensibilityFactor * Time.deltaTime;
             
                 // Wraps the wheel position into [0, 1). C# % keeps the sign, so -0.2 stays -0.2
                 // and the next line turns it into 0.8.
@@ -584,16 +584,17 @@ public class TopFloorMagicObjectSelector : MasterBehaviour
         _idleOffsetWeight = Mathf.Lerp(_idleOffsetWeight, _touch == null ? 1 : 0, Time.deltaTime * 5);
         
         graphicsPivot.transform.position = position;
-        // v3 has only a y component here, so the wheel spins around the world vertical axis only.
-        graphicsPivot.Rotate(v3 * Time.deltaTime, Space.World);
-        if (Mathf.Abs(v3.y) > 0.1f)
+        // rotationVelocity has only a y component here, so the wheel spins around the world
+        // vertical axis only.
+        graphicsPivot.Rotate(rotationVelocity * Time.deltaTime, Space.World);
+        if (Mathf.Abs(rotationVelocity.y) > 0.1f)
         {
             // Spin distance builds toward a click. Every 10 units of |speed| × 0.1 × time plays
             // one note and a scale pulse.
-            _spinTimer -= Mathf.Abs(v3.y) * 0.1f * Time.deltaTime;
+            _spinTimer -= Mathf.Abs(rotationVelocity.y) * 0.1f * Time.deltaTime;
             if (_spinTimer < 0)
             {
-                _notePitch += (int)Mathf.Sign(v3.y);
+                _notePitch += (int)Mathf.Sign(rotationVelocity.y);
                 // % keeps the sign, so after a backwards spin _notePitch can be negative and the
                 // note index can be as low as -7.
                 AudioManager.PlayEffect(SceneAudioHub.topFloorAudioHub.selectorSpinClickEffect, pitch: Utils.ComputeNotePitch(_notePitch % 8));
@@ -602,11 +603,11 @@ public class TopFloorMagicObjectSelector : MasterBehaviour
             }
         }
 
-        if (Mathf.Abs(v3.y) > 5)
+        if (Mathf.Abs(rotationVelocity.y) > 5)
         {
             // Spin speed 200 or more gives the top of the range when t reaches 1. For example,
             // speed 100 gives volume 0.8 and pitch 1.15.
-            float t = Mathf.Abs(v3.y) / 200;
+            float t = Mathf.Abs(rotationVelocity.y) / 200;
             float volume = Mathf.Lerp(0.5f, 1.1f, t);
             float pitch = Mathf.Lerp(1.0f, 1.3f, t);
             _spinLoopSource = AudioManager.PlayLoop(SceneAudioHub.topFloorAudioHub.selectorSpinLoop, _spinLoopSource, 0, volume, pitch: pitch);

@@ -277,7 +277,7 @@ public class TopFloorMonsterEyes : MonsterSubComponent<TopFloorMonster>
                 // Pull toward the target ramps from 1 to 50 between 0.1 s and 0.25 s after
                 // pop-out.
                 _startVelocity += diff * (Mathf.Lerp(1.0f, 50.0f, (_eyePopOutAnimationTime - 0.1f) / 0.15f) * deltaTime);
-                Vector3 startVelocityWhole = startPosition + (_startVelocity * deltaTime);
+                Vector3 springPosition = startPosition + (_startVelocity * deltaTime);
 
                 float delay = 0.1f;
                 float popOutDuration = 0.3f;
@@ -287,7 +287,7 @@ public class TopFloorMonsterEyes : MonsterSubComponent<TopFloorMonster>
                 // Blend is 0 for the first 0.1 s, rises over 0.3 s, then over 1 s moves from a
                 // per-frame chase to fully locked on the target.
                 float lerp = Mathf.Lerp(0.0f, Mathf.Lerp(Time.deltaTime * 5.0f, 1.0f, resetNormalize), popOutNormalize);
-                startPosition = Vector3.Lerp(startVelocityWhole, targetPosition, lerp);
+                startPosition = Vector3.Lerp(springPosition, targetPosition, lerp);
                 _velocity = ((startPosition - _prevPos) / Time.deltaTime);
                 proceduralEye.transform.position = startPosition;
                 _prevPos = startPosition;

@@ -43,9 +43,9 @@ public class TopFloorMonsterHead : MonsterSubComponent<TopFloorMonster>
     public override void LateTick()
     {
 
-        int val = monster.monsterAnimator.isIdling ? 1 : 0;
+        int targetWeight = monster.monsterAnimator.isIdling ? 1 : 0;
         // Weight eases toward 0 when not idling so the animator fully owns the neck.
-        _proceduralWeight = Mathf.Lerp(_proceduralWeight, val, Time.deltaTime * 10.0f); // disable blending when starting eating animation
+        _proceduralWeight = Mathf.Lerp(_proceduralWeight, targetWeight, Time.deltaTime * 10.0f); // disable blending when starting eating animation
         
         Vector3 target = targetLookAt.position;
         // For the first 3 s after load the head looks 20 units ahead of the camera with a tighter

@@ -167,8 +167,7 @@ public class TopFloorOrbitObject : SubComponent {
         // A tapped touch is not a drag, so the object keeps orbiting until the release is handled
         // in OnTouchUpdate.
         if(_touch != null && !_touch.Tapped) {
-            Vector3 touchPos = trans.position;
-			touchPos = _manager.GetTouchPosition(_touch) + TOUCH_OFFSET;
+            Vector3 touchPos = _manager.GetTouchPosition(_touch) + TOUCH_OFFSET;
 
 			Vector3 touchCollision = _touch.ScreenPositionAtZ(trans.position.z) + TOUCH_OFFSET;
             // Inside the drag-away radius, or during the first 0.4 s of a touch, the object
@@ -244,8 +243,8 @@ public class TopFloorOrbitObject : SubComponent {
             // velocity so the motion carries on smoothly.
             if(clipped) {
                 _releaseWaggleTime = -1;
-                Vector3 animationValue2 = _manager.releaseWaggle.Evaluate(cachedTime) * RELEASE_WIGGLE_FACTOR * _realeaseToOrbit;
-                Vector3 animationVelocityDelta = (animationValue - animationValue2) / Time.deltaTime;
+                Vector3 prevAnimationValue = _manager.releaseWaggle.Evaluate(cachedTime) * RELEASE_WIGGLE_FACTOR * _realeaseToOrbit;
+                Vector3 animationVelocityDelta = (animationValue - prevAnimationValue) / Time.deltaTime;
                 _velocity += animationVelocityDelta;
                 _inOrbitPos = targetPos;
             }

@@ -261,9 +261,9 @@ public class TopFloorRythmCube : TopFloorCubePuzzleBase
     /// </summary>
     public int ResetBeats()
     {
-        var cache = maxBeatCount;
+        var beatCount = maxBeatCount;
         maxBeatCount = 0;
-        return cache;
+        return beatCount;
     }
     
     public void PlayCompleted()

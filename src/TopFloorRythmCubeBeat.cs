@@ -266,7 +266,7 @@ public class TopFloorRythmCubeBeat : MasterBehaviour
             }
         }
 
-        float scaleTime = _openAnimationTime;
+        float prevEndJumpTime = _openAnimationTime;
         float endJumpTime = _openAnimationTime;
         float offsetDelay = 0f;
         if (_openSideFacesAnimationTime >= 0f)
@@ -277,7 +277,7 @@ public class TopFloorRythmCubeBeat : MasterBehaviour
                 offsetDelay += 3f;
             }
             float finalTime = _openSideFacesAnimationDuration + offsetDelay;
-            scaleTime = _openSideFacesPrevAnimationTime - finalTime;
+            prevEndJumpTime = _openSideFacesPrevAnimationTime - finalTime;
 
             
             endJumpTime = _openSideFacesAnimationTime - finalTime;
@@ -285,14 +285,14 @@ public class TopFloorRythmCubeBeat : MasterBehaviour
             float endAnimationTime = rythmCube.endNextBeatAppearTimeEvent;
             float indexPerc = (float)beatIndex / (rythmCube.cubeBeats.Length - 1);
 
-            scaleTime = rythmCube.endJumpOffCurve.Evaluate(scaleTime);
+            prevEndJumpTime = rythmCube.endJumpOffCurve.Evaluate(prevEndJumpTime);
             // The Lerp weight is multiplied by 0, so the factor is always 1 and every beat uses
             // the same end timing.
             endJumpTime = rythmCube.endJumpOffCurve.Evaluate(endJumpTime * Mathf.Lerp(1f, 3f, 0f * indexPerc));
 
             // Prev and current end-jump times straddle the end point, so the next beat is told to
             // appear once, and the chain passes from cube to cube.
-            if (scaleTime < endAnimationTime && endJumpTime >= endAnimationTime)
+            if (prevEndJumpTime < endAnimationTime && endJumpTime >= endAnimationTime)
             {
                 nextBeat.Appear(true);
 
@@ -347,16 +347,16 @@ public class TopFloorRythmCubeBeat : MasterBehaviour
         {
             _insideBallTrail.transform.position = insideBallPivot.position;
         }
-        Color tcolor = _insideBallTrail.startColor;
+        Color trailColor = _insideBallTrail.startColor;
         if (_state != State.BallGoingUp && _state != State.BallGoingDown)
         {
-            float originalAlpha = tcolor.a;
-            tcolor.a = Mathf.Lerp(originalAlpha, 0f, Time.deltaTime * 10f);
+            float originalAlpha = trailColor.a;
+            trailColor.a = Mathf.Lerp(originalAlpha, 0f, Time.deltaTime * 10f);
             // The trail is cleared only on the frame its alpha first falls below 0.01, not every
             // frame after.
             if (originalAlpha > 0.01f)
             {
-                if (tcolor.a <= 0.01f)
+                if (trailColor.a <= 0.01f)
                 {
                     _insideBallTrail.Clear();
                 }
@@ -364,9 +364,9 @@ public class TopFloorRythmCubeBeat : MasterBehaviour
         }
         else
         {
-            tcolor.a = Mathf.Lerp(tcolor.a, _insideBallTrailOriginalColor.a, Time.deltaTime * 10f);
+            trailColor.a = Mathf.Lerp(trailColor.a, _insideBallTrailOriginalColor.a, Time.deltaTime * 10f);
         }
-        _insideBallTrail.startColor = tcolor;
+        _insideBallTrail.startColor = trailColor;
 
         Vector3 localScale = Vector3.one;
         if (_hasAppearAnimation && _appearAnimationTime >= 0f)

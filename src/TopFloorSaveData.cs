@@ -16,11 +16,11 @@ public class TopFloorSaveData : RoomSaveData {
 	/// assumes None appears exactly once.
 	/// </summary>
 	public TopFloorSaveData() {
-		Array array = Enum.GetValues( typeof( TopFloorMagicObject.TopFloorMagicObjectType ) ) as TopFloorMagicObject.TopFloorMagicObjectType[];
-		magicObjects = new MagicObjectInfo[array.Length - 1];
+		Array magicObjectTypes = Enum.GetValues( typeof( TopFloorMagicObject.TopFloorMagicObjectType ) ) as TopFloorMagicObject.TopFloorMagicObjectType[];
+		magicObjects = new MagicObjectInfo[magicObjectTypes.Length - 1];
 		int count = 0;
-		for ( int i = 0; i < array.Length; ++i ) {
-			TopFloorMagicObject.TopFloorMagicObjectType type = ( TopFloorMagicObject.TopFloorMagicObjectType )array.GetValue( i );
+		for ( int i = 0; i < magicObjectTypes.Length; ++i ) {
+			TopFloorMagicObject.TopFloorMagicObjectType type = ( TopFloorMagicObject.TopFloorMagicObjectType )magicObjectTypes.GetValue( i );
 
 			if ( type == TopFloorMagicObject.TopFloorMagicObjectType.None )
 				continue;

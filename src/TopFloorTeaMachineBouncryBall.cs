@@ -303,9 +303,9 @@ public class TopFloorTeaMachineBouncryBall : TopFloorMagicObjectSubComponent<Top
 
         ShapeAnimationTick();
 
-        var sh = shapes[_currentShape];
+        var shapeInfo = shapes[_currentShape];
 
-        if (sh.shapeType == ShapeType.Arrow)
+        if (shapeInfo.shapeType == ShapeType.Arrow)
         {
             bouncyBallPivot.transform.LookAt(bouncyBallLookAtPivot);
         }
@@ -367,9 +367,9 @@ public class TopFloorTeaMachineBouncryBall : TopFloorMagicObjectSubComponent<Top
             }
         }
 
-        var sh = shapes[_currentShape];
+        var shapeInfo = shapes[_currentShape];
 
-        if (sh.shapeType == ShapeType.Arrow)
+        if (shapeInfo.shapeType == ShapeType.Arrow)
         {
             // The arrow mesh is turned so that it points along the pivot's LookAt forward.
             shapeSkinnedMesh.transform.localRotation = Quaternion.Euler(0, 90, -90);

@@ -271,18 +271,18 @@ public class TopFloorTeaMachineHead : TopFloorMagicObjectSubComponent<TopFloorTe
 		// startRotationFromPouringTeaDelay of pour time.
 		var rotationTime = _headRotationAnimationTime - startRotationFromPouringTeaDelay;
 
-		var t = Quaternion.AngleAxis(pouringTeaRotationCurve.Evaluate(rotationTime * ROTATION_MULTIPLIER), Vector3.up);
+		var pouringRotation = Quaternion.AngleAxis(pouringTeaRotationCurve.Evaluate(rotationTime * ROTATION_MULTIPLIER), Vector3.up);
 
-		t = Quaternion.Lerp(Quaternion.identity,t , _lookAtGlassWeight);
+		pouringRotation = Quaternion.Lerp(Quaternion.identity,pouringRotation , _lookAtGlassWeight);
 		
 
 		// These rotations are applied in LateTick, on top of the local rotation that Tick sets
 		// each frame. Because Tick resets that base every frame, they do not add up over frames.
-		eyeGroupPivot.transform.rotation = eyeGroupPivot.transform.rotation * t;
+		eyeGroupPivot.transform.rotation = eyeGroupPivot.transform.rotation * pouringRotation;
 		
 		if(_lookAtGlassAnimationTime >= 0)
 		{
-			var t2 = Quaternion.identity;
+			var lookAtRotation = Quaternion.identity;
 			_lookAtGlassAnimationTime += Time.deltaTime;
 
 			// While the turn has not started, the look-at target is worked out again each frame so
@@ -303,24 +303,24 @@ public class TopFloorTeaMachineHead : TopFloorMagicObjectSubComponent<TopFloorTe
 				
 				_lookAtRot = Quaternion.LerpUnclamped(Quaternion.identity,r, headLookAtTargetCurve.Evaluate(_lookAtGlassAnimationTime));
 				
-				t2 = _lookAtRot;
+				lookAtRotation = _lookAtRot;
 			}
 
 			if(rotationTime >= 0)
 			{
 				// This is the flat version of the look-at rotation, with the pitch removed. As the
 				// stop curve plays, the head blends between it and the full look-at.
-				var originalRotation = _lookAtRot * Vector3.forward;
-				originalRotation.y = 0;
+				var flatLookDirection = _lookAtRot * Vector3.forward;
+				flatLookDirection.y = 0;
 
-				var originalRot = Quaternion.LookRotation(originalRotation, Vector3.up);
+				var originalRot = Quaternion.LookRotation(flatLookDirection, Vector3.up);
 
-				t2 = Quaternion.Lerp(originalRot, _lookAtRot, headStopLookAtTargetCurve.Evaluate(rotationTime));
+				lookAtRotation = Quaternion.Lerp(originalRot, _lookAtRot, headStopLookAtTargetCurve.Evaluate(rotationTime));
 
-				t2 = Quaternion.Lerp(Quaternion.identity, t2, _lookAtGlassWeight);
+				lookAtRotation = Quaternion.Lerp(Quaternion.identity, lookAtRotation, _lookAtGlassWeight);
 			}
 
-			eyeGroupPivot.transform.rotation = eyeGroupPivot.transform.rotation * t2;
+			eyeGroupPivot.transform.rotation = eyeGroupPivot.transform.rotation * lookAtRotation;
 		}
 
 		// The hat follows the eye group through the offset saved in Setup. Its rotation blends

@@ -179,9 +179,9 @@ public class TopFloorTeaMachineOpen : TopFloorTeaMachineSequenciableSubComponent
         {
             // Touch height is shifted by the compression allowance and normalised by _maxDistance,
             // then clamped at 0.
-            float touchPosition = Mathf.Max(0f, (GetTouchHeight(_touches[0]) - (1f - maxNormalizedCompression) * _maxDistance) / _maxDistance);
+            float normalizedTouchHeight = Mathf.Max(0f, (GetTouchHeight(_touches[0]) - (1f - maxNormalizedCompression) * _maxDistance) / _maxDistance);
             // Floor of 5% keeps a touched machine slightly open even with the finger at the base.
-            _targetDistanceY = Mathf.Max(0.05f, openCurve.Evaluate(touchPosition)) * _maxDistance;
+            _targetDistanceY = Mathf.Max(0.05f, openCurve.Evaluate(normalizedTouchHeight)) * _maxDistance;
         }
         else
         {

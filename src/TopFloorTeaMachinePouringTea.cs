@@ -268,8 +268,7 @@ public class TopFloorTeaMachinePouringTea : TopFloorTeaMachineSequenciableSubCom
                 Vector3 extraRunningMovement = _originalPosition;
                 // Radius oscillates between 1 and 1.5 every half second.
                 float distanceScale = 1f + Mathf.PingPong(Time.time * 2f, 0.5f);
-                float timeT = _walkTargetTime;
-                extraRunningMovement += new Vector3(Mathf.Cos(timeT + Mathf.Deg2Rad * angleStart), 0f, Mathf.Sin(timeT + Mathf.Deg2Rad * angleStart)) * distanceScale;
+                extraRunningMovement += new Vector3(Mathf.Cos(_walkTargetTime + Mathf.Deg2Rad * angleStart), 0f, Mathf.Sin(_walkTargetTime + Mathf.Deg2Rad * angleStart)) * distanceScale;
 
                 // Max step per frame comes straight from the curve, so the target speed ramps with
                 // walk time, not with deltaTime.

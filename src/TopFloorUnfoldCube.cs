@@ -375,33 +375,33 @@ public class TopFloorUnfoldCube : TopFloorCubePuzzleBase
 
 		for (int i = 0; i < _faces.Length; i++)
 		{
-			CubeFace face2 = _faces[i];
-			if (face == face2 || face2.isDropped)
+			CubeFace otherFace = _faces[i];
+			if (face == otherFace || otherFace.isDropped)
 			{
 				continue;
 			}
 
-			Vector3 pos = face2.transform.position;
+			Vector3 pos = otherFace.transform.position;
 			pos.y = position.y;
 			if ((pos - posN1).sqrMagnitude < 0.02f)
 			{
-				offsetPositive1 = face2;
+				offsetPositive1 = otherFace;
 			}
 			else if ((pos - posP1).sqrMagnitude < 0.02f)
 			{
-				offsetPositive2 = face2;
+				offsetPositive2 = otherFace;
 			}
 			else if ((pos - posZ).sqrMagnitude < 0.02f)
 			{
-				offsetZero = face2;
+				offsetZero = otherFace;
 			}
 			else if ((pos - posP2).sqrMagnitude < 0.02f)
 			{
-				offsetNegative1 = face2;
+				offsetNegative1 = otherFace;
 			}
 			else if ((pos - posN2).sqrMagnitude < 0.02f)
 			{
-				offsetNegative2 = face2;
+				offsetNegative2 = otherFace;
 			}
 		}
 
@@ -423,7 +423,7 @@ public class TopFloorUnfoldCube : TopFloorCubePuzzleBase
 
 			// Use plane or direction where properly
 			Vector3 center = graphicsPivot.position;
-			float mid = _movementPivot.y;
+			float pivotHeight = _movementPivot.y;
 
 			center.y = _floorLevel;
 			float mul = 1f;
@@ -462,7 +462,7 @@ public class TopFloorUnfoldCube : TopFloorCubePuzzleBase
 				}
 				_movementAxis.Normalize();
 
-				if (_touchStartPosition.y > mid)
+				if (_touchStartPosition.y > pivotHeight)
 				{
 					_movementAxis = new Vector3(_movementAxis.z * mul, 0f, -_movementAxis.x * mul);
 					if (direction == Direction.LeftUp)
@@ -667,13 +667,13 @@ public class TopFloorUnfoldCube : TopFloorCubePuzzleBase
 			// Apply range and fade
 			Vector3 newPosition = _position + _velocity * deltaTime;
 
-			Vector3 diff2 = newPosition - targetPosition;
+			Vector3 offsetFromTarget = newPosition - targetPosition;
 
 			float maxDistance = Mathf.Lerp(0.25f, 0.1f, layerScalar);
 			float fade = Mathf.Lerp(0.2f, 0.1f, layerScalar);
 			// Soft clamp keeps the lagging cube within maxDistance of its target, tighter for
 			// deeper levels.
-			newPosition = targetPosition + diff2.normalized * Utils.SoftClampPositional(diff2.magnitude, new Vector2(-42f, maxDistance), fade);
+			newPosition = targetPosition + offsetFromTarget.normalized * Utils.SoftClampPositional(offsetFromTarget.magnitude, new Vector2(-42f, maxDistance), fade);
 			// Uses the unclamped frame time, so velocity reflects the clamped movement actually
 			// made.
 			_velocity = (newPosition - _position) / Time.deltaTime;
