@@ -23,12 +23,11 @@ public class AchievementFruitVisuals : MonoBehaviour
 				// The group spins about its local forward axis at orbitSpeed degrees per second,
 				// so the rate does not depend on frame rate.
 				orbitGroup.Rotate(Vector3.forward * (Time.deltaTime * orbitSpeed));
-				Transform[] array = orbitObjects;
-				foreach (Transform transform in array)
+				foreach (Transform orbitObject in orbitObjects)
 				{
 						// Resetting each orbiting object to this object's rotation cancels the
 						// spin the group gives it, so the objects circle without turning.
-						transform.rotation = base.transform.rotation;
+						orbitObject.rotation = base.transform.rotation;
 				}
 				// This rotation is not scaled by deltaTime, so the ring turns by a fixed amount
 				// per frame and spins faster at higher frame rates.

@@ -55,11 +55,11 @@ public class DoorSqueaking : SingleBehaviour<DoorSqueaking>
 			_previousVelocity = 0f;
 		}
 		_smoothVelocity = Mathf.Lerp(_smoothVelocity, _currentVelocity, 12f * Time.deltaTime);
-		float time = volumeMultiplierOverOpenT.Evaluate(_doorOpenAmount);
+		float volumeMultiplier = volumeMultiplierOverOpenT.Evaluate(_doorOpenAmount);
 		// Positive velocity drives only the open source and negative only the close one; the other
 		// computes below zero.
-		_doorSqeakingOpenSource.volume = Mathf.Min(_smoothVelocity * velocityVolume, maxVolume) * time;
-		_doorSqeakingCloseSource.volume = Mathf.Min((0f - _smoothVelocity) * velocityVolume, maxVolume) * time;
+		_doorSqeakingOpenSource.volume = Mathf.Min(_smoothVelocity * velocityVolume, maxVolume) * volumeMultiplier;
+		_doorSqeakingCloseSource.volume = Mathf.Min((0f - _smoothVelocity) * velocityVolume, maxVolume) * volumeMultiplier;
 		_previousVelocity = _currentVelocity;
 	}
 
@@ -78,7 +78,7 @@ public class DoorSqueaking : SingleBehaviour<DoorSqueaking>
 	/// </summary>
 	public void SqueakUpdate(float velocity, float doorOpenAmount)
 	{
-		float num = Mathf.Clamp01((doorOpenAmount - doorOpenAmountRemap.x) / (doorOpenAmountRemap.y - doorOpenAmountRemap.x));
+		float remappedOpenAmount = Mathf.Clamp01((doorOpenAmount - doorOpenAmountRemap.x) / (doorOpenAmountRemap.y - doorOpenAmountRemap.x));
 		if (velocity > 0f)
 		{
 			// On reversal the smoothing jumps straight to the new velocity instead of lerping
@@ -89,13 +89,13 @@ public class DoorSqueaking : SingleBehaviour<DoorSqueaking>
 			}
 			if (!_doorSqeakingOpenSource.isPlaying)
 			{
-				float num2 = UnityEngine.Random.Range(randomPitch.x, randomPitch.y);
-				_doorSqeakingOpenSource.pitch = num2;
+				float pitch = UnityEngine.Random.Range(randomPitch.x, randomPitch.y);
+				_doorSqeakingOpenSource.pitch = pitch;
 				_doorSqeakingOpenSource.Play();
 				// Starts the clip part-way in, matching how far the door is open; capped at 90% so
 				// some clip remains.
-				float num3 = Mathf.Clamp(num * num2, 0f, 0.9f);
-				_doorSqeakingOpenSource.time = _doorSqeakingOpenSource.clip.length * num3;
+				float startFraction = Mathf.Clamp(remappedOpenAmount * pitch, 0f, 0.9f);
+				_doorSqeakingOpenSource.time = _doorSqeakingOpenSource.clip.length * startFraction;
 			}
 			if (_doorSqeakingCloseSource.isPlaying)
 			{
@@ -110,13 +110,13 @@ public class DoorSqueaking : SingleBehaviour<DoorSqueaking>
 			}
 			if (!_doorSqeakingCloseSource.isPlaying)
 			{
-				float num4 = UnityEngine.Random.Range(randomPitch.x, randomPitch.y);
-				_doorSqeakingCloseSource.pitch = num4;
+				float pitch = UnityEngine.Random.Range(randomPitch.x, randomPitch.y);
+				_doorSqeakingCloseSource.pitch = pitch;
 				_doorSqeakingCloseSource.Play();
 				// Closing uses the inverse position, so a nearly closed door starts near the clip
 				// start.
-				float num5 = Mathf.Clamp((1f - num) * num4, 0f, 0.9f);
-				_doorSqeakingCloseSource.time = _doorSqeakingCloseSource.clip.length * num5;
+				float startFraction = Mathf.Clamp((1f - remappedOpenAmount) * pitch, 0f, 0.9f);
+				_doorSqeakingCloseSource.time = _doorSqeakingCloseSource.clip.length * startFraction;
 			}
 			if (_doorSqeakingOpenSource.isPlaying)
 			{
@@ -124,6 +124,6 @@ public class DoorSqueaking : SingleBehaviour<DoorSqueaking>
 			}
 		}
 		_currentVelocity = velocity;
-		_doorOpenAmount = num;
+		_doorOpenAmount = remappedOpenAmount;
 	}
 }

@@ -70,8 +70,8 @@ public class EntranceDoorLobby : Door
 				base.Tick();
 				// The secondary door follows the same curve as the main one, scaled to its own
 				// smaller angle.
-				float num = openingCurve.Evaluate(_smoothedOpenT) * secondaryMaxOpenAngle;
-				secondaryHingeTransform.localRotation = _secondaryHingeInitRot * Quaternion.AngleAxis(num, secondaryHingeAxis);
+				float secondaryOpenAngle = openingCurve.Evaluate(_smoothedOpenT) * secondaryMaxOpenAngle;
+				secondaryHingeTransform.localRotation = _secondaryHingeInitRot * Quaternion.AngleAxis(secondaryOpenAngle, secondaryHingeAxis);
 				if (SingleBehaviour<LevelManager>.Instance.IsPreparingToLoadLevel())
 				{
 						// While loading, both maximum angles keep growing (30 and 20 degrees per

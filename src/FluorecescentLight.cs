@@ -18,12 +18,12 @@ public class FluorecescentLight : MasterBehaviour
 
     public override void Tick()
     {
-        Quaternion temp = Quaternion.identity;
+        Quaternion combinedRotation = Quaternion.identity;
         for (int i = 0; i < rotationInteractibles.Length; i++)
         {
             // Quaternion products depend on order, so the array order changes the result.
-            temp *= rotationInteractibles[i].GetCurrentAppliedRotation();
+            combinedRotation *= rotationInteractibles[i].GetCurrentAppliedRotation();
         }
-        rotationTransform.localRotation = _initRotation * temp;
+        rotationTransform.localRotation = _initRotation * combinedRotation;
     }
 }

@@ -26,25 +26,25 @@ public class IntroController : MonoBehaviour
 	/// </summary>
 	private void Start()
 	{
-		string text;
+		string clipName;
 		if (Screen.height >= 1080 && Screen.width >= 1920)
 		{
-			text = "Mystery_Intro_HD.mp4";
+			clipName = "Mystery_Intro_HD.mp4";
 		}
 		else if (Screen.height >= 845 && Screen.width >= 1280)
 		{
-			text = "Mystery_Intro_High.mp4";
+			clipName = "Mystery_Intro_High.mp4";
 		}
 		else if (Screen.height >= 580 && Screen.width >= 960)
 		{
-			text = "Mystery_Intro_Med.mp4";
+			clipName = "Mystery_Intro_Med.mp4";
 		}
 		else
 		{
-			text = "Mystery_Intro_Low.mp4";
+			clipName = "Mystery_Intro_Low.mp4";
 		}
 		_waitingForVideo = false;
-		StartCoroutine(PlayMovie(text));
+		StartCoroutine(PlayMovie(clipName));
 	}
 
 	private IEnumerator PlayMovie(string clipName)

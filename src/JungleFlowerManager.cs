@@ -88,8 +88,8 @@ public class JungleFlowerManager : MasterBehaviour
 
         // Assumes every flower collider is a SphereCollider.
         SphereCollider sphereCollider = col as SphereCollider;
-        Vector3 localPosition = jungleFlowerTouchIndex.jungleFlower.transform.TransformPoint(sphereCollider.center);
-        particlesOnTouch.transform.position = localPosition;
+        Vector3 worldPosition = jungleFlowerTouchIndex.jungleFlower.transform.TransformPoint(sphereCollider.center);
+        particlesOnTouch.transform.position = worldPosition;
 
         particlesOnTouch.Play();
         // The transposed index must stay inside soundEffectsOnTouch.
@@ -124,11 +124,11 @@ public class JungleFlowerManager : MasterBehaviour
     {
         for (int i = 0; i < jungleFlowers.Length; i++)
         {
-            JungleFlowerTouchIndex jungleFlower = jungleFlowers[i].GetColliderIndexOnTouch(touch);
+            JungleFlowerTouchIndex flowerTouchIndex = jungleFlowers[i].GetColliderIndexOnTouch(touch);
 
-            if (jungleFlower != null)
+            if (flowerTouchIndex != null)
             {
-                return jungleFlower;
+                return flowerTouchIndex;
             }
         }
 

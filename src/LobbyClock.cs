@@ -66,49 +66,46 @@ public class LobbyClock : MonoBehaviour
 
 		private void Update()
 		{
-				float f = Mathf.Sin(Time.time * pendantSpeed);
-				Quaternion localRotation = Quaternion.Euler(0f, 0f, swingCurve.Evaluate(f) * pendantSwingAmount);
-				pendant.localRotation = localRotation;
+				float swing = Mathf.Sin(Time.time * pendantSpeed);
+				pendant.localRotation = Quaternion.Euler(0f, 0f, swingCurve.Evaluate(swing) * pendantSwingAmount);
 				TimeSpan timeOfDay = DateTime.Now.TimeOfDay;
-				Transform[] array = hoursPointers;
-				foreach (Transform transform in array)
+				foreach (Transform hourPointer in hoursPointers)
 				{
 						// Hour hand: 30 degrees per hour; 3:30 gives 3.5 × 30 = 105 degrees.
-						transform.localRotation = Quaternion.Euler(0f, 0f, (float)timeOfDay.TotalHours * 30f);
+						hourPointer.localRotation = Quaternion.Euler(0f, 0f, (float)timeOfDay.TotalHours * hoursToDegrees);
 				}
-				Transform[] array2 = minutesPointers;
-				foreach (Transform transform2 in array2)
+				foreach (Transform minutePointer in minutesPointers)
 				{
 						// Minute hand: 6 degrees per minute of the whole day; 90 minutes gives
 						// 540, which is the same as 180 degrees.
-						transform2.localRotation = Quaternion.Euler(0f, 0f, (float)timeOfDay.TotalMinutes * 6f);
+						minutePointer.localRotation = Quaternion.Euler(0f, 0f, (float)timeOfDay.TotalMinutes * minutesToDegrees);
 				}
 				if (!SingleBehaviour<LevelManager>.Instance.IsTransitioning())
 				{
 						// Ticking is halved while bells are pending.
-						float num = _tickTockVolume * ((_pendingBells <= 0) ? 1f : 0.5f);
+						float tickVolume = _tickTockVolume * ((_pendingBells <= 0) ? 1f : 0.5f);
 						// Tick and tock sound at the opposite ends of the swing, alternating
 						// through _isTick.
-						if (_isTick && f < -0.95f)
+						if (_isTick && swing < -0.95f)
 						{
-								AudioManager.PlayEffect(AudioHub.lobby.clockTick, pendant.position, num, 1f);
+								AudioManager.PlayEffect(AudioHub.lobby.clockTick, pendant.position, tickVolume, 1f);
 								_isTick = false;
 						}
-						else if (!_isTick && f > 0.95f)
+						else if (!_isTick && swing > 0.95f)
 						{
-								AudioManager.PlayEffect(AudioHub.lobby.clockTock, pendant.position, num, 1f);
+								AudioManager.PlayEffect(AudioHub.lobby.clockTock, pendant.position, tickVolume, 1f);
 								_isTick = true;
 						}
-						int num2 = Mathf.FloorToInt((float)timeOfDay.TotalHours);
-						int num3 = Mathf.FloorToInt(timeOfDay.Minutes);
-						bool flag = false;
+						int hour = Mathf.FloorToInt((float)timeOfDay.TotalHours);
+						int minute = Mathf.FloorToInt(timeOfDay.Minutes);
+						bool forceRing = false;
 						// Rings only on the frame the hour changes; the minute check stops it
-						// firing on a later mismatch. flag is always false.
-						if (flag || (num2 != _previousFrameHour && num3 == 0))
+						// firing on a later mismatch. forceRing is always false.
+						if (forceRing || (hour != _previousFrameHour && minute == 0))
 						{
 								// 12-hour bell count: 13:00 gives 1, and midnight and noon give
 								// 12.
-								_pendingBells = num2 % 12;
+								_pendingBells = hour % 12;
 								if (_pendingBells == 0)
 								{
 										_pendingBells = 12;
@@ -120,7 +117,7 @@ public class LobbyClock : MonoBehaviour
 								bellAnimation.Play(_windUpAnimation);
 								SetInteractableEnabled(true);
 						}
-						_previousFrameHour = num2;
+						_previousFrameHour = hour;
 						// _pendingBells ends at -1 after the last decrement, which stops this
 						// block until the next hour.
 						if (_pendingBells >= 0)
@@ -154,11 +151,11 @@ public class LobbyClock : MonoBehaviour
 										else
 										{
 												// Bells are quieter (0.42) when the clock is closed.
-												float num4 = (!interactible.enabled) ? 0.42f : 1f;
+												float bellVolumeFactor = (!interactible.enabled) ? 0.42f : 1f;
 												// Pitch moves toward the next note with the hour's
 												// total, e.g. 6 bells sits halfway.
-												float pitch = Mathf.Lerp(Utils.ComputeNotePitch(0), Utils.ComputeNotePitch(1), (float)_totalBells / 12f);
-												AudioManager.PlayEffect(AudioHub.lobby.clockOneBell, pendant.position, Mathf.Clamp01(_tickTockVolume + 0.2f) * num4, pitch);
+												float pitch = Mathf.Lerp(Utils.ComputeNotePitch(0), Utils.ComputeNotePitch(1), _totalBells / 12f);
+												AudioManager.PlayEffect(AudioHub.lobby.clockOneBell, pendant.position, Mathf.Clamp01(_tickTockVolume + 0.2f) * bellVolumeFactor, pitch);
 												_pendingBellsTimer = 1f;
 												// The first bell plays without the ring animation; a
 												// single bell waits 3 s before closing.

@@ -401,13 +401,13 @@ public class SimpleLurker : MasterBehaviour
         /// The argument is a duration in seconds, not a speed: larger values make the run wiggle
         /// slower.
         /// </summary>
-        public void InitAntenna(float runSpeed)
+        public void InitAntenna(float runDuration)
         {
             _initAntennaScale = antennaTransform.localScale;
             _initAntennaRot = antennaTransform.localRotation;
             _antennaMovementCurve = SingleBehaviour<SimpleLurkerManager>.Instance.GetAntennaCurve();
             _antennaRunCurve = SingleBehaviour<SimpleLurkerManager>.Instance.GetRunCycleCurve();
-            _runTime = runSpeed;
+            _runTime = runDuration;
             _antennaState = AntennaState.IdleShowing;
         }
 

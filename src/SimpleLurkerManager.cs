@@ -88,12 +88,12 @@ public class SimpleLurkerManager : SingleBehaviour<SimpleLurkerManager>
                 Vector3 worldPos = simpleLurker.GetTransformPosition();
                 // Zero border means any lurker on screen and in front of the camera can be hidden
                 // by a tap.
-                bool shouldDoSomething = IsWithinPlayerViewWorldPos(worldPos, 0f);
-                if (shouldDoSomething)
+                bool isInView = IsWithinPlayerViewWorldPos(worldPos, 0f);
+                if (isInView)
                 {
                     // Both points are in viewport units, so 0.2 means a fifth of the screen width
                     // or height regardless of resolution.
-                    Vector2 screenSpaceViewport = _mainCam.ScreenToViewportPoint((Vector3)press.Position);
+                    Vector2 screenSpaceViewport = _mainCam.ScreenToViewportPoint(press.Position);
                     Vector2 lurkerViewport = _mainCam.WorldToViewportPoint(worldPos);
                     
                     if (Vector2.Distance(screenSpaceViewport, lurkerViewport) < touchDistanceToHideLurker)

@@ -169,12 +169,12 @@ public class SimplePlayInteractible : SimpleAnimationInteractible
 		float volumeMod = 0f;
 
 		if (alterWithDepth) {
-			float yAxisObject = transform.position.z;
-			float yAxisFinalTarget = playerTransform.position.z;
+			float objectZ = transform.position.z;
+			float playerZ = playerTransform.position.z;
 
 			// Maps the object's z from originalMinZDepth to the camera's z onto 0..1, and adds the
 			// result on top of BaseVolume.
-			float depthAlterPercent = Utils.Remap (yAxisObject, originalMinZDepth, yAxisFinalTarget, 0f, 1f);
+			float depthAlterPercent = Utils.Remap (objectZ, originalMinZDepth, playerZ, 0f, 1f);
 
 			volumeMod = depthAlterPercent;
 		} else {
