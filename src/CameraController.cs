@@ -76,7 +76,7 @@ public class CameraController : MasterBehaviour
     /// </summary>
     protected virtual IEnumerator DoScreenShake(float duration = 5f, float intensity = 120f, float radius = 0.5f)
     {
-        float time = duration;
+        float totalDuration = duration;
         float angle = UnityEngine.Random.Range(0f, 360f);
         Vector3 offset = Vector3.zero;
         _doingScreenShake = true;
@@ -86,7 +86,7 @@ public class CameraController : MasterBehaviour
             angle += intensity + UnityEngine.Random.Range(-intensity, intensity);
             // The radius shrinks linearly to 0 over the duration. With a 2 s shake and 1 s left,
             // it is half radius. Mathf.Lerp clamps, so it never goes negative.
-            float finalRadius = (Mathf.Lerp(0f, 1f, duration / time) * radius);
+            float finalRadius = (Mathf.Lerp(0f, 1f, duration / totalDuration) * radius);
             // 0.017453292 is pi / 180, converting degrees to radians.
             offset.x = Mathf.Sin(angle * 0.017453292f) * finalRadius;
             offset.y = Mathf.Cos(angle * 0.017453292f) * finalRadius;

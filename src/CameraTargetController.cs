@@ -86,10 +86,10 @@ public class CameraTargetController : CameraController
             // 0 or 1 and at least two targets.
             _previousTargetIndex = 1 - _currentTargetIndex;
             _activeCameraTarget.time = startPanningTimeCurve.Evaluate(0f);
-            Vector3 targetPosition = targets[this._currentTargetIndex].targetPosition;
-            Vector3 targetPosition2 = targets[this._previousTargetIndex].targetPosition;
+            Vector3 currentTargetPosition = targets[this._currentTargetIndex].targetPosition;
+            Vector3 previousTargetPosition = targets[this._previousTargetIndex].targetPosition;
             // Places the camera at the start of the opening pan at once.
-            _activeCameraTarget.transform.position = (Vector3.Lerp(targetPosition2, targetPosition, _activeCameraTarget.time));
+            _activeCameraTarget.transform.position = (Vector3.Lerp(previousTargetPosition, currentTargetPosition, _activeCameraTarget.time));
         }
     }
 
@@ -159,12 +159,12 @@ public class CameraTargetController : CameraController
         }
         // Drag distance as a fraction of the screen along the drag axis. With width 1000, a drag
         // from 200 to 400 gives 0.2, or -0.2 when inverted.
-        float num = (touch.Position[_cameraDirectionIndex] - _touchInitPosX) / limit;
-        float num2 = num * cameraDragCurve.Evaluate(Mathf.Clamp01(Mathf.Abs(num)));
+        float dragFraction = (touch.Position[_cameraDirectionIndex] - _touchInitPosX) / limit;
+        float dragOffset = dragFraction * cameraDragCurve.Evaluate(Mathf.Clamp01(Mathf.Abs(dragFraction)));
         // Last frame's movement only, positive when the finger moves toward lower coordinates.
         // This is the flick measure.
         _touchMagnitudeX = (touch.PrevPosition[_cameraDirectionIndex] - touch.Position[_cameraDirectionIndex]) / limit;
-        _cameraOffsetX = num2;
+        _cameraOffsetX = dragOffset;
     }
 
     private void TouchEnd(STTouch touch)
@@ -310,16 +310,16 @@ public class CameraTargetController : CameraController
 
         int currentTargetIndex = _currentTargetIndex;
         int previousTargetIndex = _previousTargetIndex;
-        Vector3 targetPosition3 = targets[currentTargetIndex].targetPosition;
-        Vector3 targetPosition4 = targets[previousTargetIndex].targetPosition;
-        Quaternion targetRotation = targets[currentTargetIndex].targetRotation;
-        Quaternion targetRotation2 = targets[previousTargetIndex].targetRotation;
-        float fieldOfView = targets[currentTargetIndex].fieldOfView;
-        float num = targets[previousTargetIndex].fieldOfView;
+        Vector3 toPosition = targets[currentTargetIndex].targetPosition;
+        Vector3 fromPosition = targets[previousTargetIndex].targetPosition;
+        Quaternion toRotation = targets[currentTargetIndex].targetRotation;
+        Quaternion fromRotation = targets[previousTargetIndex].targetRotation;
+        float toFieldOfView = targets[currentTargetIndex].fieldOfView;
+        float fromFieldOfView = targets[previousTargetIndex].fieldOfView;
         // A positive previousStartingFOV overrides the FOV the opening pan starts from; -1 turns
         // this off.
         if (doStartPanning && previousStartingFOV > 0) {
-            num = previousStartingFOV;
+            fromFieldOfView = previousStartingFOV;
         }
 
         float time = _activeCameraTarget.time;
@@ -327,15 +327,15 @@ public class CameraTargetController : CameraController
         float t2 = cameraFovCurve.Evaluate(time);
 
         // Unclamped, so curve values outside 0..1 overshoot past the targets.
-        Vector3 a = Vector3.LerpUnclamped(targetPosition4, targetPosition3, t);
-        a[(int)cameraDirection] += _cameraOffsetX;
+        Vector3 lerpedPosition = Vector3.LerpUnclamped(fromPosition, toPosition, t);
+        lerpedPosition[(int)cameraDirection] += _cameraOffsetX;
 
         // The camera chases the point at 10 * deltaTime per frame. At deltaTime 0.1 or more, Lerp
         // clamps and it snaps.
-        Vector3 b = Vector3.Lerp(_activeCameraTarget.transform.position, a, 10f * Time.deltaTime);
-        _activeCameraTarget.transform.position = b + _screenShakeOffset * Time.deltaTime;
+        Vector3 smoothedPosition = Vector3.Lerp(_activeCameraTarget.transform.position, lerpedPosition, 10f * Time.deltaTime);
+        _activeCameraTarget.transform.position = smoothedPosition + _screenShakeOffset * Time.deltaTime;
         // Stores the smoothed point without shake, so the base DoScreenShake offsets around it.
-        _activeCameraTarget.targetPosition = b;
+        _activeCameraTarget.targetPosition = smoothedPosition;
 
         // Screen shake
         const float recoverSpeed = 1f;
@@ -349,13 +349,13 @@ public class CameraTargetController : CameraController
         _screenShakeOffset += target * (strength * timeStep);
         _screenShakeOffset -= _screenShakeOffset * Mathf.Min(1, Time.deltaTime * recoverSpeed);
 
-        Quaternion rotation = Quaternion.LerpUnclamped(targetRotation2, targetRotation, t);
+        Quaternion rotation = Quaternion.LerpUnclamped(fromRotation, toRotation, t);
         _activeCameraTarget.transform.rotation = Quaternion.SlerpUnclamped(_activeCameraTarget.transform.rotation, rotation, 10f * Time.deltaTime);
             
-        float num5 = Mathf.Lerp(num, fieldOfView, t2);
+        float targetFieldOfView = Mathf.Lerp(fromFieldOfView, toFieldOfView, t2);
         if (mainCamera != null)
         {
-            mainCamera.fieldOfView = (mainCamera.fieldOfView = Mathf.Lerp(mainCamera.fieldOfView, num5, 10f * Time.deltaTime));
+            mainCamera.fieldOfView = (mainCamera.fieldOfView = Mathf.Lerp(mainCamera.fieldOfView, targetFieldOfView, 10f * Time.deltaTime));
         }
         if (_isDoingTutorialPan)
         {

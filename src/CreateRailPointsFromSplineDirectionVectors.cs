@@ -31,9 +31,9 @@ public class CreateRailPointsFromSplineDirectionVectors : MonoBehaviour
 
 	RailCameraPoint CreateRailCameraPoint()
 	{
-		var obj = new GameObject();
-		obj.transform.parent = transform;
+		var pointObject = new GameObject();
+		pointObject.transform.parent = transform;
 
-		return( obj.AddComponent<RailCameraPoint>() );
+		return( pointObject.AddComponent<RailCameraPoint>() );
 	}
 }

@@ -38,10 +38,10 @@ public class LevelLoaderCollider : MasterBehaviour
 		{
 			for (int i = 0; i < touches.Count; i++)
 			{
-				STTouch sTTouch = touches[i];
-				if (!sTTouch.Used && sTTouch.State == STTouchState.Press && IsInterestedInTouch(sTTouch))
+				STTouch touch = touches[i];
+				if (!touch.Used && touch.State == STTouchState.Press && IsInterestedInTouch(touch))
 				{
-					OnTouchStart(sTTouch);
+					OnTouchStart(touch);
 				}
 			}
 		}
@@ -68,11 +68,11 @@ public class LevelLoaderCollider : MasterBehaviour
 		{
 			return;
 		}
-		Vector2 a = new Vector2(_touch.Position.x / (float)Screen.width, _touch.Position.y / (float)Screen.height);
-		Vector2 b = new Vector2(_initTouchPosition.x / (float)Screen.width, _initTouchPosition.y / (float)Screen.height);
+		Vector2 normalizedPosition = new Vector2(_touch.Position.x / Screen.width, _touch.Position.y / Screen.height);
+		Vector2 normalizedStartPosition = new Vector2(_initTouchPosition.x / Screen.width, _initTouchPosition.y / Screen.height);
 		// Moving more than 5% of the screen hands the touch to character movement, so drags still
 		// walk.
-		if (!(Vector2.Distance(a, b) <= 0.05f))
+		if (!(Vector2.Distance(normalizedPosition, normalizedStartPosition) <= 0.05f))
 		{
 			RootBehaviour<Game>.Instance.character.movement.StartTouchFromElsewhere(touch);
 			_touch = null;

@@ -156,16 +156,16 @@ public class LevelManager : SingleBehaviour<LevelManager>
 		}
 		ProcessAndroidBackButton();
 		// Delta is capped at 1/30 s so a long frame cannot skip most of the fade.
-		float num = Mathf.Min(Time.deltaTime, 1f / 30f);
+		float deltaTime = Mathf.Min(Time.deltaTime, 1f / 30f);
 		if (_framesToWaitAtStartOfLoad > 0)
 		{
 			_framesToWaitAtStartOfLoad--;
-			num = 0f;
+			deltaTime = 0f;
 		}
 		if (_levelToLoadAfterTransition != null)
 		{
 			// Fade to opaque; with transitionTime 0.4 and 60 fps this takes about 24 frames.
-			_currentTransitionAlpha += num / _transitionTime;
+			_currentTransitionAlpha += deltaTime / _transitionTime;
 			if (_currentTransitionAlpha >= 1f)
 			{
 				LoadLevelAsync(_levelToLoadAfterTransition);
@@ -185,7 +185,7 @@ public class LevelManager : SingleBehaviour<LevelManager>
 			{
 				SimplyTouch.Instance.Reactivate();
 			}
-			_currentTransitionAlpha -= num / _transitionTime;
+			_currentTransitionAlpha -= deltaTime / _transitionTime;
 			if (_currentTransitionAlpha < 0f)
 			{
 				if (MusicPlayer.Instance != null)

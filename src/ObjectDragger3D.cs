@@ -23,8 +23,8 @@ public class ObjectDragger3D : ObjectDragger
 		_joint.spring = 100f;
 		_joint.damper = 0.8f;
 		
-		Rigidbody rb2d = _go.GetComponent<Rigidbody>();
-		rb2d.isKinematic = true;
+		Rigidbody rb = _go.GetComponent<Rigidbody>();
+		rb.isKinematic = true;
 		_joint.autoConfigureConnectedAnchor = true;
 	}
 

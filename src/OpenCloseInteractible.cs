@@ -146,11 +146,11 @@ public class OpenCloseInteractible : MasterBehaviour {
 
 			// Drag distances are fractions of screen height and width, so thresholds stay
 			// resolution independent.
-			float dragDiffNormalized = Mathf.Abs((_initTouchPosition.y - _touch.Position.y) / Screen.height);
-			float dragDiffNormalized2 = Mathf.Abs((_initTouchPosition.x - _touch.Position.x) / Screen.width);
+			float verticalDragNormalized = Mathf.Abs((_initTouchPosition.y - _touch.Position.y) / Screen.height);
+			float horizontalDragNormalized = Mathf.Abs((_initTouchPosition.x - _touch.Position.x) / Screen.width);
 
 			// Becomes a drag after 5% of screen height vertically.
-			if(Mathf.Abs(dragDiffNormalized) > 0.05f && canBeDragged) {
+			if(Mathf.Abs(verticalDragNormalized) > 0.05f && canBeDragged) {
 				_playerDragging = true;
 			}
 
@@ -166,22 +166,22 @@ public class OpenCloseInteractible : MasterBehaviour {
 				_smoothedDragOpenT = _dragOpenT;
 			}
 
-			bool dragEdge = (_playerDragging && _currentOpenT <= _dragMinMax.x);
-			bool dragEdge2 = (_playerDragging && _currentOpenT >= _dragMinMax.y);
+			bool atMinEdge = (_playerDragging && _currentOpenT <= _dragMinMax.x);
+			bool atMaxEdge = (_playerDragging && _currentOpenT >= _dragMinMax.y);
 			
-			bool dragOnEdges = dragEdge || dragEdge2;
+			bool dragOnEdges = atMinEdge || atMaxEdge;
 
 			// Releases the touch to movement on a sideways swipe of 5% before dragging, 12% while
 			// dragging, or further vertical pulling past a drag limit.
 			if(
-				(!_playerDragging && dragDiffNormalized2 > 0.05f)
-				||  ((_playerDragging && dragDiffNormalized2 > 0.12f 
-				||  (_playerDragging && (dragDiffNormalized > 0.1f && dragOnEdges))))
+				(!_playerDragging && horizontalDragNormalized > 0.05f)
+				||  ((_playerDragging && horizontalDragNormalized > 0.12f 
+				||  (_playerDragging && (verticalDragNormalized > 0.1f && dragOnEdges))))
 			) {
 				// Pulling past a limit commits that state.
-				if(dragEdge2) {
+				if(atMaxEdge) {
 					_playerWantsOpen = true;
-				} else if(dragEdge) {
+				} else if(atMinEdge) {
 					_playerWantsOpen = false;
 				}
 

@@ -115,7 +115,7 @@ public class Rail : MonoBehaviour
         {
             // The fallback of -1 means t lies in the last segment or is negative, and the last
             // segment's factor is used below.
-            float d = _segmentDistances.Length == 0 ? 1f : -1f;
+            float segmentSpeedFactor = _segmentDistances.Length == 0 ? 1f : -1f;
             for (int i = 0; i < _segmentNodeTimes.Length; i++)
             {
                 float nodeTime = _segmentNodeTimes[i];
@@ -124,16 +124,16 @@ public class Rail : MonoBehaviour
                     // The first node start past t ends t's segment, so the previous node's factor
                     // applies. The t >= 0 check keeps i at or above 1, because node 0 starts at
                     // time 0.
-                    d = _segmentDistances[i - 1];
+                    segmentSpeedFactor = _segmentDistances[i - 1];
                     break;
                 }
             }
-            if (d == -1f)
+            if (segmentSpeedFactor == -1f)
             {
-                d = _segmentDistances[_segmentDistances.Length - 1];
+                segmentSpeedFactor = _segmentDistances[_segmentDistances.Length - 1];
             }
 
-            t += Time.deltaTime * Vector2.Dot(movement, movementMultiplier) * d;
+            t += Time.deltaTime * Vector2.Dot(movement, movementMultiplier) * segmentSpeedFactor;
 
             if (!_spline.Loop)
             {
@@ -190,17 +190,17 @@ public class Rail : MonoBehaviour
                 railMovementInfo.transitionMovementMultiplier = connectionPoint.movementMultiplier;
 
                 Quaternion rotation = railMovementInfo.rail.GetRotation(railMovementInfo.time);
-                Matrix4x4 m = Matrix4x4.TRS(railMovementInfo.rail.GetPosition(railMovementInfo.time), rotation, Vector3.one);
+                Matrix4x4 railFrame = Matrix4x4.TRS(railMovementInfo.rail.GetPosition(railMovementInfo.time), rotation, Vector3.one);
 
-                Vector3 p = nextRail.rail.GetPosition(nextRail.time);
+                Vector3 nextRailPosition = nextRail.rail.GetPosition(nextRail.time);
 
                 // This gives the next rail's position in the local frame of the current rail, so
                 // the signs of x and z show which side it lies on.
-                Vector3 v = m.inverse.MultiplyPoint3x4(p);
+                Vector3 nextRailLocalPosition = railFrame.inverse.MultiplyPoint3x4(nextRailPosition);
 
                 // The movement axis is flipped so that swiping toward the next rail always makes
                 // transitionTime grow.
-                Vector2 flipMultiplier = new Vector2(-Mathf.Sign(v.x), Mathf.Sign(v.z));
+                Vector2 flipMultiplier = new Vector2(-Mathf.Sign(nextRailLocalPosition.x), Mathf.Sign(nextRailLocalPosition.z));
 
                 railMovementInfo.transitionMovementMultiplier = Vector2.Scale(connectionPoint.movementMultiplier, flipMultiplier);
             }
@@ -260,15 +260,15 @@ public class Rail : MonoBehaviour
 
     private SplinePositionTime GetClosestPositionAndTimeFromMovement(RailMovementInfo railMovementInfo, Vector2 movement, Vector3 forward)
     {
-        Quaternion Q = Quaternion.LookRotation(forward, Vector3.up);
+        Quaternion lookRotation = Quaternion.LookRotation(forward, Vector3.up);
 
         // Depth follows horizontal swipe, negated when the corridor progresses toward negative x.
         float xMovement = (railMovementInfo.railProgressionIsHorizontalPositive ? movement.x : -movement.x);
 
-        Vector3 p3d = new Vector3(movement.x, movement.y, xMovement);
-        Vector3 v = Q * p3d;
+        Vector3 movementOffset = new Vector3(movement.x, movement.y, xMovement);
+        Vector3 worldOffset = lookRotation * movementOffset;
 
-        SplinePositionTime result = _spline.ClosestSplinePositionAndTime(railMovementInfo.position + v);
+        SplinePositionTime result = _spline.ClosestSplinePositionAndTime(railMovementInfo.position + worldOffset);
 
         return result;
     }

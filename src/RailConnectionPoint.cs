@@ -56,8 +56,8 @@ public class RailConnectionPoint : MonoBehaviour
 		if(connections.Length == 0)
 			return;
 
-		Rail example = connections[0].rail;
-		movementMultiplier = example.railDirection == RailDirection.Horizontal ? Vector2.right : Vector2.down;
+		Rail firstRail = connections[0].rail;
+		movementMultiplier = firstRail.railDirection == RailDirection.Horizontal ? Vector2.right : Vector2.down;
 
 		float totalDistance = 0f;
 		Vector3 lastConnectionPosition = Vector3.zero;

@@ -85,15 +85,15 @@ public class Room : MasterBehaviour
 				{
 						SingleBehaviour<MusicPlayer>.Instance.SetMusicTrack(audioHub.music, true);
 				}
-				if ((Object)SingleBehaviour<MusicPlayer>.Instance != null)
+				if (SingleBehaviour<MusicPlayer>.Instance != null)
 				{
 						// Volume fades over 10 s, except 1 s in hub levels.
-						float arg = 10f;
+						float smoothSpeed = 10f;
 						if (_currentLevel.levelType == LevelType.Hub)
 						{
-								arg = 1f;
+								smoothSpeed = 1f;
 						}
-						SingleBehaviour<MusicPlayer>.Instance.SetMasterVolume(_currentLevel.musicVolume, arg);
+						SingleBehaviour<MusicPlayer>.Instance.SetMasterVolume(_currentLevel.musicVolume, smoothSpeed);
 				}
 		}
 
@@ -110,10 +110,10 @@ public class Room : MasterBehaviour
 		{
 				// With no previous level, or no door leading to it, the player is not moved.
 				LevelData previousLevel = SingleBehaviour<LevelManager>.Instance.GetPreviousLevel();
-				if ((Object)previousLevel != null)
+				if (previousLevel != null)
 				{
 						DoorBase doorWithLevel = GetDoorWithLevel(previousLevel, doors);
-						if ((Object)doorWithLevel != null)
+						if (doorWithLevel != null)
 						{
 								// The player appears at the door that leads back to where they
 								// came from.
@@ -148,7 +148,7 @@ public class Room : MasterBehaviour
 						DoorBase doorBase = doors[i];
 						// The first door linked to the level wins if several match; a null door
 						// entry throws.
-						if ((Object)doorBase.connectedLevelLoader.levelToLoad == (Object)level)
+						if (doorBase.connectedLevelLoader.levelToLoad == level)
 						{
 								return doorBase;
 						}

@@ -130,44 +130,44 @@ public class SplineExtensionDirectionVector : SplineExtension
 
         // The ±42 markers mean "no key found on this side"; key times are expected to lie well
         // inside them, in the 0 to 1 range.
-        float smallestTime = -42;
-        float largestTime = 42;
+        float prevTime = -42;
+        float nextTime = 42;
 
         int smallestTimeIndex = 0;
         int largestTimeIndex = 0;
 
-        float smallestDifference = -42;
-        float largestDifference = 42;
+        float latestTime = -42;
+        float earliestTime = 42;
 
         for (int i = 0; i < directionVectors.Count; i++)
         {
             float time = directionVectors[i].time;
-            if (time > t && time < largestTime)
+            if (time > t && time < nextTime)
             {
-                largestTime = time;
+                nextTime = time;
                 nextIndex = i;
             }
-            else if (time <= t && time > smallestTime)
+            else if (time <= t && time > prevTime)
             {
-                smallestTime = time;
+                prevTime = time;
                 prevIndex = i;
             }
             // Independent of t, these track the earliest key (smallestTimeIndex) and the latest
             // key (largestTimeIndex); on equal times the later list entry wins.
-            if (time <= largestDifference)
+            if (time <= earliestTime)
             {
-                largestDifference = time;
+                earliestTime = time;
                 smallestTimeIndex = i;
             }
-            if (time >= smallestDifference)
+            if (time >= latestTime)
             {
-                smallestDifference = time;
+                latestTime = time;
                 largestTimeIndex = i;
             }
         }
         bool reverseLerp = false;
         // No key after t: a loop wraps to the earliest key, an open spline holds the latest key.
-        if (Mathf.Approximately(largestTime, 42))
+        if (Mathf.Approximately(nextTime, 42))
         {
             if (spline.Loop)
             {
@@ -178,7 +178,7 @@ public class SplineExtensionDirectionVector : SplineExtension
                 nextIndex = largestTimeIndex;
 
         }
-        if (Mathf.Approximately(smallestTime, -42))
+        if (Mathf.Approximately(prevTime, -42))
         {
             if (spline.Loop)
             {

@@ -27,7 +27,7 @@ public class TouchController : MasterBehaviour
 	}
 
 	public override void FixedTick() {
-		bool allDraggersAreIdle = false;
+		bool anyDraggerInUse = false;
 
 		for(int i = 0; i < _objectDraggers.Count; i++) {
 			ObjectDragger objectDragger = _objectDraggers[i];
@@ -41,11 +41,11 @@ public class TouchController : MasterBehaviour
 
 			// The flag ends up true if any dragger is still in use after this pass.
 			if(objectDragger.IsUsed()) {
-				allDraggersAreIdle = true;
+				anyDraggerInUse = true;
 			}
 		}
 
-		_isPlayerDraggingObject = allDraggersAreIdle;
+		_isPlayerDraggingObject = anyDraggerInUse;
 	}
 
 	public void StartDraggingObject(GameObject colliderGo, STTouch touch) {

@@ -23,10 +23,10 @@ public class TouchController3D : TouchController
 
 			// Picks the hit whose contact point lies nearest the ray line, not the one nearest the
 			// camera.
-			float raytest = Utils.DistanceToRay(hits[i].point, ray);
-			if(raytest < closestDist) {
+			float distanceToRay = Utils.DistanceToRay(hits[i].point, ray);
+			if(distanceToRay < closestDist) {
 				closestCollider = hits[i].collider;
-				closestDist = raytest;
+				closestDist = distanceToRay;
 			}
 		}
 
