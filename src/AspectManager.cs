@@ -46,8 +46,7 @@ public class AspectManager : MasterBehaviour
       {
         for(int i = 0; i < _aspectPositioners.Count; ++i)
         {
-          var obj = _aspectPositioners[i];
-          obj.DoTransformAdjustment();
+          _aspectPositioners[i].DoTransformAdjustment();
         }
         
         _prevDebugRange = debugRange;

@@ -79,18 +79,18 @@ public class AspectRatioPositioner : MasterBehaviour
 
     public void DoTransformAdjustment()
     {
-        float behaviour = _aspectManager.GetAspectRangeValue();
+        float aspectRangeValue = _aspectManager.GetAspectRangeValue();
         if (aspectTransform.useAspectPosition)
         {
-            aspectTransform.SetAspectPosition(behaviour);
+            aspectTransform.SetAspectPosition(aspectRangeValue);
         }
         if (aspectTransform.useAspectScale)
         {
-            aspectTransform.SetAspectScale(behaviour);
+            aspectTransform.SetAspectScale(aspectRangeValue);
         }
         if (aspectTransform.useAspectRotation)
         {
-            aspectTransform.SetAspectRotation(behaviour);
+            aspectTransform.SetAspectRotation(aspectRangeValue);
         }
     }
 

@@ -112,8 +112,7 @@ public class AudioManager
                 // This overload scales the source's volume by levelLoadingVolume after SimplyAudio
                 // has set it.
                 source.Source.panStereo = pan;
-                AudioSource source1 = source.Source;
-                source1.volume = source1.volume * AudioManager.levelLoadingVolume;
+                source.Source.volume = source.Source.volume * AudioManager.levelLoadingVolume;
             }
             return source;
         }

@@ -88,8 +88,7 @@ public class CharacterData : ISaveable {
 		int achievementsTotal = reader.ReadInt32();
 		int achievementsCount = Mathf.Min(achievementsTotal, Achievements.TOTAL_ACHIEVEMENTS_COUNT);
 		for(int i = 0; i < achievementsCount; i++) {			
-			AchievementData data = new AchievementData();
-			data = ReadAchievementData(reader);
+			AchievementData data = ReadAchievementData(reader);
 
 			if(data != null) {
 				achievementDataList.Add(data);
@@ -106,8 +105,7 @@ public class CharacterData : ISaveable {
 		int puzzleTotal = reader.ReadInt32();
 		int puzzleCount = Mathf.Min(puzzleTotal, Achievements.TOTAL_PUZZLES_COUNT);
 		for (int i = 0; i < puzzleCount; i++) {
-			PuzzleData data = new PuzzleData();
-			data = ReadPuzzleData(reader);
+			PuzzleData data = ReadPuzzleData(reader);
 
 			if (data != null) {
 				puzzleDataList.Add(data);
@@ -123,8 +121,7 @@ public class CharacterData : ISaveable {
 		int blobTotal = reader.ReadInt32();
 		int blobCount = Mathf.Min(blobTotal, Achievements.TOTAL_BLOB_TYPE_COUNT);
 		for (int i = 0; i < blobCount; i++) {
-			BlobUsageData data = new BlobUsageData();
-			data = ReadBlobUsageData(reader);
+			BlobUsageData data = ReadBlobUsageData(reader);
 
 			if (data != null) {
 				blobUsageData.Add(data);

@@ -24,16 +24,16 @@ public class ColorSetInfo
         colorSets = new ColorSet[colorSetHeight * columns];
         for (int i = 0; i < colorSets.Length; i++)
         {
-            int num = i / colorSetHeight;
-            int num2 = i % colorSetHeight;
-            Color[] array = new Color[colorSetWidth];
-            for (int j = 0; j < array.Length; j++)
+            int column = i / colorSetHeight;
+            int row = i % colorSetHeight;
+            Color[] setColors = new Color[colorSetWidth];
+            for (int j = 0; j < setColors.Length; j++)
             {
-                array[j] = pixels[num * colorSetWidth + num2 * colorSetTexture.width + j];
+                setColors[j] = pixels[column * colorSetWidth + row * colorSetTexture.width + j];
             }
             colorSets[i] = new ColorSet
             {
-                colors = array
+                colors = setColors
             };
         }
     }

@@ -122,13 +122,12 @@ public class DebugManager : MonoBehaviour
 
 	public void ToggleAchievementsStatus()
 	{
-		var achievements = new List<AchievementData>();
-		achievements = CharacterData.Instance.achievementDataList;
-		foreach (var c in achievements)
+		var achievements = CharacterData.Instance.achievementDataList;
+		foreach (var achievement in achievements)
 		{
 			// Each achievement is flipped on its own, so a mixed set inverts rather than all
 			// becoming equal. The scene then reloads.
-			c.isCompleted = !c.isCompleted;
+			achievement.isCompleted = !achievement.isCompleted;
 		}
 		
 		LoadLevel(SceneManager.GetActiveScene().buildIndex);

@@ -51,15 +51,15 @@ public class DeviceLockFilterAndroidGraphicsDevice : ScriptableObject
         if (graphicsDeviceName.ToLower().Contains(graphicsDeviceNameToMatch.ToLower()))
         {
             // note: This will extract the first set of numbers found in the string. 
-            var getDeviceNumber = Regex.Match(graphicsDeviceName, "\\d+").Value;
+            var deviceNumberText = Regex.Match(graphicsDeviceName, "\\d+").Value;
             // A name with no digits parses to 0, which fails unless the range includes 0.
-            var getDeviceVersionNumber = 0;
-            int.TryParse(getDeviceNumber, out getDeviceVersionNumber);
+            var deviceVersionNumber = 0;
+            int.TryParse(deviceNumberText, out deviceVersionNumber);
             
             // Inclusive on both ends. For example, a name ending in 330 gives 330, outside the
             // default 200–299.
-            if (getDeviceVersionNumber >= deviceVersionRangeMin && 
-                getDeviceVersionNumber <= deviceVersionRangeMax)
+            if (deviceVersionNumber >= deviceVersionRangeMin && 
+                deviceVersionNumber <= deviceVersionRangeMax)
             {
                 return true;
             }      

@@ -28,8 +28,7 @@ public class DeviceLockFilterSwitchGameObjects : MonoBehaviour
             if (activatedAlreadyFlag == false && filter.deviceLockFilter.Passed) {
                 activatedAlreadyFlag = true;
 
-                var getName = baseTransform.name;
-                filter.transform.name = getName;
+                filter.transform.name = baseTransform.name;
                 baseTransform.name = string.Empty;
 
                 baseTransform.gameObject.SetActive(false);

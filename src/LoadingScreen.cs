@@ -18,7 +18,7 @@ public class LoadingScreen : MonoBehaviour {
 					return null;
 				}
 				
-				GameObject loadingScreenInstance = Instantiate(loadingScreenPrefab) as GameObject;
+				GameObject loadingScreenInstance = Instantiate(loadingScreenPrefab);
 				_instance = loadingScreenInstance.GetComponent<LoadingScreen>();
 			}
 			
@@ -142,10 +142,10 @@ public class LoadingScreen : MonoBehaviour {
 		// Polled every frame, even while hidden, so the next animation is ready before the next
 		// show.
 		if(_animationRequest != null && _animationRequest.isDone) {
-			GameObject item = Instantiate(_animationRequest.asset as GameObject, animationLocation.position, animationLocation.rotation);
-			item.transform.parent = animationLocation;
-			item.transform.localScale = Vector3.one;
-			_loadingAnimationSprite = item.GetComponent<SpriteRenderer>();
+			GameObject animationObject = Instantiate(_animationRequest.asset as GameObject, animationLocation.position, animationLocation.rotation);
+			animationObject.transform.parent = animationLocation;
+			animationObject.transform.localScale = Vector3.one;
+			_loadingAnimationSprite = animationObject.GetComponent<SpriteRenderer>();
 			_animationRequest = null;
 			
 			// A prefab that arrives mid-show gets the current colour scheme and starts from zero

@@ -17,7 +17,7 @@ public class LogEntry : MonoBehaviour
 	/// <summary>
 	/// Bullet prefix put at the start of every stack-trace line.
 	/// </summary>
-	static string stuff = '•' + " ";
+	static string bulletPrefix = '•' + " ";
 	string stackTraceString;
 
 	/// <summary>
@@ -45,7 +45,7 @@ public class LogEntry : MonoBehaviour
 
 		// Trailing newlines are trimmed first so the last line does not get an empty bullet.
 		newStackTraceString = newStackTraceString.TrimEnd( new char[] {'\r', '\n' } );
-		stackTraceString = stuff + newStackTraceString.Replace( "\n", "\n" + stuff );
+		stackTraceString = bulletPrefix + newStackTraceString.Replace( "\n", "\n" + bulletPrefix );
 	}
 
 	/// <summary>

@@ -284,18 +284,18 @@ public class MusicPlayer : SingleBehaviour<MusicPlayer>
   public MusicLoop SetMusicTrack (AudioClip clip, bool playImmediately = false)
   {
     // check if I already have that clip loaded, don't mess with it
-    MusicLoop hasLoop = GetMusicLoopWithAudioClip(clip);
-    if (hasLoop != null)
+    MusicLoop existingLoop = GetMusicLoopWithAudioClip(clip);
+    if (existingLoop != null)
     {
       if (playImmediately == true)
       {
-        if (hasLoop.source.isPlaying == false)
+        if (existingLoop.source.isPlaying == false)
         {
-          hasLoop.source.Play();
+          existingLoop.source.Play();
         }
       }
 
-      return hasLoop;
+      return existingLoop;
     }
     
     MusicLoop loop = GetUnusedOrNewMusicLoop();

@@ -160,10 +160,10 @@ public class ParticleEventDataExporter : AudioController
         {
             return;
         }
-        List<ParticleSystem.Particle> p = new List<ParticleSystem.Particle>();
+        List<ParticleSystem.Particle> enteredParticles = new List<ParticleSystem.Particle>();
         // Only particles entering the trigger this event are counted; the list is rebuilt on every
         // call.
-        nrParticles = ps.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, p);
+        nrParticles = ps.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, enteredParticles);
 
         hasTriggered = true;
     }

@@ -86,11 +86,9 @@ public class ReusePool<T> : IReusePool where T : class, IReusable, new()
 
         if ( _initReusableDelegate != null )
         {
-            T x = _initReusableDelegate();
-            return x;
+            return _initReusableDelegate();
         }
-        T defaultT = new T();
-        return defaultT;
+        return new T();
     }
 
     void Recycle( T reusable )

@@ -21,11 +21,11 @@ public class ShadowOffsetCorrection : MasterBehaviour
 	{
 		if ( parentRotation != null )
 		{
-			Quaternion myRot = parentRotation.rotation;
+			Quaternion parentRot = parentRotation.rotation;
 
 	        // Keeps the initial local offset applied on top of the parent's current world
 	        // rotation.
-	        trans.rotation = myRot * _initRot;
+	        trans.rotation = parentRot * _initRot;
 		}
 	}
 }

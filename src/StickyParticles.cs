@@ -90,7 +90,6 @@ public class StickyParticles : MasterBehaviour
 
 	public override void Setup()
 	{
-		GameObject gameObject = this.gameObject;
 		_meshFilter = GetComponent<MeshFilter>() ? GetComponent<MeshFilter>() : gameObject.AddComponent<MeshFilter>();
 		_meshRenderer = GetComponent<MeshRenderer>() ? GetComponent<MeshRenderer>() : gameObject.AddComponent<MeshRenderer>();
 		_mesh = new Mesh();
@@ -303,8 +302,7 @@ public class StickyParticles : MasterBehaviour
 					float particleMaxScale = particle.maxScale;
 					// wobbleAmount blends from the resting max scale (0) to the full curve value
 					// (1).
-					Vector2 pScale = Vector2.Lerp(new Vector2(particleMaxScale, particleMaxScale), wobbleScaleCurve.Evaluate(wobbleTime) * particleMaxScale, wobbleAmount);
-					particleScale = pScale;
+					particleScale = Vector2.Lerp(new Vector2(particleMaxScale, particleMaxScale), wobbleScaleCurve.Evaluate(wobbleTime) * particleMaxScale, wobbleAmount);
 				}
 				
 				if (particle.IsDynamic() || isWobbling)

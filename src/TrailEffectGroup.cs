@@ -55,8 +55,8 @@ public class TrailEffectPooled
 		{
 			var instance = UnityEngine.Object.Instantiate(trailReference.gameObject, parentTransform);
 			instance.transform.rotation = trailReference.transform.rotation;
-			var ps = instance.GetComponent<TrailRenderer>();
-			_trailPool[i] = new TrailReferences(ps);
+			var trailRenderer = instance.GetComponent<TrailRenderer>();
+			_trailPool[i] = new TrailReferences(trailRenderer);
 		}
 	}
 
