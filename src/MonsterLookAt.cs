@@ -158,7 +158,6 @@ public class MonsterLookAt : MonsterSubComponent<Monster>
 			}
 
 			Vector3 difference = lookAtPosition - MonsterHeadPosition.position;
-			Vector3 forward = monster.transform.forward;
 
 			// Atan2 over x and z gives degrees around the vertical axis; 90 degrees becomes an
 			// amount of 1 below.
