@@ -29,9 +29,9 @@ public class NeatGrid : MonoBehaviour
 
     private void Update ()
     {
-        SetFieldCells();
-
         _fieldPosition = _transform.position;
+
+        SetFieldCells();
     }
 
     private void
