@@ -109,7 +109,7 @@ public partial class DebugGUI : MonoBehaviour
     public Text Text(string label, string text, string panelID = null)
     {
         var txt = CreateUI<Text>(label, this.text, FindPanelTransformWithID(panelID));
-        txt.text = label;
+        txt.text = text;
         return txt;
     }
 
