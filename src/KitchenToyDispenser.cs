@@ -133,7 +133,7 @@ public class KitchenToyDispenser : MasterBehaviour {
     // The disc plane is z = 0 through the origin; the collider is placed where the ray meets it.
     discPlane.Raycast (discRay, out distanceToDiscPlane);
     toyCollider.transform.position = discRay.GetPoint (distanceToDiscPlane);
-    mainCamera.fov = curFoV;
+    mainCamera.fieldOfView = curFoV;
     mainCamera.transform.position = currPosition;
     mainCamera.transform.rotation = currRotation;
 

@@ -10,12 +10,6 @@ namespace UnityEngine
 
 		public float fieldOfView { get; set; } = 60f;
 
-		public float fov
-		{
-			get { return fieldOfView; }
-			set { fieldOfView = value; }
-		}
-
 		public float nearClipPlane { get; } = 0.3f;
 
 		public int eventMask { get; set; } = -1;
