@@ -121,12 +121,14 @@ public class PropsTests : GameTest
 			prop.touchAnimation = new SimpleAnimationClip();
 			prop.idleAnimationLoop = new SimpleAnimationClip();
 			prop.soundEffect = squeak;
+			prop.particles = Add<ParticleSystem>("Dust");
 		});
 		Vector2 at = At(prop.transform.position);
 
 		Press(at);
 		Assert.True(prop.animationRef.IsPlaying("Touch"));
 		Assert.Equal(1, Playing(squeak));
+		Assert.True(prop.particles.isPlaying);
 		Lift(at);
 
 		// Within the touch clip a non-spammable prop refuses the press; after it, it plays again.
